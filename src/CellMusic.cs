@@ -421,7 +421,7 @@ public class CellMusic : CellBase
 			if(musicData.GetFavorite() != toogle.value)
 			{
 				musicData.SetFavorite(toogle.value);
-				onAction.Invoke(cellIndex, this, (toogle.value == true) ? Action.Favorite : Action.Unfavorite);
+				onAction.Invoke(cellIndex, this, (toogle.value == true) ? Action.FavoriteOn : Action.FavoriteOff);
 			}
 		}
 	}

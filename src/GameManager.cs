@@ -881,7 +881,7 @@ public class GameManager : Singleton<GameManager>
         }
     }
 
-    public void ConnectGameCenter(OnConnectGameCenter onConnectGameCenter, OnLoadedLeaderboardsInfo onLoadedLeaderboardsInfo)
+    public void ConnectGameCenter(OnConnectGameCenter onConnectGameCenter, OnLoadedLeaderboardsInfo onLoadedLeaderboardsInfo = null)
     {
         this.onConnectGameCenter = null;
         this.onLoadedLeaderboardsInfo = null;

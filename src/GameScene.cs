@@ -122,7 +122,7 @@ public class GameScene : MonoBehaviour
             if (false == Singleton<GameManager>.Instance.UserData.openTutorialRecommand)
                 continue;
 
-            if (Singleton<GameManager>.Instance.Mode != GameManager.MODE.Home)
+            if (Singleton<GameManager>.Instance.Mode != GameMode.Lobby)
                 continue;
 
             if (0 < BasePopup.listBasePopup.Count)

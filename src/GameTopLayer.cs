@@ -220,7 +220,7 @@ public class GameTopLayer : MonoBehaviour {
 		widgetEndlessTilesAnchor.gameObject.SetActive(false);
 	}
 	
-	public void ShowStars(int starCount, OnCallback onCallback) {
+	public void ShowStars(int starCount, OnCallback onCallback = null) {
 		if (0 >= starCount) {
 			return;
 		}
@@ -339,7 +339,7 @@ public class GameTopLayer : MonoBehaviour {
 			.AddTo (this);
 	}
 	
-	public void ShowEndlessTiles(OnCallback onCallback) {
+	public void ShowEndlessTiles(OnCallback onCallback = null) {
 		if (widgetEndlessTilesAnchor.gameObject.activeSelf == true) {
 			return;
 		}

@@ -129,7 +129,7 @@ public class JewelPopup : TunesPianoBasePopup, TableView.IDataDelegate
                 Singleton<PopupManager>.Instance.ShowAlertPopup(gameObject, Localization.Get("alert_msg_advertising_not_ready"));
             }
         }
-        else if (IapManager.IAP_TYPE.GOOGLE_PURCHASE == item.type)
+        else if (IapManager.IAP_TYPE.DIAMOND == item.type)
         {
             IndicatorPopup indicator = Singleton<PopupManager>.Instance.ShowIndicatorPopup(gameObject);
             Singleton<IapManager>.Instance.Purchase(item, indicator.gameObject, new IapManager.OnPurchaseResult(OnPurchaseResult));

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Tapjoy;
+
 using UniRx;
 
 public class LobbyController : MonoBehaviour {

@@ -717,16 +717,16 @@ public class MidiFile
                                 return false;
                             __array.Add(trackbyte);
                         }
-                        // The meta length is read as one byte, not as a variable-length value, so
-                        // at most 255 data bytes follow. A tempo event, FF 51 03 plus three bytes,
-                        // gives the six-byte form that isTempo expects.
-                        byte datalen = readByte(file, out bEof);
+                        // The meta length is a variable-length value; its low byte is kept, so a
+                        // tempo event, FF 51 03 plus three bytes, gives the six-byte form that
+                        // isTempo expects.
+                        int datalen = (int)readVLValue(file, out bEof);
                         if (bEof)
                             return false;
 
-                        __array.Add(datalen);
+                        __array.Add((byte)datalen);
 
-                        for (byte di = 0; di < datalen; di++)  
+                        for (int di = 0; di < datalen; di++)  
                         {
                             trackbyte = readByte(file, out bEof);
                             if (bEof)

@@ -39,7 +39,7 @@ public class MusicData {
     public MusicData ()
     {
     }
-    public MusicData (MusicDataType musicDataType, SourceType sourceType, string id, string path, int duration)
+    public MusicData (MusicDataType musicDataType, SourceType sourceType, string id, string path = null, int duration = 0)
     {
         this.musicDataType = musicDataType;
         this.sourceType = sourceType;

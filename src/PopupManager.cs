@@ -300,7 +300,7 @@ public class PopupManager : Singleton<PopupManager> {
 		return unlockMusicPopup;
 	}
 
-	public UnlockMusicPopup ShowUnlockMusicPopupIfNeed(GameObject parentGameObject) {
+	public UnlockMusicPopup ShowUnlockMusicPopupIfNeed(GameObject parentGameObject = null) {
 		List<MusicData> listMusicData = new List<MusicData>();
 		listMusicData.AddRange(Singleton<MusicDataManager>.Instance.ListMusicDataBasic);
 		listMusicData.AddRange(Singleton<MusicDataManager>.Instance.ListMusicDataMania);

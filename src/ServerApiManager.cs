@@ -1806,7 +1806,7 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 	/// <param name="sender">Sender.</param>
 	/// <param name="diKey">DI Key.</param>
 	/// <param name="onResult">On result.</param>
-	public void SendLinkInvalidate(GameObject sender, string diKey, OnResult_LinkInvalidate onResult) {
+	public void SendLinkInvalidate(GameObject sender, string diKey, OnResult_LinkInvalidate onResult = null) {
 
 		// Check.
 		if (null == diKey || 0 >= diKey.Length) {

@@ -542,8 +542,8 @@ public class midiAnalyzer {
                         // 最大値と最小値を取り合う
                         SPlayInfo nextInfo = list[i2];
                         if( curInfo.soundInfo.melody == nextInfo.soundInfo.melody) {
-                            nextInfo.soundInfo.vol = (byte)System.Math.Max(curInfo.soundInfo.vol, nextInfo.soundInfo.vol);
-                            nextInfo.soundInfo.dur = System.Math.Max(curInfo.soundInfo.dur, nextInfo.soundInfo.dur);
+                            curInfo.soundInfo.vol = (byte)System.Math.Max(curInfo.soundInfo.vol, nextInfo.soundInfo.vol);
+                            curInfo.soundInfo.dur = System.Math.Max(curInfo.soundInfo.dur, nextInfo.soundInfo.dur);
                             list.RemoveAt( i2 );
                             bDupRest = true;
                             break;

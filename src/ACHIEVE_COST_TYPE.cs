@@ -1,0 +1,6 @@
+public enum ACHIEVE_COST_TYPE
+{
+    DIAMOND,
+    COIN,
+    DISC,
+}

@@ -1,0 +1,5 @@
+public enum ACHIEVE_STRING_TYPE
+{
+    TITLE,
+    PROGRESS,
+}

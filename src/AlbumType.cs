@@ -1,0 +1,10 @@
+public enum AlbumType
+{
+    Unknown,
+    Music,
+    Mania,
+    Custom,
+    Recent,
+    Favorite,
+    Search,
+}

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// 팝업 베이스.
+/// 보이는 팝업은 listBasePopup에 들어가며 마지막이 최상위 팝업이다.
+/// ClosePopup은 리스트에서 빼고 onClosedPopup을 부른 뒤 객체를 파괴한다 (비활성 팝업도 닫을 수 있다).
+/// </summary>
+public class BasePopup : MonoBehaviour
+{
+    public static List<BasePopup> listBasePopup = new List<BasePopup>();
+
+    public delegate void OnClosedPopup(BasePopup basePopup);
+    public OnClosedPopup onClosedPopup = null;
+
+    // 팝업이 나타나는 시간 (초)
+    public float appearDuration = 0.1f;
+
+    protected UISprite spriteBG = null;
+
+    public virtual void Awake()
+    {
+    }
+
+    public virtual void Start()
+    {
+    }
+
+    protected virtual void Update()
+    {
+    }
+
+    protected virtual void OnEnable()
+    {
+        listBasePopup.Remove(this);
+        listBasePopup.Add(this);
+    }
+
+    protected virtual void OnDisable()
+    {
+        listBasePopup.Remove(this);
+    }
+
+    /// <summary>
+    /// 부모 패널보다 위에 그려지도록 깊이를 맞춘다.
+    /// </summary>
+    protected void AdjustPanelDepth()
+    {
+        UIPanel panel = GetComponent<UIPanel>();
+        UIPanel panelParent = (null != transform.parent) ? NGUITools.FindInParents<UIPanel>(transform.parent.gameObject) : null;
+        if (null != panel && null != panelParent && panel.depth <= panelParent.depth)
+        {
+            panel.depth = panelParent.depth + 1;
+        }
+    }
+
+    public virtual void SetArgment(object objArg0, object objArg1, string strArg, PopupManager.OnCallback onCallback)
+    {
+    }
+
+    public virtual void ClosePopup()
+    {
+        listBasePopup.Remove(this);
+
+        if (null != onClosedPopup)
+        {
+            OnClosedPopup callback = onClosedPopup;
+            onClosedPopup = null;
+            callback(this);
+        }
+
+        Destroy(gameObject);
+    }
+}

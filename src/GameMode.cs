@@ -1,0 +1,7 @@
+public enum GameMode
+{
+    Unknown,
+    Lobby,
+    InGame,
+    Result,
+}

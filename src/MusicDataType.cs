@@ -1,0 +1,9 @@
+public enum MusicDataType
+{
+    Music = 0,
+    EmptySlot,
+    AddSlot,
+    WebSearch,
+
+    Normal = Music,
+}

@@ -1,0 +1,8 @@
+public enum NoteType
+{
+    SINGLE,
+    LONG,
+    SLIDE,
+    REPEAT,
+    SPIN,
+}

@@ -1,0 +1,7 @@
+public enum TileDuplacate
+{
+    UNKNOWN,
+    FIRST,
+    MIDDLE,
+    LAST,
+}

@@ -1,0 +1,19 @@
+public enum TileType
+{
+    UNKNOWN,
+    EMPTY,
+    START,
+    MISS,
+    SINGLE,
+    LONG,
+    SLIDE,
+    REPEAT,
+    SPIN,
+    COIN,
+    GIFTBOX,
+    MUSIC_FINISH,
+    ROTATING_EFFECT,
+    SCORE_EFFECT,
+    TAP_EFFECT,
+    DOT_LIGHT_EFFECT,
+}

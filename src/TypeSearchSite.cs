@@ -1,0 +1,5 @@
+public enum TypeSearchSite
+{
+    Google,
+    Domain,
+}
