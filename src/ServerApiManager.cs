@@ -93,7 +93,7 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 	public enum API_ID { UNKNOWN = -1, RCMD, STATS }
 
 
-	private const string baseURL = "https://www.game-api.example/api/tunespiano/";
+	private static readonly string baseURL = Environment.GetEnvironmentVariable("GAME_API_URL") ?? "https://www.game-api.example/api/tunespiano/";
 
 
 	/// <summary>

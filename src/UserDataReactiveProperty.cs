@@ -255,7 +255,7 @@ public class UserDataReactiveProperty
                 if(0 < timeStampGapMinute)
                 {
                     this.rpDisc.Value = System.Math.Min(5, this.rpDisc.Value + (ulong)timeStampGapMinute);
-                    this.rpDiscChargeTimeStamp.Value += timeStampGapTotal;
+                    this.rpDiscChargeTimeStamp.Value += timeStampGapMinute * 1200;
                 }
 
                 this.rpDiscChargeSecond.Value = System.Math.Min(timeStampGapTotal, 1200);

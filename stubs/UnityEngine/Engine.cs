@@ -97,11 +97,13 @@ namespace UnityEngine
         /// <summary>Runs frames until the condition holds or the seconds run out; true when it held.</summary>
         public static bool RunUntil(Func<bool> condition, float seconds)
         {
-            double end = clock.Elapsed.TotalSeconds + seconds;
-            while (!condition())
+            double start = clock.Elapsed.TotalSeconds;
+            for (int i = 0; !condition(); i++)
             {
-                if (clock.Elapsed.TotalSeconds > end || QuitRequested) return false;
-                Run(FrameTime);
+                if (i * FrameTime > seconds || QuitRequested) return false;
+                double wait = start + i * FrameTime - clock.Elapsed.TotalSeconds;
+                if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
+                RunFrame();
             }
             return true;
         }
@@ -131,6 +133,7 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> Roots() { return objects.Where(g => !g.m_destroyed && g.transform.m_parent == null && !g.m_asset).ToList(); }
         public static IEnumerable<GameObject> AllObjects() { return objects.Where(g => !g.m_destroyed && !g.IsAsset).ToList(); }
+        internal static IEnumerable<GameObject> AllAssets() { return objects.Where(g => !g.m_destroyed && g.IsAsset).ToList(); }
 
         // ---------------------------------------------------------------- queues for other stand-ins
         /// <summary>Queues work to run on the main thread at the start of the next frame (thread-safe).</summary>

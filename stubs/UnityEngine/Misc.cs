@@ -108,6 +108,7 @@ namespace UnityEngine
         public TextAsset(byte[] bytes) { m_bytes = bytes; }
         public byte[] bytes { get { return m_bytes; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(m_bytes); } }
+        public override string ToString() { return text; }
     }
 
     public class Texture : Object

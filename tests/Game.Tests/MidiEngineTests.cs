@@ -100,6 +100,33 @@ namespace Game.Tests
             Assert.DoesNotContain(midi.getNoteList(), n => n.type == NoteType.REPEAT || n.type == NoteType.SPIN);
         }
 
+        [Fact]
+        public void PreviewPlaysTheNotesKeyShiftedAndATouchPlaysItsNote()
+        {
+            StartGame();
+            Wait(1f);
+            MidiController midi = Singleton<MidiController>.Instance;
+            Assert.True(midi.open(MidiBytes.Stream(Song())));
+            Assert.True(midi.analysis(true, true, true, true, true));
+            midi.setPlaySpeed(1f);
+            Assert.Equal("E", midi.setKey(2));
+            Assert.True(midi.playAllRepeat());
+            Wait(1f);
+            midi.stop();
+            string[] plays = Output.Split('\n').Where(l => l.StartsWith("[audio] NativeAudio.Play")).ToArray();
+            // C4, C#4, D4, D#4 one eighth (0.3 s) apart, two semitones up, at velocity 90
+            Assert.Equal(new[] { "p_074", "p_075", "p_076", "p_077" }, plays.Take(4).Select(l => l.Substring(l.IndexOf("p_"), 5)));
+            Assert.EndsWith("volume 0.63", plays[0]);
+            int heard = plays.Length;
+            Wait(0.5f);
+            Assert.Equal(heard, Output.Split('\n').Count(l => l.StartsWith("[audio] NativeAudio.Play")));
+
+            // the last note, the doubled C5, at the louder copy's volume
+            midi.setKey(0);
+            Assert.True(midi.playTouch(midi.getNoteList().Count - 1, 0));
+            Assert.EndsWith("piano/p_084.mp3 volume 0.77", Output.TrimEnd().Split('\n').Last());
+        }
+
         static string Describe(MidiAnalysisInfo a)
         {
             return string.Format("single {0} long {1} double {2} slide {3} repeat {4} spin {5} unit {6}",

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// The text view of the screen and the user's hands: what is shown (labels, sprites, controls,
+    /// tiles with their screen rectangles) and clicks, slides and typing on objects found by name
+    /// or path.
+    /// </summary>
+    public static class HostView
+    {
+        static readonly CultureInfo inv = CultureInfo.InvariantCulture;
+
+        /// <summary>The active objects that show something, indented by depth.</summary>
+        public static string Screen()
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (GameObject root in Engine.Roots())
+                if (root.activeInHierarchy) Dump(root.transform, 0, sb);
+            return sb.ToString();
+        }
+
+        static bool Dump(Transform t, int depth, StringBuilder sb)
+        {
+            string info = Describe(t.gameObject);
+            StringBuilder children = new StringBuilder();
+            bool any = false;
+            foreach (Transform c in t)
+                if (c.gameObject.activeSelf) any |= Dump(c, depth + 1, children);
+            if (info.Length == 0 && !any) return false;
+            sb.Append(new string(' ', depth * 2)).Append(Name(t.gameObject)).Append(info).Append('\n').Append(children);
+            return true;
+        }
+
+        static string Name(GameObject go) { return go.name.Replace("(Clone)", ""); }
+
+        static string Describe(GameObject go)
+        {
+            List<string> parts = new List<string>();
+            UILabel label = go.GetComponent<UILabel>();
+            if (label != null && label.enabled && label.text.Length > 0) parts.Add("\"" + NGUIText.StripSymbols(label.text).Replace("\n", "\\n") + "\"");
+            UISprite sprite = go.GetComponent<UISprite>();
+            if (sprite != null && sprite.enabled && sprite.spriteName.Length > 0 && go.GetComponent<UIButton>() == null && go.GetComponent<UIToggle>() == null)
+                parts.Add("sprite " + sprite.spriteName);
+            UIToggle toggle = go.GetComponent<UIToggle>();
+            if (toggle != null) parts.Add("toggle " + (toggle.value ? "on" : "off") + (toggle.isColliderEnabled ? "" : " disabled"));
+            UIProgressBar slider = go.GetComponent<UIProgressBar>();
+            if (slider != null) parts.Add("slider " + slider.value.ToString("0.00", inv));
+            UIInput input = go.GetComponent<UIInput>();
+            if (input != null) parts.Add("input \"" + input.value + "\"");
+            UIButton button = go.GetComponent<UIButton>();
+            if (button != null) parts.Add(button.isEnabled ? "button" : "button disabled");
+            WebViewObject web = go.GetComponent<WebViewObject>();
+            if (web != null) parts.Add("web " + web.url + (web.links.Count > 0 ? " links " + string.Join(" ", web.links) : ""));
+            Collider2D c2 = go.GetComponent<Collider2D>();
+            if (c2 != null && c2.enabled && Camera.main != null && go.transform.parent != null)
+            {
+                Rect r = ScreenRect(go);
+                parts.Add(string.Format(inv, "tile {0} at x {1:0}-{2:0} y {3:0}-{4:0}", Name(go.transform.parent.gameObject), r.xMin, r.xMax, r.yMin, r.yMax));
+            }
+            return parts.Count == 0 ? "" : "  [" + string.Join(", ", parts) + "]";
+        }
+
+        /// <summary>The screen rectangle of a 2D collider (its box or the bounds of its outline).</summary>
+        public static Rect ScreenRect(GameObject go)
+        {
+            List<Vector2> pts = new List<Vector2>();
+            BoxCollider2D box = go.GetComponent<BoxCollider2D>();
+            PolygonCollider2D poly = go.GetComponent<PolygonCollider2D>();
+            if (box != null)
+                foreach (float sx in new[] { -0.5f, 0.5f })
+                    foreach (float sy in new[] { -0.5f, 0.5f })
+                        pts.Add(box.offset + new Vector2(box.size.x * sx, box.size.y * sy));
+            if (poly != null) foreach (Vector2[] path in poly.paths) pts.AddRange(path.Select(p => p + poly.offset));
+            if (pts.Count == 0) return new Rect();
+            List<Vector3> s = pts.Select(p => Camera.main.WorldToScreenPoint(go.transform.TransformPoint(p))).ToList();
+            float x0 = s.Min(p => p.x), x1 = s.Max(p => p.x), y0 = s.Min(p => p.y), y1 = s.Max(p => p.y);
+            return new Rect(x0, y0, x1 - x0, y1 - y0);
+        }
+
+        /// <summary>
+        /// Finds an active object by name or by the end of its path ("AlertPopup/button[1]"); the
+        /// "(Clone)" of instantiated views may be left out; "Name#n" is the n-th active child of
+        /// that name under its parent; among several matches the newest wins.
+        /// </summary>
+        public static GameObject Find(string path)
+        {
+            string[] parts = path.Trim('/').Split('/');
+            List<GameObject> matches = new List<GameObject>();
+            foreach (GameObject root in Engine.Roots()) Collect(root.transform, parts, matches);
+            return matches.Count == 0 ? null : matches[matches.Count - 1];
+        }
+
+        static void Collect(Transform t, string[] parts, List<GameObject> matches)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            if (Matches(t, parts)) matches.Add(t.gameObject);
+            foreach (Transform c in t) Collect(c, parts, matches);
+        }
+
+        static bool Matches(Transform t, string[] parts)
+        {
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+            {
+                if (t == null) return false;
+                string name = parts[i].Replace("(Clone)", "");
+                int hash = name.LastIndexOf('#');
+                if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n))
+                {
+                    name = name.Substring(0, hash);
+                    if (t.parent == null) return false;
+                    List<Transform> same = new List<Transform>();
+                    foreach (Transform s in t.parent) if (s.gameObject.activeSelf && Name(s.gameObject) == name) same.Add(s);
+                    if (same.IndexOf(t) != n) return false;
+                }
+                if (Name(t.gameObject) != name) return false;
+            }
+            return true;
+        }
+
+        /// <summary>Clicks an object as NGUI's camera does: its OnClick, if its collider takes clicks.</summary>
+        public static string Click(string path)
+        {
+            GameObject go = Find(path);
+            if (go == null) return "no object " + path;
+            Collider c = go.GetComponent<Collider>();
+            if (c != null && !c.enabled) return path + " does not take clicks";
+            Engine.Do(() => go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver));
+            return null;
+        }
+
+        /// <summary>Drags a slider to a value and lets go.</summary>
+        public static string Slide(string path, float value)
+        {
+            GameObject go = Find(path);
+            UIProgressBar bar = go == null ? null : go.GetComponent<UIProgressBar>();
+            if (bar == null) return "no slider " + path;
+            Engine.Do(() =>
+            {
+                bar.value = value;
+                if (bar.onDragFinished != null) bar.onDragFinished();
+            });
+            return null;
+        }
+
+        /// <summary>Types a text into an input field and submits it.</summary>
+        public static string Type(string path, string text)
+        {
+            GameObject go = Find(path);
+            UIInput input = go == null ? null : go.GetComponent<UIInput>();
+            if (input == null) return "no input " + path;
+            Engine.Do(() =>
+            {
+                input.value = text;
+                input.Submit();
+            });
+            return null;
+        }
+    }
+}
