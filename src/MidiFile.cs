@@ -558,7 +558,12 @@ public class MidiFile
                {
                    return -1;
                }
-               // When both events are meta events, an end-of-track event goes after the other one.
+               // When both events are meta events, an end-of-track event goes after the other one;
+               // two end-of-track events are equal.
+               if (aevent.GetAt(0) == 0xff && aevent.GetAt(1) == 0x2f && bevent.GetAt(1) == 0x2f)
+               {
+                   return 0;
+               }
                if (bevent.GetAt(0) == 0xff && bevent.GetAt(1) == 0x2f)
                {
                    return -1;

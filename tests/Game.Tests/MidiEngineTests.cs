@@ -74,6 +74,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ManyTracksEndingTogetherJoinIntoOne()
+        {
+            MidiTrack[] tracks = Enumerable.Range(0, 24).Select(i =>
+            {
+                MidiTrack t = new MidiTrack();
+                for (int k = 0; k < 5; k++) t.Note(i % 16 == 9 ? 0 : i % 16, 48 + i, 90, k * 480, 480);
+                return t;
+            }).ToArray();
+            MidiController midi = Singleton<MidiController>.Instance;
+
+            Assert.True(midi.open(MidiBytes.Stream(MidiBytes.File(1, 480, tracks))));
+            Assert.Equal(24, midi.getFileInfo().nTracks);
+            Assert.Equal(24 * 5, midi.getFileInfo().nNoteCnt);
+        }
+
+        [Fact]
         public void AnalysisMakesTheTileKindsAndEachOptionRemovesItsKind()
         {
             MidiController midi = Singleton<MidiController>.Instance;
