@@ -84,9 +84,10 @@ namespace Host
         }
 
         /// <summary>
-        /// Finds an active object by name or by the end of its path ("AlertPopup/button[1]"); the
-        /// "(Clone)" of instantiated views may be left out; "Name#n" is the n-th active child of
-        /// that name under its parent; among several matches the newest wins.
+        /// Finds an active object by name, or by names of the object and of some of its ancestors
+        /// ("AlertPopup/button[1]"); the "(Clone)" of instantiated views may be left out; "Name#n"
+        /// is the n-th active child of that name under its parent; among several matches the
+        /// newest wins.
         /// </summary>
         public static GameObject Find(string path)
         {
@@ -103,24 +104,29 @@ namespace Host
             foreach (Transform c in t) Collect(c, parts, matches);
         }
 
+        /// <summary>The last part names the object; each earlier part names one of its ancestors, in order.</summary>
         static bool Matches(Transform t, string[] parts)
         {
-            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+            if (!Is(t, parts[parts.Length - 1])) return false;
+            int i = parts.Length - 2;
+            for (Transform a = t.parent; a != null && i >= 0; a = a.parent)
+                if (Is(a, parts[i])) i--;
+            return i < 0;
+        }
+
+        static bool Is(Transform t, string part)
+        {
+            string name = part.Replace("(Clone)", "");
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n))
             {
-                if (t == null) return false;
-                string name = parts[i].Replace("(Clone)", "");
-                int hash = name.LastIndexOf('#');
-                if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n))
-                {
-                    name = name.Substring(0, hash);
-                    if (t.parent == null) return false;
-                    List<Transform> same = new List<Transform>();
-                    foreach (Transform s in t.parent) if (s.gameObject.activeSelf && Name(s.gameObject) == name) same.Add(s);
-                    if (same.IndexOf(t) != n) return false;
-                }
-                if (Name(t.gameObject) != name) return false;
+                name = name.Substring(0, hash);
+                if (t.parent == null) return false;
+                List<Transform> same = new List<Transform>();
+                foreach (Transform s in t.parent) if (s.gameObject.activeSelf && Name(s.gameObject) == name) same.Add(s);
+                if (same.IndexOf(t) != n) return false;
             }
-            return true;
+            return Name(t.gameObject) == name;
         }
 
         /// <summary>Clicks an object as NGUI's camera does: its OnClick, if its collider takes clicks.</summary>

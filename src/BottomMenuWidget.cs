@@ -33,7 +33,7 @@ Util.ColorHex(0x20b252ff)
     void OnBroadcastInitGameManager() {
         int indexMainMenu = Singleton<GameManager>.Instance.UserData.lastSelectMainMenuIndex;
         int indexSubMenu = Singleton<GameManager>.Instance.UserData.lastSelectSubMenuIndex;
-        if(0 <= indexMainMenu && toggleMenu.Length > indexSubMenu) {
+        if(0 <= indexMainMenu && toggleMenu.Length > indexMainMenu) {
             toggleMenu[indexMainMenu].Set(true, true);
         }
         else {

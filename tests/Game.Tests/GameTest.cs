@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Host;
+using HostView = Host.HostView;
 using UnityEngine;
 using Xunit;
 
@@ -43,7 +44,9 @@ namespace Game.Tests
         {
             Scenes.Register();
             Engine.LoadScene(intro ? 0 : 1);
-            Assert.True(Engine.RunUntil(() => LobbyController.Instance != null && GameObject.Find("PanelSplash") == null && Shows("TableViewBasic/CellMusic"), 15f), Screen());
+            Assert.True(Engine.RunUntil(() => LobbyController.Instance != null && GameObject.Find("PanelSplash") == null
+                && LobbyController.Instance.albumWidget.GetCurrentAlbum() != AlbumType.Unknown, 15f), Screen());
+            Wait(0.2f);
         }
 
         /// <summary>Quits as the app does (OnApplicationQuit saves) and starts again on the same data.</summary>

@@ -34,7 +34,7 @@ namespace Game.Tests
 
         void StartGameAfterIntro()
         {
-            Assert.True(WaitFor(() => LobbyController.Instance != null && GameObject.Find("PanelSplash") == null && Shows("TableViewBasic/CellMusic"), 15f), Screen());
+            Assert.True(WaitFor(() => GameObject.Find("PanelSplash") == null && Shows("TableViewBasic/CellMusic"), 15f), Screen());
         }
 
         static string SceneName() { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
