@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// 팝업 베이스.
 /// 보이는 팝업은 listBasePopup에 들어가며 마지막이 최상위 팝업이다.
-/// ClosePopup은 리스트에서 빼고 onClosedPopup을 부른 뒤 객체를 파괴한다 (비활성 팝업도 닫을 수 있다).
+/// ClosePopup은 리스트에서 빼고 숨긴 뒤 onClosedPopup을 부르고 객체를 파괴한다 (비활성 팝업도 닫을 수 있다).
 /// </summary>
 public class BasePopup : MonoBehaviour
 {
@@ -61,6 +61,9 @@ public class BasePopup : MonoBehaviour
     public virtual void ClosePopup()
     {
         listBasePopup.Remove(this);
+
+        // 닫히는 팝업은 바로 숨긴다 (큐에 있던 다음 팝업이 바로 뜰 수 있도록)
+        gameObject.SetActive(false);
 
         if (null != onClosedPopup)
         {

@@ -500,6 +500,7 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 
 			// 길이.
 			musicData.duration = ServerApiManager.GetIntJsonData(listData["dur"]);
+			musicData.singleNoteSecond = (float)ServerApiManager.GetDoubleJsonData(listData["nsec"]);
 
 			// URL.
 			JsonData js_urls = listData["dn_url"];

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
 using HostView = Host.HostView;
 using UnityEngine;
@@ -17,21 +18,50 @@ namespace Game.Tests
     {
         protected readonly StringWriter output = new StringWriter();
         protected readonly string dataPath;
+        GameServer server;
+
+        /// <summary>One loopback port for the whole run: the game's server URL is read once.</summary>
+        static readonly int serverPort = FreePort();
+        static int FreePort()
+        {
+            System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
 
         protected GameTest()
         {
             dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataPath);
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
-            // no game server listens here: its calls fail at once
-            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:9/api/tunespiano/");
+            // the game server stand-in listens here only while a test starts it
+            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + serverPort + "/api/tunespiano/");
             Engine.Reset();
             BasePopup.listBasePopup.Clear();
             Engine.Output = TextWriter.Synchronized(output);
         }
 
+        /// <summary>Starts the game server stand-in on the run's port.</summary>
+        protected GameServer StartServer()
+        {
+            server = new GameServer("http://127.0.0.1:" + serverPort + "/", Path.Combine(AppContext.BaseDirectory, "GameServerFiles"));
+            server.Start();
+            return server;
+        }
+
+        protected void StopServer()
+        {
+            server?.Stop();
+            server = null;
+        }
+
+        protected static string ServerUrl(string path) { return "http://127.0.0.1:" + serverPort + "/" + path; }
+
         public virtual void Dispose()
         {
+            StopServer();
             Engine.Reset();
             Engine.Output = Console.Out;
             try { Directory.Delete(dataPath, true); } catch (IOException) { }
@@ -67,6 +97,20 @@ namespace Game.Tests
         {
             string error = HostView.Click(path);
             Assert.True(error == null, error + "\n" + Screen());
+        }
+
+        /// <summary>The cell of a list that shows a song.</summary>
+        protected static CellMusic Cell(string table, string title)
+        {
+            CellMusic cell = HostView.Find(table).GetComponentsInChildren<CellMusic>()
+                .FirstOrDefault(c => NGUIText.StripSymbols((c.labelTitle.enabled ? c.labelTitle : c.labelTitleCustom).text) == title);
+            Assert.True(cell != null, "no " + title + " in " + table + "\n" + Screen());
+            return cell;
+        }
+
+        protected static void Click(Component control)
+        {
+            Engine.Do(() => control.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver));
         }
 
         protected static UILabel Label(string path)

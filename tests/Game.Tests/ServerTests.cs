@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using Xunit;
+using HostView = Host.HostView;
+
+namespace Game.Tests
+{
+    public class ServerTests : GameTest
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        [Fact]
+        public void RecommendedSongsJoinTheListsAndDownloadOnFirstPlay()
+        {
+            GameServer server = StartServer();
+            StartGame();
+            Click("TutorialPage01/ButtonSkip");
+            Assert.Contains(server.Requests, r => r.EndsWith("/rcmd/"));
+            Assert.Equal("Traditional-London Bridge", NGUIText.StripSymbols(Label("TableViewBasic/CellMusic#5/labelTitle").text));
+            Assert.Equal("x300", Label("TableViewBasic/CellMusic#6/labelCoinAmount").text);
+
+            Click("TableViewBasic/CellMusic#5/buttonReady");
+            Assert.True(WaitFor(() => Shows("GameReadyPopup") && Label("GameReadyPopup/labelBPM").text.Length > 0), Screen());
+            Assert.Contains(server.Requests, r => r == "/files/server101.mid");
+            Assert.True(File.Exists(Path.Combine(dataPath, "101.mid")));
+            Assert.Equal("Traditional-London Bridge", Label("GameReadyPopup/labelMusicTitle").text);
+            Assert.Equal("110", Label("GameReadyPopup/labelBPM").text);
+        }
+
+        [Fact]
+        public void GameReadyShowsMyRankAndTheRankingPagesFiftyAtATimeWithRetry()
+        {
+            StartServer();
+            SeedScores();
+            StartGame();
+            Click("TutorialPage01/ButtonSkip");
+            Click("TableViewBasic/CellMusic#0/buttonReady");
+            Assert.True(WaitFor(() => Shows("GameReadyPopup") && !Shows("IndicatorPopup")));
+            Assert.Equal("- / 61", Label("GameReadyPopup/labelRankValue").text);
+
+            // the ranking signs the player in, then lists the first 50
+            Click("GameReadyPopup/buttonRankPopup");
+            Assert.True(WaitFor(() => Shows("RankListPopup/CellMusicRank")), Screen());
+            Assert.Equal("40 / 61", Label("RankListPopup/labelMyRank").text);
+            Assert.Equal("1,205", Label("RankListPopup/labelBestScore").text);
+            Assert.Equal("1,590", Label("RankListPopup/CellMusicRank#0/labelScore").text);
+            Assert.Equal("40 / 61", Label("GameReadyPopup/labelRankValue").text);
+            TableView table = HostView.Find("RankListPopup/tableView").GetComponent<TableView>();
+            table.ScrollCell(49);
+            Assert.True(WaitFor(() => table.GetComponentsInChildren<CellMusicRank>().Any(c => c.labelRankNo.text == "50")));
+            Assert.True(WaitFor(() => 61 == table.dataDelegate.NumberOfCellsInTableView(table)), Screen());
+            Click("RankListPopup/ButtonClose");
+
+            // with the server stopped the ranking says so; Retry loads it once the server is back
+            StopServer();
+            Click("GameReadyPopup/buttonRankPopup");
+            Assert.True(WaitFor(() => Shows("RankListPopup/objectErrorMessage")), Screen());
+            StartServer();
+            SeedScores();
+            Click("RankListPopup/ButtonRetry");
+            Assert.True(WaitFor(() => Shows("RankListPopup/CellMusicRank")), Screen());
+            Assert.False(Shows("RankListPopup/objectErrorMessage"));
+        }
+
+        [Fact]
+        public void CustomListVotesReportsDeadSongsAndDownloadsAListedSong()
+        {
+            GameServer server = StartServer();
+            StartGame();
+            Game.UserData.openTutorialCustom = true;
+            Game.UserDataRP.rpExp.Value = Game.UserData.GetExp(5);
+            Click("ToggleCustom");
+            Assert.True(WaitFor(() => server.Requests.Any(r => r.Contains("custom_midi_list/?st=50"))), Screen());
+            Wait(0.5f);
+            string[] titles = HostView.Find("TableViewCustom").GetComponentsInChildren<CellMusic>().Select(c => c.labelTitleCustom.text).ToArray();
+            Assert.Equal(new[] { "Jingle Bells", "Amazing Grace", "Lost Song" }, titles.OrderBy(t => Array.IndexOf(new[] { "Jingle Bells", "Amazing Grace", "Lost Song" }, t)));
+            Assert.Equal(new[] { "Jingle Bells", "Amazing Grace", "Lost Song" }, Singleton<MusicDataManager>.Instance.ListMusicDataCustom.Select(m => m.GetTitle()));
+
+            // a like is counted by the server
+            CellMusic grace = Cell("TableViewCustom", "Amazing Grace");
+            Click(grace.toggleLike);
+            Assert.True(WaitFor(() => grace.toggleLike.GetComponentInChildren<UILabel>().text == "4"), string.Join("\n", server.Requests) + Screen());
+            Assert.True(grace.toggleLike.value);
+            Assert.Contains(server.Requests, r => r.Contains("custom_midi_vote/?SKEY=1002&LIKE=1&UNLIKE=0"));
+
+            // with the server stopped an unlike is undone
+            StopServer();
+            Click(grace.toggleUnlike);
+            Assert.True(WaitFor(() => grace.GetMusicData().GetLike() && !grace.GetMusicData().GetUnlike() && !grace.toggleUnlike.value), Screen());
+            Wait(1f);
+            Assert.True(grace.GetMusicData().GetLike());
+            server = StartServer();
+
+            // a song whose file is gone is reported dead and leaves the list
+            Game.UserDataRP.rpCoin.Value = 1000;
+            Click(Cell("TableViewCustom", "Lost Song").buttonCoin);
+            Assert.True(WaitFor(() => Shows("AlertPopup") && Label("AlertPopup/labelMessage").text == "The song could not be downloaded."), Screen());
+            Click("AlertPopup/button[0]");
+            Assert.True(WaitFor(() => !Shows("AlertPopup")), Screen());
+            Assert.True(WaitFor(() => server.Requests.Any(r => r.StartsWith("/api/tunespiano/link_invalidate/"))), Screen());
+            Assert.True(WaitFor(() => Singleton<MusicDataManager>.Instance.ListMusicDataCustom.Count == 2), Screen());
+
+            // a listed song downloads and opens its game-ready screen
+            Game.UserDataRP.rpJewel.Value = 1;
+            Click(Cell("TableViewCustom", "Jingle Bells").buttonJewel);
+            Assert.True(WaitFor(() => Shows("AlertPopup") && !Shows("IndicatorPopup")), Screen());
+            Click("AlertPopup/button[1]");
+            Assert.True(WaitFor(() => Shows("GameReadyPopup") && Label("GameReadyPopup/labelMusicTitle").text.Length > 0), Screen());
+            Assert.Equal("Jingle Bells", Label("GameReadyPopup/labelMusicTitle").text);
+            Assert.Equal(0ul, Game.UserDataRP.rpJewel.Value);
+        }
+
+        [Fact]
+        public void WithTheServerStoppedTheCustomTabShowsItsEmptyStateAndPlayGoesOn()
+        {
+            StartGame();
+            Game.UserData.openTutorialCustom = true;
+            Game.UserDataRP.rpExp.Value = Game.UserData.GetExp(5);
+            Click("ToggleCustom");
+            Assert.True(WaitFor(() => Shows("LabelEmptyListCustom")), Screen());
+            Assert.Equal("No custom songs yet.", Label("LabelEmptyListCustom").text);
+
+            Click("ToggleMusic");
+            Assert.True(WaitFor(() => Shows("TableViewBasic/CellMusic")));
+            Click(Cell("TableViewBasic", "Mozart-Twinkle Twinkle Little Star").buttonReady);
+            Assert.True(WaitFor(() => Shows("GameReadyPopup") && !Shows("IndicatorPopup")), Screen());
+            Assert.Equal("-", Label("GameReadyPopup/labelRankValue").text);
+        }
+
+        /// <summary>Sixty other players' scores for the first song, and one of this player.</summary>
+        static void SeedScores()
+        {
+            for (int i = 0; i < 60; i++) Send("send_score/?sno=1&score=" + (1000 + i * 10) + "&star=3&u_id=P" + i + "&u_nick=Player" + i + "&u_lv=4&spd=100&f_gc=0&cc=kr");
+            Send("send_score/?sno=1&score=1205&star=4&u_id=A0000000000000001&u_nick=Player&u_lv=2&spd=125&f_gc=0&cc=xx");
+        }
+
+        static void Send(string api)
+        {
+            http.GetStringAsync(ServerUrl("api/tunespiano/" + api)).Wait();
+        }
+    }
+}
