@@ -58,29 +58,23 @@ namespace Host
             WebViewObject web = go.GetComponent<WebViewObject>();
             if (web != null) parts.Add("web " + web.url + (web.links.Count > 0 ? " links " + string.Join(" ", web.links) : ""));
             Collider2D c2 = go.GetComponent<Collider2D>();
-            if (c2 != null && c2.enabled && Camera.main != null && go.transform.parent != null)
+            if (c2 != null && c2.enabled && sprite != null && sprite.enabled && Camera.main != null && go.transform.parent != null)
             {
-                Rect r = ScreenRect(go);
-                parts.Add(string.Format(inv, "tile {0} at x {1:0}-{2:0} y {3:0}-{4:0}", Name(go.transform.parent.gameObject), r.xMin, r.xMax, r.yMin, r.yMax));
+                Rect r = ScreenRect(sprite);
+                SkewSprite skew = sprite as SkewSprite;
+                parts.Add(string.Format(inv, "tile {0} at x {1:0}-{2:0} y {3:0}-{4:0}{5}", Name(go.transform.parent.gameObject), r.xMin, r.xMax, r.yMin, r.yMax,
+                    skew != null && skew.skewX != 0 ? string.Format(inv, " slanted {0:0}", skew.skewX) : ""));
             }
             return parts.Count == 0 ? "" : "  [" + string.Join(", ", parts) + "]";
         }
 
-        /// <summary>The screen rectangle of a 2D collider (its box or the bounds of its outline).</summary>
-        public static Rect ScreenRect(GameObject go)
+        /// <summary>The screen rectangle of a widget (before a slanted sprite's slant).</summary>
+        public static Rect ScreenRect(UIWidget widget)
         {
-            List<Vector2> pts = new List<Vector2>();
-            BoxCollider2D box = go.GetComponent<BoxCollider2D>();
-            PolygonCollider2D poly = go.GetComponent<PolygonCollider2D>();
-            if (box != null)
-                foreach (float sx in new[] { -0.5f, 0.5f })
-                    foreach (float sy in new[] { -0.5f, 0.5f })
-                        pts.Add(box.offset + new Vector2(box.size.x * sx, box.size.y * sy));
-            if (poly != null) foreach (Vector2[] path in poly.paths) pts.AddRange(path.Select(p => p + poly.offset));
-            if (pts.Count == 0) return new Rect();
-            List<Vector3> s = pts.Select(p => Camera.main.WorldToScreenPoint(go.transform.TransformPoint(p))).ToList();
-            float x0 = s.Min(p => p.x), x1 = s.Max(p => p.x), y0 = s.Min(p => p.y), y1 = s.Max(p => p.y);
-            return new Rect(x0, y0, x1 - x0, y1 - y0);
+            Vector4 d = widget.drawingDimensions;
+            Vector3 a = Camera.main.WorldToScreenPoint(widget.transform.TransformPoint(new Vector3(d.x, d.y)));
+            Vector3 b = Camera.main.WorldToScreenPoint(widget.transform.TransformPoint(new Vector3(d.z, d.w)));
+            return new Rect(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Abs(b.x - a.x), Math.Abs(b.y - a.y));
         }
 
         /// <summary>

@@ -80,6 +80,9 @@ namespace UnityEngine
         /// <summary>Loads a registered scene at once (the Host's start).</summary>
         public static void LoadScene(int index) { DoLoadScene(index); }
 
+        /// <summary>How many times faster than the real clock the frames run (tests speed it up).</summary>
+        public static double Pace = 1;
+
         /// <summary>Runs the player loop for the given seconds of frames, paced by the real clock.</summary>
         public static void Run(float seconds)
         {
@@ -87,7 +90,7 @@ namespace UnityEngine
             double start = clock.Elapsed.TotalSeconds;
             for (int i = 0; i < frames && !QuitRequested; i++)
             {
-                double target = start + i * FrameTime;
+                double target = start + i * FrameTime / Pace;
                 double now = clock.Elapsed.TotalSeconds;
                 if (target > now) Thread.Sleep(TimeSpan.FromSeconds(target - now));
                 RunFrame();
@@ -101,7 +104,7 @@ namespace UnityEngine
             for (int i = 0; !condition(); i++)
             {
                 if (i * FrameTime > seconds || QuitRequested) return false;
-                double wait = start + i * FrameTime - clock.Elapsed.TotalSeconds;
+                double wait = start + i * FrameTime / Pace - clock.Elapsed.TotalSeconds;
                 if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
                 RunFrame();
             }

@@ -41,6 +41,8 @@ namespace Game.Tests
             Engine.Reset();
             BasePopup.listBasePopup.Clear();
             Engine.Output = TextWriter.Synchronized(output);
+            // the player loop runs four times faster than the real clock
+            Engine.Pace = 4;
         }
 
         /// <summary>Starts the game server stand-in on the run's port.</summary>
@@ -120,6 +122,53 @@ namespace Game.Tests
             return go.GetComponent<UILabel>();
         }
 
+        /// <summary>The text of a label on the screen, or null while it does not show.</summary>
+        protected static string Text(string path)
+        {
+            GameObject go = HostView.Find(path);
+            return go == null ? null : go.GetComponent<UILabel>().text;
+        }
+
         protected static GameManager Game { get { return Singleton<GameManager>.Instance; } }
+
+        /// <summary>
+        /// Plays as a user does until the condition holds or the seconds of play run out: touches
+        /// the lowest tile on the screen, turning a spin tile round its centre.
+        /// </summary>
+        protected static bool Play(float seconds, Func<bool> until)
+        {
+            float end = Time.time + seconds;
+            while (!until())
+            {
+                if (Time.time > end) return false;
+                Tile tile = LowestTile();
+                if (tile == null) { Wait(0.05f); continue; }
+                Rect r = HostView.ScreenRect(tile.spriteTile);
+                TileRotatingBoard spin = tile as TileRotatingBoard;
+                if (spin == null)
+                {
+                    Input.Tap(0, new Vector2(r.center.x, Mathf.Clamp(r.yMin + 40, 10, 1270)));
+                    // after the start tile, a moment for the song to start
+                    Wait(tile is TileStart ? 0.3f : 0.05f);
+                    continue;
+                }
+                Vector3 c = Camera.main.WorldToScreenPoint(spin.anchorObject.transform.position);
+                Input.Press(0, new Vector2(c.x + 150, c.y));
+                for (int i = 1; i <= 100; i++)
+                    Input.Move(0, new Vector2(c.x + 150 * Mathf.Cos(i * 30 * Mathf.Deg2Rad), c.y + 150 * Mathf.Sin(i * 30 * Mathf.Deg2Rad)));
+                Input.Release(0);
+                Engine.RunUntil(() => !Input.Pending, 3f);
+            }
+            return true;
+        }
+
+        /// <summary>The lowest tile on the screen still to be played.</summary>
+        protected static Tile LowestTile()
+        {
+            return UnityEngine.Object.FindObjectsOfType<Tile>()
+                .Where(t => !(t is TileMiss) && t.spriteTile.enabled && HostView.ScreenRect(t.spriteTile).yMax > 5 && HostView.ScreenRect(t.spriteTile).yMin < 1280)
+                .Where(t => !(t is TileRotatingBoard spin) || spin.slider.value < 1f)
+                .OrderBy(t => HostView.ScreenRect(t.spriteTile).yMin).FirstOrDefault();
+        }
     }
 }
