@@ -131,6 +131,34 @@ namespace Game.Tests
         }
 
         /// <summary>Sixty other players' scores for the first song, and one of this player.</summary>
+        [Fact]
+        public void AfterAGameTheScoreIsSentAndTheResultShowsMyRankAndItsChange()
+        {
+            GameServer server = StartServer();
+            foreach (int other in new[] { 50, 100, 5000 }) Send("send_score/?sno=2&score=" + other + "&star=1&u_id=P" + other + "&u_nick=P&u_lv=1&spd=100&f_gc=0&cc=kr");
+            StartGame();
+            Click("TutorialPage01/ButtonSkip");
+            Click(Cell("TableViewBasic", "Beethoven-Ode to Joy").buttonReady);
+            Assert.True(WaitFor(() => Shows("GameReadyPopup") && !Shows("IndicatorPopup")), Screen());
+            // the ranking signs the player in
+            Click("GameReadyPopup/buttonRankPopup");
+            Assert.True(WaitFor(() => Shows("RankListPopup/CellMusicRank")), Screen());
+            Click("RankListPopup/ButtonClose");
+            Click("GameReadyPopup/ButtonGameStart");
+            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
+            Play(6f, () => false);
+            Assert.True(WaitFor(() => LowestTile() != null && HostView.ScreenRect(LowestTile().spriteTile).yMin < 1000), Screen());
+            Rect r = HostView.ScreenRect(LowestTile().spriteTile);
+            Input.Tap(0, new Vector2((r.center.x + 360) % 720, r.yMin + 40));
+
+            Assert.True(WaitFor(() => Shows("GameResultPopup/objectRank"), 15f), Screen());
+            string sent = server.Requests.Single(q => q.Contains("/send_score/?sno=2&") && q.Contains("&u_id=A0000000000000001&"));
+            long score = long.Parse(sent.Split("&score=")[1].Split('&')[0]);
+            Assert.True(score > 100 && score < 5000, sent);
+            Assert.Equal("2 / 4", NGUIText.StripSymbols(Label("GameResultPopup/labelRankValue").text));
+            Assert.Equal("+2", Label("GameResultPopup/labelRankVariance").text);
+        }
+
         static void SeedScores()
         {
             for (int i = 0; i < 60; i++) Send("send_score/?sno=1&score=" + (1000 + i * 10) + "&star=3&u_id=P" + i + "&u_nick=Player" + i + "&u_lv=4&spd=100&f_gc=0&cc=kr");
