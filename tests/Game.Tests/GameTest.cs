@@ -162,6 +162,14 @@ namespace Game.Tests
             return true;
         }
 
+        /// <summary>Touches an empty lane beside the lowest tile, at its height.</summary>
+        protected static void TouchAnEmptyLane()
+        {
+            Assert.True(WaitFor(() => LowestTile() != null && HostView.ScreenRect(LowestTile().spriteTile).yMin < 1000), Screen());
+            Rect r = HostView.ScreenRect(LowestTile().spriteTile);
+            Input.Tap(0, new Vector2((r.center.x + 360) % 720, r.yMin + 40));
+        }
+
         /// <summary>The lowest tile on the screen still to be played.</summary>
         protected static Tile LowestTile()
         {

@@ -135,10 +135,7 @@ namespace Game.Tests
             StartSong();
             Assert.Equal(4UL, (ulong)Game.UserDataRP.rpDisc.Value);
             Play(6f, () => false);
-            // a touch beside the lowest tile, on an empty lane at its height
-            Assert.True(WaitFor(() => LowestTile() != null && HostView.ScreenRect(LowestTile().spriteTile).yMin < 1000), Screen());
-            Rect r = HostView.ScreenRect(LowestTile().spriteTile);
-            Input.Tap(0, new Vector2((r.center.x + 360) % 720, r.yMin + 40));
+            TouchAnEmptyLane();
             Assert.True(WaitFor(() => Object.FindObjectsOfType<TileMiss>().Any()), Screen());
             Wait(0.6f);
             long score = Score;

@@ -147,9 +147,7 @@ namespace Game.Tests
             Click("GameReadyPopup/ButtonGameStart");
             Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
             Play(6f, () => false);
-            Assert.True(WaitFor(() => LowestTile() != null && HostView.ScreenRect(LowestTile().spriteTile).yMin < 1000), Screen());
-            Rect r = HostView.ScreenRect(LowestTile().spriteTile);
-            Input.Tap(0, new Vector2((r.center.x + 360) % 720, r.yMin + 40));
+            TouchAnEmptyLane();
 
             Assert.True(WaitFor(() => Shows("GameResultPopup/objectRank"), 15f), Screen());
             string sent = server.Requests.Single(q => q.Contains("/send_score/?sno=2&") && q.Contains("&u_id=A0000000000000001&"));
