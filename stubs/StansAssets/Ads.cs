@@ -50,6 +50,16 @@ public static class GoogleMobileAd
     public static event Action OnRewardedVideoStarted = delegate { };
     public static event Action OnRewardedVideoAdClosed = delegate { };
     public static event Action<string, int> OnRewarded = delegate { };
+    static GoogleMobileAd()
+    {
+        Engine.Resetting += () =>
+        {
+            OnRewardedVideoLoaded = OnRewardedVideoAdLeftApplication = OnRewardedVideoAdOpened = OnRewardedVideoStarted = OnRewardedVideoAdClosed = delegate { };
+            OnRewardedVideoAdFailedToLoad = delegate { };
+            OnRewarded = delegate { };
+            banners.Clear(); videoReady = false; IsInited = false;
+        };
+    }
 
     public static bool IsInited { get; private set; }
     public static void Init() { IsInited = true; }
@@ -95,6 +105,7 @@ public static class UM_AdManager
     public static event Action OnInterstitialLoaded = delegate { };
     public static event Action OnInterstitialLoadFail = delegate { };
     public static event Action OnInterstitialClosed = delegate { };
+    static UM_AdManager() { Engine.Resetting += () => OnInterstitialLoaded = OnInterstitialLoadFail = OnInterstitialClosed = delegate { }; }
 
     public static void Init() { GoogleMobileAd.Init(); }
 

@@ -70,7 +70,8 @@ public sealed class UnpaidStore : IBillingStore
 public class UM_InAppPurchaseManager
 {
     public static IBillingStore Store = new UnpaidStore();
-    public static readonly UM_InAppPurchaseManager Client = new UM_InAppPurchaseManager();
+    public static UM_InAppPurchaseManager Client { get; private set; } = new UM_InAppPurchaseManager();
+    static UM_InAppPurchaseManager() { Engine.Resetting += () => Client = new UM_InAppPurchaseManager(); }
     public static List<UM_InAppProduct> InAppProducts { get { return Client.products; } }
     public static UM_InAppProduct GetProductById(string id) { return InAppProducts.FirstOrDefault(p => p.id == id); }
 
@@ -115,6 +116,7 @@ public class AndroidInAppPurchaseManager
     public static readonly AndroidInAppPurchaseManager Client = new AndroidInAppPurchaseManager();
     public static event Action<BillingResult> ActionRetrieveProducsFinished = delegate { };
     public static event Action<BillingResult> ActionProductConsumed = delegate { };
+    static AndroidInAppPurchaseManager() { Engine.Resetting += () => { ActionRetrieveProducsFinished = delegate { }; ActionProductConsumed = delegate { }; }; }
 
     public AndroidInventory Inventory { get; } = new AndroidInventory();
     public void RetrieveProducDetails() { Engine.Post(() => ActionRetrieveProducsFinished(new BillingResult(0))); }

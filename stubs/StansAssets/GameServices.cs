@@ -105,6 +105,15 @@ public class UM_GameServiceManager : SA.Common.Pattern.Singleton<UM_GameServiceM
     public static event Action<UM_LeaderboardResult> ActionScoreSubmitted = delegate { };
     public static event Action<UM_Result> ActionAchievementsInfoLoaded = delegate { };
     public static event Action<UM_Result> ActionLeaderboardsInfoLoaded = delegate { };
+    static UM_GameServiceManager()
+    {
+        Engine.Resetting += () =>
+        {
+            OnPlayerConnected = OnPlayerDisconnected = delegate { };
+            ActionScoreSubmitted = delegate { };
+            ActionAchievementsInfoLoaded = ActionLeaderboardsInfoLoaded = delegate { };
+        };
+    }
 
     public bool IsConnected { get; private set; }
     public UM_Player Player { get; private set; }
@@ -146,6 +155,7 @@ public class PermissionsManager : SA.Common.Pattern.Singleton<PermissionsManager
 {
     static readonly HashSet<AN_Permission> granted = new HashSet<AN_Permission>();
     public static event Action<AN_GrantPermissionsResult> ActionPermissionsRequestCompleted = delegate { };
+    static PermissionsManager() { Engine.Resetting += () => { granted.Clear(); ActionPermissionsRequestCompleted = delegate { }; }; }
 
     public static bool IsPermissionGranted(AN_Permission permission) { return granted.Contains(permission); }
 

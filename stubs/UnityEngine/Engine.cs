@@ -61,9 +61,13 @@ namespace UnityEngine
         // ---------------------------------------------------------------- host API
         public static void RegisterScene(int index, string name, Action build) { scenes[index] = new KeyValuePair<string, Action>(name, build); }
 
+        /// <summary>Run by Reset: the stand-ins of outside libraries forget what the last run left in their statics.</summary>
+        public static event Action Resetting;
+
         /// <summary>Destroys every object and forgets all queued work; time starts again.</summary>
         public static void Reset()
         {
+            Resetting?.Invoke();
             mainThread = Thread.CurrentThread.ManagedThreadId;
             foreach (GameObject go in objects.ToList()) if (go.transform.m_parent == null) DestroyTree(go, false);
             objects.Clear(); behaviours.Clear(); pendingStart.Clear(); destroyQueue.Clear();

@@ -162,6 +162,17 @@ namespace Game.Tests
             return true;
         }
 
+        /// <summary>From the lobby: a short game of a song, ended by a touch on an empty lane.</summary>
+        protected static void ShortGame(string title)
+        {
+            Click(Cell("TableViewBasic", title).buttonReady);
+            Assert.True(WaitFor(() => Shows("GameReadyPopup/ButtonGameStart") && !Shows("IndicatorPopup")), Screen());
+            Click("GameReadyPopup/ButtonGameStart");
+            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
+            Play(2f, () => false);
+            TouchAnEmptyLane();
+        }
+
         /// <summary>Touches an empty lane beside the lowest tile, at its height.</summary>
         protected static void TouchAnEmptyLane()
         {

@@ -109,12 +109,7 @@ namespace Game.Tests
         public void TheResultIsSharedAsAScreenshotAfterTheStoragePermission()
         {
             StartLobby();
-            Click(Cell("TableViewBasic", "Beethoven-Ode to Joy").buttonReady);
-            Assert.True(WaitFor(() => Shows("GameReadyPopup/ButtonGameStart") && !Shows("IndicatorPopup")), Screen());
-            Click("GameReadyPopup/ButtonGameStart");
-            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
-            Play(2f, () => false);
-            TouchAnEmptyLane();
+            ShortGame("Beethoven-Ode to Joy");
             Assert.True(WaitFor(() => Shows("GameResultPopup/buttonShare")), Screen());
             Click("buttonShare");
             Assert.True(WaitFor(() => Output.Contains("[share] ")), Screen());
