@@ -462,7 +462,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 		} else if(SourceType.Custom == musicData.sourceType){
 			listMusicData = musicDataSet.listMusicDataCustom;
 		} else if(SourceType.Search == musicData.sourceType){
-			listMusicData = musicDataSet.listMusicDataCustom;
+			listMusicData = musicDataSet.listMusicDataSearch;
 		} else {
 			return null;
 		}
