@@ -162,13 +162,19 @@ namespace Game.Tests
             return true;
         }
 
+        /// <summary>Starts the song from its game-ready screen, until its start tile shows.</summary>
+        protected static void StartSong()
+        {
+            Click("GameReadyPopup/ButtonGameStart");
+            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
+        }
+
         /// <summary>From the lobby: a short game of a song, ended by a touch on an empty lane.</summary>
         protected static void ShortGame(string title)
         {
             Click(Cell("TableViewBasic", title).buttonReady);
             Assert.True(WaitFor(() => Shows("GameReadyPopup/ButtonGameStart") && !Shows("IndicatorPopup")), Screen());
-            Click("GameReadyPopup/ButtonGameStart");
-            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
+            StartSong();
             Play(2f, () => false);
             TouchAnEmptyLane();
         }
@@ -185,9 +191,10 @@ namespace Game.Tests
         protected static Tile LowestTile()
         {
             return UnityEngine.Object.FindObjectsOfType<Tile>()
-                .Where(t => !(t is TileMiss) && t.spriteTile.enabled && HostView.ScreenRect(t.spriteTile).yMax > 5 && HostView.ScreenRect(t.spriteTile).yMin < 1280)
-                .Where(t => !(t is TileRotatingBoard spin) || spin.slider.value < 1f)
-                .OrderBy(t => HostView.ScreenRect(t.spriteTile).yMin).FirstOrDefault();
+                .Where(t => !(t is TileMiss) && t.spriteTile.enabled && (!(t is TileRotatingBoard spin) || spin.slider.value < 1f))
+                .Select(t => new { tile = t, rect = HostView.ScreenRect(t.spriteTile) })
+                .Where(x => x.rect.yMax > 5 && x.rect.yMin < 1280)
+                .OrderBy(x => x.rect.yMin).Select(x => x.tile).FirstOrDefault();
         }
     }
 }

@@ -18,13 +18,6 @@ namespace Game.Tests
             Assert.True(WaitFor(() => Text("GameReadyPopup/labelTotalTiles")?.Length > 0), Screen());
         }
 
-        /// <summary>Starts the song from its game-ready screen, until its start tile shows.</summary>
-        static void StartSong()
-        {
-            Click("GameReadyPopup/ButtonGameStart");
-            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
-        }
-
         static long Score { get { return long.Parse(Label("GameWidget/labelScore").text.Replace(",", "")); } }
 
         int AudioLines(string sample) { return Output.Split('\n').Count(l => l.StartsWith("[audio] ") && l.Contains(sample)); }

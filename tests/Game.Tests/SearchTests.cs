@@ -62,8 +62,7 @@ namespace Game.Tests
             // starting keeps it, registers it with the server and puts its site at the top of the user's sites
             Browse("found1.mid");
             Assert.True(WaitFor(() => Text("GameReadyPopup/labelMusicTitle") == "found1"), Screen());
-            Click("GameReadyPopup/ButtonGameStart");
-            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
+            StartSong();
             Assert.True(WaitFor(() => server.Requests.Any(r => r.Contains("/dn_midi/"))), string.Join("\n", server.Requests));
             Assert.Equal("http://127.0.0.1:" + ServerUrl("").Split(':')[2].TrimEnd('/'), Game.UserData.listSearchSiteData[1].domain);
             MusicData found = Singleton<MusicDataManager>.Instance.ListMusicDataSearch.Single(m => m.GetTitle() == "found1");

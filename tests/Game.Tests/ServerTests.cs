@@ -144,8 +144,7 @@ namespace Game.Tests
             Click("GameReadyPopup/buttonRankPopup");
             Assert.True(WaitFor(() => Shows("RankListPopup/CellMusicRank")), Screen());
             Click("RankListPopup/ButtonClose");
-            Click("GameReadyPopup/ButtonGameStart");
-            Assert.True(WaitFor(() => LowestTile() is TileStart), Screen());
+            StartSong();
             Play(6f, () => false);
             TouchAnEmptyLane();
 
