@@ -106,6 +106,7 @@ namespace Host
             top.labelDiscChargeTime.gameObject.SetActive(false);
             top.sliderDiscCharge = Child(top.gameObject, "SliderDiscCharge", typeof(UISlider)).GetComponent<UISlider>();
             top.sliderExp = Child(Button(top.gameObject, "ButtonUserInfo", lobby, "OnClickUserInfo"), "SliderExp", typeof(UISlider)).GetComponent<UISlider>();
+            top.sliderExp.value = 0f;
             top.spritePremium = Sprite(top.gameObject, "SpritePremium", "icon_premium");
             top.spritePremium.gameObject.SetActive(false);
             top.bonusCoinPool = Child(top.gameObject, "BonusCoinPool");

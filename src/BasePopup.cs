@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UniRx;
 
 /// <summary>
 /// 팝업 베이스.
 /// 보이는 팝업은 listBasePopup에 들어가며 마지막이 최상위 팝업이다.
-/// ClosePopup은 리스트에서 빼고 숨긴 뒤 onClosedPopup을 부르고 객체를 파괴한다 (비활성 팝업도 닫을 수 있다).
+/// ClosePopup은 숨긴 뒤 onClosedPopup을 부르고 객체를 파괴한다 (비활성 팝업도 닫을 수 있다). 리스트에서는 파괴될 때 빠진다.
 /// </summary>
 public class BasePopup : MonoBehaviour
 {
@@ -60,10 +61,18 @@ public class BasePopup : MonoBehaviour
 
     public virtual void ClosePopup()
     {
+        int index = listBasePopup.IndexOf(this);
         listBasePopup.Remove(this);
 
         // 닫히는 팝업은 바로 숨긴다 (큐에 있던 다음 팝업이 바로 뜰 수 있도록)
         gameObject.SetActive(false);
+
+        // 파괴되는 프레임 끝까지는 열린 팝업으로 센다 (닫은 백키가 종료 질문까지 띄우지 않도록)
+        if (0 <= index)
+        {
+            listBasePopup.Insert(index, this);
+            Disposable.Create(() => listBasePopup.Remove(this)).AddTo(gameObject);
+        }
 
         if (null != onClosedPopup)
         {

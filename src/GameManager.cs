@@ -390,9 +390,9 @@ public class GameManager : Singleton<GameManager>
                 
                 byte[] bufDecrypt = new byte[fileStream.Length];
                 fileStream.Read(bufDecrypt, 0, (int)fileStream.Length);
+                fileStream.Close();
                 // 암호화 xkrvm고 jhdgurks 안드로이드, ios 가 독립적으로 공유됨
                 bufDecrypt = Encryptor.Decrypt(bufDecrypt, "ENCRYPTION_KEY_PLACEHOLDER______");
-                fileStream.Close();
 
                 string json = System.Text.Encoding.UTF8.GetString(bufDecrypt);
                 

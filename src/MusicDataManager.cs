@@ -175,10 +175,10 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 			FileStream fileStream = File.Open(filePathMusicData, FileMode.Open);
 			byte[] bytes = new byte[fileStream.Length];
 			fileStream.Read(bytes, 0, (int)fileStream.Length);
+			fileStream.Close();
 
 			bytes = Encryptor.Decrypt(bytes, "MUSIC-DATA-KEY-PLACEHOLDER-0000");
 
-			fileStream.Close();
 			string jsonString = Encoding.UTF8.GetString(bytes);
 
 			JsonMapper.RegisterImporter<Int32, long>(delegate(int obj){ return (long)obj; });

@@ -266,6 +266,11 @@ namespace UniRx
         }
     }
 
+    public static class Disposable
+    {
+        public static IDisposable Create(Action dispose) { return System.Reactive.Disposables.Disposable.Create(dispose); }
+    }
+
     public static class DisposableExtensions
     {
         public static T AddTo<T>(this T disposable, GameObject gameObject) where T : IDisposable

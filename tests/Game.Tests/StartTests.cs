@@ -18,6 +18,7 @@ namespace Game.Tests
             string screen = Screen();
             Assert.Contains("LabelLevel  [\"1\"]", screen);
             Assert.Contains("LabelDisc  [\"5\"]", screen);
+            Assert.Contains("SliderExp  [slider 0.00]", screen);
             Assert.Contains("ToggleMusic  [toggle on]", screen);
             Assert.Contains("LabelMusic  [\"Music\"]", screen);
             Assert.Contains("\"Mozart-Twinkle Twinkle Little Star\"", screen);
@@ -61,10 +62,25 @@ namespace Game.Tests
 
             Engine.Quit();
             File.WriteAllBytes(Path.Combine(dataPath, "userData.dat"), saved.Take(saved.Length - 5).ToArray());
+            byte[] music = File.ReadAllBytes(Path.Combine(dataPath, "musicData.dat"));
+            File.WriteAllBytes(Path.Combine(dataPath, "musicData.dat"), music.Take(music.Length - 5).ToArray());
+            // no collection closes a stream the load left open, as none does in a short run
+            Assert.True(GC.TryStartNoGCRegion(200_000_000));
             Engine.Reset();
             StartGame();
             Assert.Equal(0ul, Game.UserDataRP.rpCoin.Value);
             Assert.True(Game.EnableMusic);
+            Assert.Empty(Singleton<MusicDataManager>.Instance.ListMusicDataFavorite);
+
+            // the quit after the fallback start writes both files again
+            Game.UserDataRP.rpCoin.Value = 77;
+            Click("TableViewBasic/CellMusic#1/toggleFavorite");
+            Engine.Quit();
+            Assert.Equal(System.Runtime.GCLatencyMode.NoGCRegion, System.Runtime.GCSettings.LatencyMode);
+            GC.EndNoGCRegion();
+            Restart();
+            Assert.Equal(77ul, Game.UserDataRP.rpCoin.Value);
+            Assert.Single(Singleton<MusicDataManager>.Instance.ListMusicDataFavorite);
         }
 
         [Fact]
@@ -94,6 +110,14 @@ namespace Game.Tests
             Assert.True(WaitFor(() => Shows("AlertPopup") && !Shows("IndicatorPopup")));
             Input.KeyDown(KeyCode.Escape);
             Assert.True(WaitFor(() => !Shows("AlertPopup")), Screen());
+
+            // a popup with a close button: the press closes it and asks nothing more
+            Click("ButtonJewel");
+            Assert.True(WaitFor(() => Shows("JewelPopup")));
+            Input.KeyDown(KeyCode.Escape);
+            Assert.True(WaitFor(() => !Shows("JewelPopup")), Screen());
+            Wait(0.5f);
+            Assert.False(Shows("AlertPopup"), Screen());
 
             Input.KeyDown(KeyCode.Escape);
             Assert.True(WaitFor(() => Shows("AlertPopup") && Label("AlertPopup/labelMessage").text.Length > 0));
