@@ -148,6 +148,21 @@ namespace Host
             return null;
         }
 
+        /// <summary>Drags the scroll view that holds an object as a finger does: presses, moves it up by dy pixels (down if negative), lets go.</summary>
+        public static string Drag(string path, float dy)
+        {
+            GameObject go = Find(path);
+            UIScrollView view = go == null ? null : NGUITools.FindInParents<UIScrollView>(go);
+            if (view == null) return "no scroll view at " + path;
+            Engine.Do(() =>
+            {
+                view.Press(true);
+                view.Drag(new Vector2(0, dy));
+                view.Press(false);
+            });
+            return null;
+        }
+
         /// <summary>Types a text into an input field and submits it.</summary>
         public static string Type(string path, string text)
         {

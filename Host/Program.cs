@@ -6,7 +6,7 @@ namespace Host
 {
     /// <summary>
     /// Starts the game (scene 0, then scene 1) and reads commands, one a line, from standard input:
-    /// wait S, screen, click PATH, slide PATH V, type PATH TEXT, touch X Y, press X Y, move X Y,
+    /// wait S, screen, click PATH, slide PATH V, drag PATH DY, type PATH TEXT, touch X Y, press X Y, move X Y,
     /// release, key Escape, quit. The end of the input quits too.
     /// </summary>
     public static class Program
@@ -39,6 +39,7 @@ namespace Host
                     case "screen": Console.Write(HostView.Screen()); return null;
                     case "click": return HostView.Click(line.Substring(6).Trim());
                     case "slide": return HostView.Slide(w[1], float.Parse(w[2], inv));
+                    case "drag": return HostView.Drag(w[1], float.Parse(w[2], inv));
                     case "type": return HostView.Type(w[1], w.Length > 2 ? w[2] : "");
                     case "touch": Input.Tap(0, Point(w)); return null;
                     case "press": Input.Press(0, Point(w)); return null;

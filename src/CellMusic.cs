@@ -185,7 +185,7 @@ public class CellMusic : CellBase
 			{
 				toggleLike.gameObject.SetActive(true);
 				toggleLike.value = musicData.GetLike();
-				UILabel		labelLike = toggleLike.gameObject.GetComponentInChildren<UILabel>();
+				UILabel		labelLike = toggleLike.gameObject.GetComponentInChildren<UILabel>(true);
 				if(null != labelLike)
 				{
 					labelLike.text = Util.To3DigitString(musicData.customMusicData.like_cnt);
@@ -196,7 +196,7 @@ public class CellMusic : CellBase
 			{
 				toggleUnlike.gameObject.SetActive(true);
 				toggleUnlike.value = musicData.GetUnlike();
-				UILabel		labelUnlike = toggleUnlike.gameObject.GetComponentInChildren<UILabel>();
+				UILabel		labelUnlike = toggleUnlike.gameObject.GetComponentInChildren<UILabel>(true);
 				if(null != labelUnlike)
 				{
 					labelUnlike.text = Util.To3DigitString(musicData.customMusicData.unlike_cnt);

@@ -34,10 +34,10 @@ public class GameServer
         this.filesDir = filesDir;
         listener.Prefixes.Add(this.prefix);
         string site = this.prefix.TrimEnd('/');
-        rcmd.Add(Song(101, "Traditional-London Bridge", "ロンドン橋", "런던 브리지", 20, 0.27, site + "/files/server101.mid", 1, 0, 0));
-        rcmd.Add(Song(102, "Traditional-Row Row Row Your Boat", "こげこげボート", "노를 저어라", 21, 0.3, site + "/files/server102.mid", 1, 2, 300));
-        Register(site + "/files/", site + "/files/found1.mid", "Jingle Bells", File(filesDir, "found1.mid"), 25, 0.23, 5, 1);
-        Register(site + "/files/", site + "/files/found2.mid", "Amazing Grace", File(filesDir, "found2.mid"), 27, 0.33, 3, 0);
+        rcmd.Add(Song(101, "Traditional-London Bridge", "ロンドン橋", "런던 브리지", 35, 0.27, site + "/files/server101.mid", 1, 0, 0));
+        rcmd.Add(Song(102, "Traditional-Row Row Row Your Boat", "こげこげボート", "노를 저어라", 29, 0.3, site + "/files/server102.mid", 1, 2, 300));
+        Register(site + "/files/", site + "/files/found1.mid", "Jingle Bells", File(filesDir, "found1.mid"), 30, 0.23, 5, 1);
+        Register(site + "/files/", site + "/files/found2.mid", "Amazing Grace", File(filesDir, "found2.mid"), 34, 0.33, 3, 0);
         Register(site + "/files/", site + "/files/gone.mid", "Lost Song", Encoding.ASCII.GetBytes("gone"), 30, 0.25, 1, 2);
     }
 
@@ -126,7 +126,7 @@ public class GameServer
                     long score = Long(q, "score");
                     if (!board.TryGetValue(uid, out Record best) || best.score < score)
                         board[uid] = best = new Record { uid = uid, nick = Str(q, "u_nick"), cc = Str(q, "cc"), score = score, star = (int)Long(q, "star"), level = (int)Long(q, "u_lv"), speed = (int)Long(q, "spd") };
-                    long rk = 1 + board.Values.Count(r => r.score > score);
+                    long rk = 1 + board.Values.Count(r => r.uid != uid && r.score > score);
                     long rkBest = 1 + board.Values.Count(r => r.score > best.score);
                     return new Dictionary<string, object> { { "cc", Str(q, "cc") }, { "my_rk", Rank(rk, board.Count, rkBest) } };
                 }

@@ -227,6 +227,7 @@ public class UIScrollView : MonoBehaviour
     [NonSerialized] Vector3 startPosition;
     [NonSerialized] Vector2 startOffset;
     [NonSerialized] bool startSet;
+    [NonSerialized] bool pressed, dragStarted;
 
     public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 
@@ -259,6 +260,24 @@ public class UIScrollView : MonoBehaviour
     }
     public void UpdatePosition() { }
     public void UpdateScrollbars() { }
+
+    /// <summary>A finger on the content. There is no momentum: as it lets go the drag ends and the content stops.</summary>
+    public void Press(bool press)
+    {
+        pressed = press;
+        if (press || !dragStarted) { dragStarted = false; return; }
+        dragStarted = false;
+        if (onDragFinished != null) onDragFinished();
+        if (onStoppedMoving != null) onStoppedMoving();
+    }
+
+    /// <summary>The pressed finger moves by delta (NGUI reads it from the touch): the first move starts the drag, the content follows along its movement.</summary>
+    public void Drag(Vector2 delta)
+    {
+        if (!pressed) return;
+        if (!dragStarted) { dragStarted = true; if (onDragStarted != null) onDragStarted(); }
+        MoveRelative(new Vector3(movement == Movement.Vertical ? 0 : delta.x, movement == Movement.Horizontal ? 0 : delta.y, 0));
+    }
 }
 
 public class UIDragScrollView : MonoBehaviour

@@ -21,6 +21,7 @@ namespace Game.Tests
             Assert.Contains(server.Requests, r => r.EndsWith("/rcmd/"));
             Assert.Equal("Traditional-London Bridge", NGUIText.StripSymbols(Label("TableViewBasic/CellMusic#5/labelTitle").text));
             Assert.Equal("x300", Label("TableViewBasic/CellMusic#6/labelCoinAmount").text);
+            string listed = Label("TableViewBasic/CellMusic#5/labelDuration").text;
 
             Click("TableViewBasic/CellMusic#5/buttonReady");
             Assert.True(WaitFor(() => Shows("GameReadyPopup") && Label("GameReadyPopup/labelBPM").text.Length > 0), Screen());
@@ -28,6 +29,8 @@ namespace Game.Tests
             Assert.True(File.Exists(Path.Combine(dataPath, "101.mid")));
             Assert.Equal("Traditional-London Bridge", Label("GameReadyPopup/labelMusicTitle").text);
             Assert.Equal("110", Label("GameReadyPopup/labelBPM").text);
+            // the list gave the length of the file, rounded up as the game rounds it
+            Assert.Equal(Util.SecondToTimeString((int)Math.Ceiling(Singleton<MusicDataManager>.Instance.GetMusicData("101").midiFileInfo.fTotalSecs)), listed);
         }
 
         [Fact]
@@ -49,7 +52,8 @@ namespace Game.Tests
             Assert.Equal("1,590", Label("RankListPopup/CellMusicRank#0/labelScore").text);
             Assert.Equal("40 / 61", Label("GameReadyPopup/labelRankValue").text);
             TableView table = HostView.Find("RankListPopup/tableView").GetComponent<TableView>();
-            table.ScrollCell(49);
+            // a finger drags the list to its end, which loads the next page
+            Assert.Null(HostView.Drag("RankListPopup/tableView", 6000));
             Assert.True(WaitFor(() => table.GetComponentsInChildren<CellMusicRank>().Any(c => c.labelRankNo.text == "50")));
             Assert.True(WaitFor(() => 61 == table.dataDelegate.NumberOfCellsInTableView(table)), Screen());
             Click("RankListPopup/ButtonClose");
@@ -78,6 +82,13 @@ namespace Game.Tests
             string[] titles = HostView.Find("TableViewCustom").GetComponentsInChildren<CellMusic>().Select(c => c.labelTitleCustom.text).ToArray();
             Assert.Equal(new[] { "Jingle Bells", "Amazing Grace", "Lost Song" }, titles.OrderBy(t => Array.IndexOf(new[] { "Jingle Bells", "Amazing Grace", "Lost Song" }, t)));
             Assert.Equal(new[] { "Jingle Bells", "Amazing Grace", "Lost Song" }, Singleton<MusicDataManager>.Instance.ListMusicDataCustom.Select(m => m.GetTitle()));
+
+            // each cell shows its own like and unlike counts from the first fill
+            foreach (var (title, like, unlike) in new[] { ("Jingle Bells", "5", "1"), ("Amazing Grace", "3", "0"), ("Lost Song", "1", "2") })
+            {
+                CellMusic cell = Cell("TableViewCustom", title);
+                Assert.Equal(like + "/" + unlike, cell.toggleLike.GetComponentInChildren<UILabel>().text + "/" + cell.toggleUnlike.GetComponentInChildren<UILabel>().text);
+            }
 
             // a like is counted by the server
             CellMusic grace = Cell("TableViewCustom", "Amazing Grace");
@@ -136,6 +147,8 @@ namespace Game.Tests
         {
             GameServer server = StartServer();
             foreach (int other in new[] { 50, 100, 5000 }) Send("send_score/?sno=2&score=" + other + "&star=1&u_id=P" + other + "&u_nick=P&u_lv=1&spd=100&f_gc=0&cc=kr");
+            // the player's own best is higher than this game's score and does not count against it
+            Send("send_score/?sno=2&score=4900&star=1&u_id=A0000000000000001&u_nick=Player&u_lv=1&spd=100&f_gc=0&cc=kr");
             StartGame();
             Click("TutorialPage01/ButtonSkip");
             Click(Cell("TableViewBasic", "Beethoven-Ode to Joy").buttonReady);
@@ -149,9 +162,9 @@ namespace Game.Tests
             TouchAnEmptyLane();
 
             Assert.True(WaitFor(() => Shows("GameResultPopup/objectRank"), 15f), Screen());
-            string sent = server.Requests.Single(q => q.Contains("/send_score/?sno=2&") && q.Contains("&u_id=A0000000000000001&"));
+            string sent = server.Requests.Last(q => q.Contains("/send_score/?sno=2&") && q.Contains("&u_id=A0000000000000001&"));
             long score = long.Parse(sent.Split("&score=")[1].Split('&')[0]);
-            Assert.True(score > 100 && score < 5000, sent);
+            Assert.True(score > 100 && score < 4900, sent);
             Assert.Equal("2 / 4", NGUIText.StripSymbols(Label("GameResultPopup/labelRankValue").text));
             Assert.Equal("+2", Label("GameResultPopup/labelRankVariance").text);
         }
