@@ -99,6 +99,10 @@ public class SettingPopup : TunesPianoBasePopup
 			{
 				labelLanguage.GetComponent<UILocalize>().key = "Japaness";
 			}
+			else if (Singleton<GameManager>.Instance.LanguageCode == "zh")
+			{
+				labelLanguage.GetComponent<UILocalize>().key = "Chinese";
+			}
 
 			labelLanguage.SendMessage("OnLocalize", SendMessageOptions.DontRequireReceiver);
 		}

@@ -113,7 +113,7 @@ public class midiAnalyzer {
             int temp4 = ((iData ) & 0xF);
 
             // スキップ指定のトラックの演奏音はスキップする
-            if( Singleton<MidiPlayer>.Instance._listSkipTrack[i1track ] )
+            if( Singleton<MidiPlayer>.Instance._listSkipTrack[(i1track == 0) ? temp4 : i1track] )
                 continue;
 
             if (temp4 == 9)     // ドラム音は除外しよう！
@@ -174,7 +174,7 @@ public class midiAnalyzer {
                     if( nKey > 127 )
                         nKey -= 256;
                     if( _midiInfo.nKeyCnt == 0 ){
-                        _midiInfo.nKeyVal = nKey;
+                        _midiInfo.nKeyVal = nKey * 7 + ((nMajor == 0) ? 0 : 9);   // 半音: 5度の数 x 7, マイナーは主音 (+9)
                         _midiInfo.bMajor = (nMajor == 0);
                     }
                     _midiInfo.nKeyCnt++;

@@ -1,7 +1,7 @@
 // Stand-in for Stan's Assets ads (GoogleMobileAd, GoogleMobileAdBanner, GADBannerSize,
 // UM_AdManager). Not an ad network: what it can show comes from GoogleMobileAd.Network, which has
-// nothing (no video is ever ready, banners and interstitials never load); only a test installs
-// another. Creating, showing and hiding ads write a line.
+// nothing (no video is ever ready, banners and interstitials never load; a video or interstitial
+// load reports its failure); only a test installs another. Creating, showing and hiding ads write a line.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -67,7 +67,8 @@ public static class GoogleMobileAd
 
     public static void LoadRewardedVideo()
     {
-        if (!Network.HasFill("rewarded")) return;
+        // no fill is reported as a failed load (error 3, no fill) on a later frame
+        if (!Network.HasFill("rewarded")) { Engine.Post(() => OnRewardedVideoAdFailedToLoad(3)); return; }
         Engine.Post(() => { videoReady = true; OnRewardedVideoLoaded(); });
     }
 
@@ -122,6 +123,7 @@ public static class UM_AdManager
     public static void LoadInterstitialAd()
     {
         if (GoogleMobileAd.Network.HasFill("interstitial")) Engine.Post(() => OnInterstitialLoaded());
+        else Engine.Post(() => OnInterstitialLoadFail());
     }
     public static void ShowInterstitialAd()
     {

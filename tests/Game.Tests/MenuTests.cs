@@ -23,13 +23,13 @@ namespace Game.Tests
             Assert.False(Game.EnableMusic);
             Assert.False(Game.EnableSound);
 
-            // Korean re-localizes the labels on the screen
+            // Chinese re-localizes the labels on the screen
             Click("buttonLanguage");
-            Assert.True(WaitFor(() => Shows("languageSubPopup/ButtonKorean")), Screen());
-            Click("ButtonKorean");
-            Assert.True(WaitFor(() => Text("SettingPopup/LabelTitle") == "설정"), Screen());
-            Assert.Equal("음악", Label("BottomMenuWidget/LabelMusic").text);
-            Assert.Equal("한국어", Label("labelLanguage").text);
+            Assert.True(WaitFor(() => Shows("languageSubPopup/ButtonChinese")), Screen());
+            Click("ButtonChinese");
+            Assert.True(WaitFor(() => Text("SettingPopup/LabelTitle") == "设置"), Screen());
+            Assert.Equal("音乐", Label("BottomMenuWidget/LabelMusic").text);
+            Assert.Equal("中文", Label("labelLanguage").text);
 
             // remove-ads goes to the store, which does not sell: nothing changes, the indicator closes
             Click("buttonRemoveAds");
@@ -46,7 +46,10 @@ namespace Game.Tests
             Restart();
             Assert.False(Game.EnableMusic);
             Assert.False(Game.EnableSound);
-            Assert.Equal("음악", Label("BottomMenuWidget/LabelMusic").text);
+            Assert.Equal("音乐", Label("BottomMenuWidget/LabelMusic").text);
+            Click("ButtonSetting");
+            Assert.True(WaitFor(() => Text("SettingPopup/labelVersion")?.Length > 0), Screen());
+            Assert.Equal("中文", Label("labelLanguage").text);
         }
 
         [Fact]

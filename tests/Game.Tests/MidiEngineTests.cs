@@ -7,7 +7,7 @@ namespace Game.Tests
     public class MidiEngineTests : GameTest
     {
         /// <summary>
-        /// Format 1, 480 ticks a quarter: a conductor track (a 200-byte text, 100 BPM, 3/4, D major)
+        /// Format 1, 480 ticks a quarter: a conductor track (a 200-byte text, 100 BPM, 3/4, E minor)
         /// and a piano track: eighth notes, pairs of sixteenths, chords held a quarter, a fast run,
         /// a phrase of sixteenth pairs after ten seconds, long notes; a second instrument doubles
         /// the last note louder but shorter, and a drum track is not played. 800 ticks a second.
@@ -16,7 +16,7 @@ namespace Game.Tests
         {
             MidiTrack conductor = new MidiTrack()
                 .Text(0, new string('x', 200))
-                .Tempo(0, 100).TimeSignature(0, 3, 2).KeySignature(0, 2, false);
+                .Tempo(0, 100).TimeSignature(0, 3, 2).KeySignature(0, 1, true);
             MidiTrack piano = new MidiTrack();
             int tick = 0;
             for (int i = 0; i < 16; i++, tick += 240) piano.Note(0, 60 + i % 8, 90, tick, 200);
@@ -46,7 +46,9 @@ namespace Game.Tests
             Assert.Equal(100, info.nBPM);
             Assert.Equal(3, info.nBeat1);
             Assert.Equal(4, info.nBeat2);
-            Assert.Equal("D", midi.getKeyString());
+            // one sharp, minor: E (G is its major)
+            Assert.Equal("E", midi.getKeyString());
+            Assert.False(info.bMajor);
             // every note but the drums, the doubled last note once
             Assert.Equal(16 + 12 + 12 + 12 + 16 + 1 + 2 + 1, info.nNoteCnt);
             // the last note starts at tick 14640 (18.3 s) and its longer copy lasts 960 ticks
@@ -62,8 +64,9 @@ namespace Game.Tests
         [Fact]
         public void FormatZeroFileIsReadLikeItsTracks()
         {
-            MidiTrack one = new MidiTrack().Tempo(0, 120);
-            for (int i = 0; i < 8; i++) one.Note(0, 60 + i, 100, i * 480, 400);
+            // instruments 105 and up are not played, on channel 0 as on any other
+            MidiTrack one = new MidiTrack().Tempo(0, 120).Program(0, 0, 110).Program(0, 2, 105).Note(0, 50, 100, 0, 400).Note(2, 52, 100, 0, 400);
+            for (int i = 0; i < 8; i++) one.Note(1, 60 + i, 100, i * 480, 400);
             MidiController midi = Singleton<MidiController>.Instance;
 
             Assert.True(midi.open(MidiBytes.Stream(MidiBytes.File(0, 480, one))));
@@ -125,7 +128,7 @@ namespace Game.Tests
             Assert.True(midi.open(MidiBytes.Stream(Song())));
             Assert.True(midi.analysis(true, true, true, true, true));
             midi.setPlaySpeed(1f);
-            Assert.Equal("E", midi.setKey(2));
+            Assert.Equal("F#", midi.setKey(2));
             Assert.True(midi.playAllRepeat());
             Wait(1f);
             midi.stop();

@@ -19,10 +19,11 @@ namespace Game.Tests
             public List<GooglePurchaseTemplate> Inventory() { return new List<GooglePurchaseTemplate>(); }
         }
 
-        /// <summary>An ad network that fills every request.</summary>
+        /// <summary>An ad network that fills every request (interstitials once they are on).</summary>
         sealed class FillNetwork : IAdNetwork
         {
-            public bool HasFill(string format) { return true; }
+            public bool interstitial = true;
+            public bool HasFill(string format) { return format != "interstitial" || interstitial; }
         }
 
         public override void Dispose()
@@ -126,7 +127,8 @@ namespace Game.Tests
         [Fact]
         public void TheBannerShowsInTheLobbyUntilAdsAreRemovedAndAnInterstitialOnlyAboveLevelFive()
         {
-            GoogleMobileAd.Network = new FillNetwork();
+            FillNetwork network = new FillNetwork { interstitial = false };
+            GoogleMobileAd.Network = network;
             StartGame();
             Click("TutorialPage01/ButtonSkip");
             Assert.True(WaitFor(() => Output.Contains("[ads] banner 1 shown")), Output);
@@ -135,6 +137,9 @@ namespace Game.Tests
             Game.UserDataRP.rpExp.Value = 108;
             Result(true);
             Assert.DoesNotContain("[ads] interstitial shown", Output);
+            // interstitials failed to load until now; the game tries again every ten seconds
+            network.interstitial = true;
+            Wait(11f);
             Click("buttonGotoLobby");
             Assert.True(WaitFor(() => !Shows("GameResultPopup")), Screen());
             Game.UserDataRP.rpExp.Value = 150;
