@@ -264,9 +264,10 @@ public class UIScrollView : MonoBehaviour
     /// <summary>A finger on the content. There is no momentum: as it lets go the drag ends and the content stops.</summary>
     public void Press(bool press)
     {
+        bool dragged = dragStarted;
         pressed = press;
-        if (press || !dragStarted) { dragStarted = false; return; }
         dragStarted = false;
+        if (press || !dragged) return;
         if (onDragFinished != null) onDragFinished();
         if (onStoppedMoving != null) onStoppedMoving();
     }
