@@ -102,9 +102,14 @@ public class MidiFile
 
             // Only IsolatedStorageException is caught below; other exceptions from opening or
             // reading the file reach the caller.
-            bool b = read(file);
-            file.Close();
-            return b;
+            try
+            {
+                return read(file);
+            }
+            finally
+            {
+                file.Close();
+            }
         }
         catch (System.IO.IsolatedStorage.IsolatedStorageException)
         {
@@ -515,6 +520,7 @@ public class MidiFile
     public void clear() 
     {
         events.Clear();
+        theTrackState = TRACK_STATE_SPLIT;
     }
 
 
@@ -871,7 +877,6 @@ public class MidiFile
             if (bEof)
                 return 0;
         }
-        readLen += 4;
         // The bytes are combined most significant first, as MIDI stores them: 00 00 00 06 gives 6.
         return array[3] | ((ulong)array[2] << 8) | ((ulong)array[1] << 16) | ((ulong)array[0] << 24);
     }
@@ -892,7 +897,6 @@ public class MidiFile
             if (bEof)
                 return 0;
         }
-        readLen += 2;
         // Also most significant byte first: 00 01 gives 1.
         return (ushort)(array[1] | (ushort)(array[0] << 8));
     }

@@ -374,12 +374,12 @@ public class MidiMessage
     {
         // A program change must be exactly two bytes, status plus one data byte; isPressure
         // applies the same rule to 0xD0.
-        if ((_data[0] & 0xf0) != 0xc0) 
+        if (_data.Count != 2) 
         {
             return false;
         }
 
-        if (_data.Count != 2) 
+        if ((_data[0] & 0xf0) != 0xc0) 
         {
             return false;
         }
@@ -398,12 +398,12 @@ public class MidiMessage
 
     public bool isPressure()
     {
-        if ((_data[0] & 0xf0) != 0xd0)
+        if (_data.Count != 2)
         {
             return false;
         }
 
-        if (_data.Count != 2)
+        if ((_data[0] & 0xf0) != 0xd0)
         {
             return false;
         }
@@ -418,12 +418,12 @@ public class MidiMessage
 
     public bool isPitchbend() {
             
-        if ((_data[0] & 0xf0) != 0xe0)
+        if (_data.Count != 3)
          {
              return false;
          }
 
-         if (_data.Count != 3)
+         if ((_data[0] & 0xf0) != 0xe0)
          {
              return false;
          }

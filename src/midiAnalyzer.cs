@@ -218,7 +218,7 @@ public class midiAnalyzer {
     }
 
     public bool makeNote( bool bDouble, bool bLong, bool bSlide, bool bRepeat, bool bSpin ) {
-        if (!bHasFile) {
+        if (!bHasFile || _midiInfo.nMelodyCnt == 0) {
             return(false);
         }
 
@@ -795,7 +795,8 @@ public class midiAnalyzer {
             }
 
             if( chkNow ) {
-                int lastNoteIdx = nSIdx + nCnt - 1;
+                // a merge leaves one note at nSIdx that lasts to the end of the phrase
+                int lastNoteIdx = (lastIdx == nSIdx) ? nSIdx : nSIdx + nCnt - 1;
                 if( lastNoteIdx >= Singleton<MidiPlayer>.Instance._noteList.Count ) {
                     lastNoteIdx = Singleton<MidiPlayer>.Instance._noteList.Count - 1;
                 }
@@ -939,6 +940,8 @@ public class midiAnalyzer {
                 NoteData aInfo = Singleton<MidiPlayer>.Instance._noteList[ listWork[0] ];
                 if( aInfo.dur < curInfo.dur )
                     listWork.Insert( 0, i );
+                else
+                    listWork.Add( i );
             }
         }
 

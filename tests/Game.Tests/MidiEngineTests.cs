@@ -117,6 +117,32 @@ namespace Game.Tests
             Assert.True(midi.analysis(true, true, true, false, false));
             Assert.Equal(0, midi.getAnalysisInfo().nRepeatCnt + midi.getAnalysisInfo().nSpinCnt);
             Assert.DoesNotContain(midi.getNoteList(), n => n.type == NoteType.REPEAT || n.type == NoteType.SPIN);
+
+            // drums alone: nothing to analyse
+            Assert.True(midi.open(MidiBytes.Stream(MidiBytes.File(0, 480, new MidiTrack().Note(9, 36, 100, 0, 100).Note(9, 38, 100, 480, 100)))));
+            Assert.False(midi.analysis(true, true, true, true, true));
+        }
+
+        [Fact]
+        public void ARepeatPhraseMayStartOnePhraseLengthAfterTheLastEnds()
+        {
+            // after ten seconds of eighths (0.3 s), 8 eighths of pairs, 20 of triplets, then eighths again
+            MidiTrack t = new MidiTrack().Tempo(0, 100);
+            int tick = 0;
+            for (int i = 0; i < 34; i++, tick += 240) t.Note(0, 60 + i % 5, 90, tick, 200);
+            for (int i = 0; i < 8; i++, tick += 240) { t.Note(0, 62, 90, tick, 100); t.Note(0, 64, 90, tick + 120, 100); }
+            for (int i = 0; i < 20; i++, tick += 240) { t.Note(0, 72, 90, tick, 100); t.Note(0, 86, 90, tick + 120, 50); t.Note(0, 88, 90, tick + 180, 50); }
+            for (int i = 0; i < 8; i++, tick += 240) t.Note(0, 60 + i % 5, 90, tick, 200);
+            MidiController midi = Singleton<MidiController>.Instance;
+            Assert.True(midi.open(MidiBytes.Stream(MidiBytes.File(0, 480, t))));
+
+            Assert.True(midi.analysis(true, true, true, true, false));
+            NoteData[] repeats = midi.getNoteList().Where(n => n.type == NoteType.REPEAT).ToArray();
+            // the pairs from 10.2 s for 2.4 s, then the triplets from 15 s to their end
+            Assert.Equal(2, repeats.Length);
+            Assert.Equal(10.2f, repeats[0].secs, 2);
+            Assert.Equal(15f, repeats[1].secs, 2);
+            Assert.Equal(18.6f, repeats[1].secs + repeats[1].dur, 2);
         }
 
         [Fact]
