@@ -37,6 +37,7 @@ public class CustomMusicData {
             this.nsec = other.nsec;
             this.like_cnt = other.like_cnt;
             this.unlike_cnt = other.unlike_cnt;
+            this.likeType = other.likeType;
             this.dikey = other.dikey;
             this.sname = other.sname;
             this.url = other.url;

@@ -398,10 +398,11 @@ public class GameManager : Singleton<GameManager>
                 
                 SetLoadUserData(json);
             }
-            catch (System.Security.Cryptography.CryptographicException){}
-            catch (System.Runtime.Serialization.SerializationException) {}
-            catch (LitJson.JsonException) {}
-            catch (System.Exception) {}
+            // an unreadable file is kept beside the new one, which the next save writes
+            catch (System.Security.Cryptography.CryptographicException){ File.Copy(filePathUserData, filePathUserData + ".bak", true); }
+            catch (System.Runtime.Serialization.SerializationException) { File.Copy(filePathUserData, filePathUserData + ".bak", true); }
+            catch (LitJson.JsonException) { File.Copy(filePathUserData, filePathUserData + ".bak", true); }
+            catch (System.Exception) { File.Copy(filePathUserData, filePathUserData + ".bak", true); }
         }
     }
 
@@ -500,14 +501,6 @@ public class GameManager : Singleton<GameManager>
 
         int lvGA = (userData.level - 1) / 5 * 5 + 1;
         string labelGA = ( userData.subscription ) ? "TP_MONTHLY" : "TP_LV" + lvGA.ToString("00");
-
-        if(SA.Analytics.Google.GA_Manager.Client.AppVersion != Application.version)
-        {
-            SA.Analytics.Google.GA_Manager.Client.AppVersion = Application.version;
-            SA.Analytics.Google.GA_Manager.Client.AppName = "TunesPiano";
-            SA.Analytics.Google.GA_Manager.Client.GenerateHeaders(SA.Analytics.Google.GA_Settings.Instance.GetCurentProfile().TrackingID);
-        }
-        SA.Analytics.Google.GA_Manager.Client.SendScreenHit(labelGA);
 
         if(SA.Analytics.Google.GA_Manager.Client.AppVersion != Application.version)
         {
@@ -1053,7 +1046,7 @@ public class GameManager : Singleton<GameManager>
     {
         if(null != onConnectGameCenter)
         {
-            onConnectGameCenter(true);
+            onConnectGameCenter(false);
         }
 
         if(null != indicatorPopupGameCenter)

@@ -13,7 +13,7 @@ public class MidiDownloadPopup : TunesPianoBasePopup
         {
 			if(false == success)
 			{
-	            if(null != musicData.customMusicData)
+	            if(null != musicData.customMusicData && NetworkReachability.IsNetworkAvailable())
 	            {
 	                Singleton<ServerApiManager>.Instance.SendLinkInvalidate(gameObject, musicData.customMusicData.dikey);
 	                Singleton<MusicDataManager>.Instance.RemoveCustom(musicData);

@@ -248,13 +248,18 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 			UpdatePerfectStarCount();
 
 		} 
+        // an unreadable file is kept beside the new one, which the next save writes
         catch(System.Security.Cryptography.CryptographicException e){
+			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
 		}
         catch(System.Runtime.Serialization.SerializationException e){
+			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
 		}
         catch(JsonException e){
+			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
 		}
         catch(Exception e){
+			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
 		}
     }
 
@@ -641,7 +646,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
         listMusicDataRecent.RemoveAll(
 			data =>{
 				if(SourceType.Custom == musicData.sourceType || SourceType.Search == musicData.sourceType){
-					if(null != data.customMusicData && null != musicData.customMusicData){
+					if(null != data.customMusicData && null != musicData.customMusicData && 0 < musicData.customMusicData.skey.Length && "0" != musicData.customMusicData.skey){
 						return musicData.customMusicData.skey == data.customMusicData.skey;
 					}
 				}
@@ -1111,6 +1116,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 							if(null != onCallback){
 								onCallback();
 							}
+							return;
 						}
 					}
 
@@ -1195,7 +1201,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
                 if(success){
                     PlayPreview(_musicData, delay, onlyAnalyis, onCallback);
                 } else {
-					if(!success && null != _musicData.customMusicData){
+					if(!success && null != _musicData.customMusicData && NetworkReachability.IsNetworkAvailable()){
 						ServerApiManager.Instance.SendLinkInvalidate(gameObject, _musicData.customMusicData.dikey, null);
 						RemoveCustom(_musicData);
 						LobbyController.Instance.UpdateCustomList();

@@ -1220,7 +1220,7 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 								if (onResult != null) {
 									onResult(RT.CompareTo("OK") == 0 ? true : false,
 										errorCode == 0 ? HttpStatusCode.OK : HttpStatusCode.BadRequest,
-										null,
+										skey_R,
 										rankNo, allRankCount, rankScore);
 								}
 								return;
@@ -1254,7 +1254,7 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 	/// <param name="onResult">On result.</param>
 	public void SendGetRankingList(GameObject sender, MusicData musicData, string gameCenterID, int startNo, int pageCount, OnResult_GetRankingList onResult) {
 
-		if (musicData == null || 0 >= gameCenterID.Length) {
+		if (musicData == null || null == gameCenterID || 0 >= gameCenterID.Length) {
 			if (onResult != null) {
 				onResult(false, HttpStatusCode.BadRequest, 0, 0, null, null);
 			}
@@ -2037,15 +2037,13 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 			.Subscribe(_ => {
 
 				// Callback.
-				WebRequestData webRequestData_Call = null;
-				if (dictionaryHttpWebRequest.ContainsKey(url)) {
-					webRequestData_Call = dictionaryHttpWebRequest[url];
+				WebRequestData webRequestData_Call = webRequestData;
+				if (null != webRequestData.onCallbackWebRequest) {
+					webRequestData.onCallbackWebRequest(webRequestData_Call);
+				}
 
-					if (null != webRequestData.onCallbackWebRequest) {
-						webRequestData.onCallbackWebRequest(webRequestData_Call);
-					}
-
-					// Remove.
+				// Remove, unless a later request of the same URL holds the entry.
+				if (dictionaryHttpWebRequest.ContainsKey(url) && webRequestData == dictionaryHttpWebRequest[url]) {
 					dictionaryHttpWebRequest.Remove(url);
 				}
 			})
@@ -2093,15 +2091,13 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 			.Subscribe(_ => {
 
 				// Callback.
-				WebRequestData webRequestData_Call = null;
-				if (dictionaryHttpWebRequest.ContainsKey(url)) {
-					webRequestData_Call = dictionaryHttpWebRequest[url];
+				WebRequestData webRequestData_Call = webRequestData;
+				if (null != webRequestData.onCallbackWebRequest) {
+					webRequestData.onCallbackWebRequest(webRequestData_Call);
+				}
 
-					if (null != webRequestData.onCallbackWebRequest) {
-						webRequestData.onCallbackWebRequest(webRequestData_Call);
-					}
-
-					// Remove.
+				// Remove, unless a later request of the same URL holds the entry.
+				if (dictionaryHttpWebRequest.ContainsKey(url) && webRequestData == dictionaryHttpWebRequest[url]) {
 					dictionaryHttpWebRequest.Remove(url);
 				}
 			})

@@ -96,6 +96,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SongsWhoseRegistrationFailedAreEachKeptInRecentAndFavorites()
+        {
+            StartGame();
+            MusicDataManager songs = Singleton<MusicDataManager>.Instance;
+            MusicData[] found = { new MusicData(MusicDataType.Music, SourceType.Search, "f1"), new MusicData(MusicDataType.Music, SourceType.Search, "f2") };
+            foreach (MusicData song in found)
+            {
+                song.GetCustomMusicData(true).skey = string.Empty;
+                songs.AddRecent(song);
+            }
+            Assert.Equal(new[] { "f2", "f1" }, songs.ListMusicDataRecent.Select(m => m.id));
+            found[0].SetFavorite(true);
+            found[1].SetFavorite(true);
+            Assert.True(found[0].GetFavorite() && found[1].GetFavorite());
+            found[0].SetFavorite(false);
+            Assert.Equal("f2", songs.ListMusicDataFavorite.Single().id);
+        }
+
+        [Fact]
         public void AFullSearchListSellsASlotForTenDiamondsUpToAHundredAndASubscriberHasNoAddSlotCell()
         {
             OpenSearchTab();

@@ -105,8 +105,21 @@ namespace Game.Tests
             Assert.True(grace.GetMusicData().GetLike());
             server = StartServer();
 
-            // a song whose file is gone is reported dead and leaves the list
+            // offline, a song that cannot download stays listed
             Game.UserDataRP.rpCoin.Value = 1000;
+            Application.internetReachability = UnityEngine.NetworkReachability.NotReachable;
+            try
+            {
+                Click(Cell("TableViewCustom", "Lost Song").buttonCoin);
+                Assert.True(WaitFor(() => Text("AlertPopup/labelMessage") == "Connect to the network to download this song."), Screen());
+                Click("AlertPopup/button[0]");
+                Assert.True(WaitFor(() => !Shows("AlertPopup")), Screen());
+                Wait(1f);
+            }
+            finally { Application.internetReachability = UnityEngine.NetworkReachability.ReachableViaLocalAreaNetwork; }
+            Assert.Equal(3, Singleton<MusicDataManager>.Instance.ListMusicDataCustom.Count);
+
+            // a song whose file is gone is reported dead and leaves the list
             Click(Cell("TableViewCustom", "Lost Song").buttonCoin);
             Assert.True(WaitFor(() => Shows("AlertPopup") && Label("AlertPopup/labelMessage").text == "The song could not be downloaded."), Screen());
             Click("AlertPopup/button[0]");
@@ -167,6 +180,26 @@ namespace Game.Tests
             Assert.True(score > 100 && score < 4900, sent);
             Assert.Equal("2 / 4", NGUIText.StripSymbols(Label("GameResultPopup/labelRankValue").text));
             Assert.Equal("+2", Label("GameResultPopup/labelRankVariance").text);
+        }
+
+        [Fact]
+        public void TwoCallsOfOneAddressAreBothAnsweredAndARankingWithNoPlayerIsRefused()
+        {
+            StartServer();
+            StartGame();
+            ServerApiManager api = Singleton<ServerApiManager>.Instance;
+            int answered = 0;
+            Engine.Do(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                    api.SendDownUrlList(api.gameObject, "kr", (ok, code, sites) => { if (ok && sites != null) answered++; });
+            });
+            Assert.True(WaitFor(() => answered == 2), "answered " + answered);
+
+            bool? refused = null;
+            api.SendGetRankingList(api.gameObject, Singleton<MusicDataManager>.Instance.GetMusicData("1"), null, 0, 50,
+                (ok, code, rank, all, mine, list) => refused = !ok && code == System.Net.HttpStatusCode.BadRequest);
+            Assert.True(refused);
         }
 
         static void SeedScores()

@@ -24,6 +24,7 @@ namespace Game.Tests
             Assert.Contains("\"Mozart-Twinkle Twinkle Little Star\"", screen);
             Assert.Contains("labelCoinAmount  [\"x500\"]", screen);
             Assert.Contains("[audio] AudioSource.PlayOneShot intro", Output);
+            Assert.Single(Output.Split('\n'), l => l.StartsWith("[analytics] ScreenHit"));
         }
 
         void Scenes()
@@ -61,9 +62,11 @@ namespace Game.Tests
             Assert.DoesNotContain("1234", System.Text.Encoding.UTF8.GetString(saved));
 
             Engine.Quit();
-            File.WriteAllBytes(Path.Combine(dataPath, "userData.dat"), saved.Take(saved.Length - 5).ToArray());
+            byte[] damaged = saved.Take(saved.Length - 5).ToArray();
+            File.WriteAllBytes(Path.Combine(dataPath, "userData.dat"), damaged);
             byte[] music = File.ReadAllBytes(Path.Combine(dataPath, "musicData.dat"));
-            File.WriteAllBytes(Path.Combine(dataPath, "musicData.dat"), music.Take(music.Length - 5).ToArray());
+            byte[] damagedMusic = music.Take(music.Length - 5).ToArray();
+            File.WriteAllBytes(Path.Combine(dataPath, "musicData.dat"), damagedMusic);
             // no collection closes a stream the load left open, as none does in a short run
             Assert.True(GC.TryStartNoGCRegion(200_000_000));
             Engine.Reset();
@@ -81,6 +84,9 @@ namespace Game.Tests
             Restart();
             Assert.Equal(77ul, Game.UserDataRP.rpCoin.Value);
             Assert.Single(Singleton<MusicDataManager>.Instance.ListMusicDataFavorite);
+            // the damaged files are kept beside them
+            Assert.Equal(damaged, File.ReadAllBytes(Path.Combine(dataPath, "userData.dat.bak")));
+            Assert.Equal(damagedMusic, File.ReadAllBytes(Path.Combine(dataPath, "musicData.dat.bak")));
         }
 
         [Fact]
