@@ -132,6 +132,9 @@ public class MemoryPool: IEnumerable, IDisposable {
 
         //싹 다 활성화되었으면 새로운 객체를 추가한다.
         objectItem = AppendItem(); 
+        if( null == objectItem ){
+            return null;
+        }
 
         //활성화함.
         objectItem.active = true;

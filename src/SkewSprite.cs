@@ -58,8 +58,8 @@ public class SkewSprite : UISprite
             float skewX0 = this.skewBaseHeight == 0 ? this.skewX : (this.skewX * (this.mHeight / this.skewBaseHeight));
             float skewY0 = this.skewBaseWidth == 0 ? this.skewY : (this.skewY * (this.mWidth / this.skewBaseWidth));
 
-            skewX0 = this.skewX * this.mFillAmount;
-            skewY0 = this.skewY * this.mFillAmount;
+            skewX0 = skewX0 * this.mFillAmount;
+            skewY0 = skewY0 * this.mFillAmount;
 
             Vector3 v;
             if (this.mInvert == false)

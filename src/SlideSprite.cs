@@ -17,7 +17,7 @@ public class SlideSprite : UISprite {
 		if (null == pc) {
 			return;
 		}
-		if (Type.Simple == type || Type.Filled == type) {
+		if ((Type.Simple == type || Type.Filled == type) && 4 <= verts.Count) {
 			Vector2[] paths = {
 				verts [0],
 				verts [1],

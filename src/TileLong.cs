@@ -199,8 +199,8 @@ public class TileLong : Tile
 			if( tileData.haveGiftbox )
 			{
 				tileData.haveGiftbox = false;
-				spriteGiftbox.enabled = false;
-				TileRail.Instance.gameTopLayer.MakeGiftbox( spriteGiftbox.transform );
+				if( null != spriteGiftbox ) spriteGiftbox.enabled = false;
+				TileRail.Instance.gameTopLayer.MakeGiftbox( (null != spriteGiftbox) ? spriteGiftbox.transform : transform );
 			}
 
 		}

@@ -75,7 +75,8 @@ public class TileRotatingBoard : Tile
 	{
 		vtOffset = anchorObject.transform.InverseTransformPoint( vtOffset );
 
-		Vector3 pos = anchorObject.transform.position;
+		// the touch point is in the anchor's own space, whose centre is its origin
+		Vector3 pos = Vector3.zero;
 		
 		Vector3 mousePos = vtOffset;
 		

@@ -63,8 +63,8 @@ public class TileSingle : Tile
 		if( tileData.haveGiftbox )
 		{
 			tileData.haveGiftbox = false;
-			spriteGiftbox.enabled = false;
-			TileRail.Instance.gameTopLayer.MakeGiftbox( spriteGiftbox.transform );
+			if( null != spriteGiftbox ) spriteGiftbox.enabled = false;
+			TileRail.Instance.gameTopLayer.MakeGiftbox( (null != spriteGiftbox) ? spriteGiftbox.transform : transform );
 		}
 	}
 	

@@ -1,10 +1,10 @@
 /*
  * Tracks each finger across frames and turns raw touches into tile events. EnableTileTouch
- * subscribes TouchInfoUpdate to every frame, and each pass routes Began, Moved and Ended touches
- * to DoTouchBegin, DoTouchMoved and DoTouchEnded, then sends an idle event to every finger still
+ * subscribes TouchInfoUpdate to every frame, and each pass routes Began, Moved and Ended (or
+ * Canceled) touches to DoTouchBegin, DoTouchMoved and DoTouchEnded, then sends an idle event to every finger still
  * tracked. Per-finger state lives in a TileTouchInfo keyed by finger id, created on press and
- * dropped on release. GetRaycastObject does the hit test, and a press that finds no tile is passed
- * to TileRail as an empty-lane tap. The layer masks are set in Start, so hit tests rely on Start
+ * dropped on release. GetRaycastObject does the hit test, and a press that finds no tile, and no
+ * popup or tap panel over it, is passed to TileRail as an empty-lane tap. The layer masks are set in Start, so hit tests rely on Start
  * having run.
  */
 using UnityEngine;
@@ -53,7 +53,7 @@ public class TileTouchController : MonoBehaviour
     private static bool touchEnable = true;
     private IDisposable disposableTileTouch = null;
     /// <summary>
-    /// An entry exists from a finger's Began phase until its Ended phase.
+    /// An entry exists from a finger's Began phase until its Ended or Canceled phase.
     /// </summary>
     private Dictionary<int, TileTouchInfo> dicTouchObject = new Dictionary<int, TileTouchInfo>();
 
@@ -283,7 +283,7 @@ public class TileTouchController : MonoBehaviour
                 continue;
             }
 
-            if (touchEx.phase == TouchPhase.Ended)
+            if (touchEx.phase == TouchPhase.Ended || touchEx.phase == TouchPhase.Canceled)
             {
                 if (false == dicTouchObject.ContainsKey(touchEx.fingerId))
                 {
@@ -342,7 +342,7 @@ public class TileTouchController : MonoBehaviour
             touchInfo.touchRail = touchInfo.touchCollideRail;
             touchInfo.selectTile.TouchPress(touchInfo);
         }
-        else if (null != cameraUI && null != TileRail.Instance)
+        else if (null != cameraUI && null != TileRail.Instance && !IsExistOverUI(touchEx.position))
         {
             // The tap is converted into the scroll anchor's local space, so TileRail gets the lane
             // and a position relative to the scrolling content.

@@ -55,7 +55,7 @@ public class ToggleExRadial90 : MonoBehaviour {
 			}
 
 			sprite.fillAmount = amount;
-		});
+		}).AddTo(this);
 
 		if (null != label) {
 			var tween = label.GetComponent<TweenColor>();

@@ -67,6 +67,13 @@ public class TransitionTexture : MonoBehaviour
             disposableShowTransition = null;
         }
 
+        // a hide still running would hide the cover when it ends
+        if (null != disposableHideTransition)
+        {
+            disposableHideTransition.Dispose();
+            disposableHideTransition = null;
+        }
+
         this.timeShowTransition = 0;
 
         textureTarget.enabled = true;
@@ -184,6 +191,12 @@ public class TransitionTexture : MonoBehaviour
         // The coroutine disposes any running show subscription. The timer counts only from its
         // final stage, not during its waits.
         this.timeShowTransition = 0;
+
+        if (null != disposableHideTransition)
+        {
+            disposableHideTransition.Dispose();
+            disposableHideTransition = null;
+        }
 
         textureTarget.enabled = true;
 

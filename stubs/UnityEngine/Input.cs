@@ -44,12 +44,15 @@ namespace UnityEngine
         /// <summary>The held finger moves to a screen point on the next free frame.</summary>
         public static void Move(int finger, Vector2 position) { steps.Enqueue(() => Set(finger, position, TouchPhase.Moved)); }
         /// <summary>The held finger lifts on the next free frame.</summary>
-        public static void Release(int finger)
+        public static void Release(int finger) { Lift(finger, TouchPhase.Ended); }
+        /// <summary>The system cancels the held finger's touch on the next free frame.</summary>
+        public static void Cancel(int finger) { Lift(finger, TouchPhase.Canceled); }
+        static void Lift(int finger, TouchPhase phase)
         {
             steps.Enqueue(() =>
             {
                 int i = touchList.FindIndex(t => t.fingerId == finger);
-                if (i >= 0) Set(finger, touchList[i].position, TouchPhase.Ended);
+                if (i >= 0) Set(finger, touchList[i].position, phase);
             });
         }
         /// <summary>A tap: down on one frame, up on the next.</summary>

@@ -107,6 +107,13 @@ namespace Game.Tests
             int notes = AudioLines("NativeAudio.Play");
             Assert.True(Play(3f, () => Score > 0), Screen());
             Assert.True(AudioLines("NativeAudio.Play") > notes);
+            // a held long tile whose touch the system cancels is let go
+            Assert.True(Play(20f, () => LowestTile() is TileLong), Screen());
+            TileLong held = (TileLong)LowestTile();
+            Rect r = HostView.ScreenRect(held.spriteTile);
+            Input.Press(0, new Vector2(r.center.x, Mathf.Clamp(r.yMin + 40, 10, 1270)));
+            Input.Cancel(0);
+            Assert.True(WaitFor(() => !held.spriteTile.enabled, 0.2f), Screen());
             Assert.True(Play(15f, () => Object.FindObjectsOfType<TileRotatingBoard>().Any(t => t.slider.value >= 1f)), Screen());
 
             // a star after the song's length of play, then bonus time's coin tiles
