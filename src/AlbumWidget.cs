@@ -97,7 +97,8 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
 
     void ShowEmptyLabel(TableView tableView, bool show)
     {
-        if (tableView == tableViewCustom)
+        // the label shown stays mapped until it is hidden
+        if (tableView == tableViewCustom && show)
         {
             if (!isCustomTapOpen())
             {
@@ -336,6 +337,16 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
         OnSelectedItem(AlbumType.Music, cellIndex, cellBase);
     }
 
+    void OnManiaSelectedItem(int cellIndex, CellBase cellBase)
+    {
+        OnSelectedItem(AlbumType.Mania, cellIndex, cellBase);
+    }
+
+    void OnCustomSelectedItem(int cellIndex, CellBase cellBase)
+    {
+        OnSelectedItem(AlbumType.Custom, cellIndex, cellBase);
+    }
+
     void OnRecentSelectedItem(int cellIndex, CellBase cellBase)
     {
         OnSelectedItem(AlbumType.Recent, cellIndex, cellBase);
@@ -356,6 +367,22 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
         if (null != onActionMusicData)
         {
             onActionMusicData(AlbumType.Music, cellIndex, cellBase, action);
+        }
+    }
+
+    void OnManiaCellAction(int cellIndex, CellBase cellBase, CellBase.Action action)
+    {
+        if (null != onActionMusicData)
+        {
+            onActionMusicData(AlbumType.Mania, cellIndex, cellBase, action);
+        }
+    }
+
+    void OnCustomCellAction(int cellIndex, CellBase cellBase, CellBase.Action action)
+    {
+        if (null != onActionMusicData)
+        {
+            onActionMusicData(AlbumType.Custom, cellIndex, cellBase, action);
         }
     }
 
@@ -613,8 +640,8 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
                 isSelected = (cellBase == dicFocusCellBase[AlbumType.Mania]) ? true : false;
             }
 
-            cellBase.onSelectedItem = OnRecommandSelectedItem;
-            cellBase.onAction = OnRecommandCellAction;
+            cellBase.onSelectedItem = OnManiaSelectedItem;
+            cellBase.onAction = OnManiaCellAction;
             cellBase.SetMusicData(index, Singleton<MusicDataManager>.Instance.ListMusicDataMania[index], false, isSelected);
         }
         else if (tableView == tableViewCustom)
@@ -641,8 +668,8 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
                 isSelected = (cellBase == dicFocusCellBase[AlbumType.Custom]) ? true : false;
             }
 
-            cellBase.onSelectedItem = OnRecommandSelectedItem;
-            cellBase.onAction = OnRecommandCellAction;
+            cellBase.onSelectedItem = OnCustomSelectedItem;
+            cellBase.onAction = OnCustomCellAction;
             cellBase.SetMusicData(index, listMusicData[index], false, isSelected);
 
             if (index >= listMusicData.Count - 1 && lastLoadCount > 0)

@@ -404,8 +404,8 @@ public class CellMusic : CellBase
 			spriteStar.transform.localScale = new Vector3(starScaleValue, starScaleValue, 1.0f);
 			labelStarNum.transform.localScale = new Vector3(labelScaleValue, labelScaleValue, 1.0f);
 			int labelFontSize = (int)Mathf.Lerp(45, 55, stepValue);
-			labelStarNum.font.defaultSize = labelFontSize;
-			labelStarNumBack.font.defaultSize = labelFontSize;
+			labelStarNum.fontSize = labelFontSize;
+			labelStarNumBack.fontSize = labelFontSize;
 		}
 	}
 

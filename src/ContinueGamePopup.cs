@@ -112,8 +112,8 @@ public class ContinueGamePopup : TunesPianoBasePopup
 	public void SetContinueInfo( int starStep, double playTimeMidi, double nextStarStepTime, double fCurSpeedRate )
 	{
 		// 초 단위로 나타내야 하므로 초단위로 바꾼다.
-		int remainTimeSec = (int)( nextStarStepTime - playTimeMidi );
-		remainTimeSec = (int)(remainTimeSec / fCurSpeedRate + 0.95); // 소수점 존재시 반올림
+		double remainTime = nextStarStepTime - playTimeMidi;
+		int remainTimeSec = (int)(remainTime / fCurSpeedRate + 0.95); // 소수점 존재시 반올림
 
         if ( null != this.labelNoticeMessage )
         {

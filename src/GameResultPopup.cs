@@ -433,7 +433,7 @@ public class GameResultPopup : TunesPianoBasePopup
                     disposableBonusCoin.Dispose();
                     disposableBonusCoin = null;
                 }
-            });
+            }).AddTo(this);
 
         }
 

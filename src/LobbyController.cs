@@ -341,6 +341,7 @@ public class LobbyController : MonoBehaviour {
             popupUnlock.onClosedPopup = delegate (BasePopup basePopup) {
                 Singleton<MusicDataManager>.Instance.StopPreview(musicData);
             };
+            return;
         }
         else if(action == CellBase.Action.UnableLockLevel) {
             string message = string.Format(Localization.Get("alert_msg_not_enough_level"), musicData.lockLevel.ToString());

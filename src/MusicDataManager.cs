@@ -980,7 +980,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 		try {
 			Uri uri = new Uri(url);
 			string hostString = uri.AbsoluteUri;
-			int indexOfPath = hostString.IndexOf(uri.AbsolutePath);
+			int indexOfPath = hostString.IndexOf(uri.AbsolutePath, uri.Scheme.Length + 3);
 			if(0 <= indexOfPath){
 				hostString = hostString.Substring(0, indexOfPath);
 			}
@@ -1076,7 +1076,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 	private void VerifyMidiDataURL(MusicData musicData, string url, string cookieData, OnCallback onCallback, int tryCount = 0){
 		Uri uri = new Uri(url);
 		string hostString = uri.AbsoluteUri;
-		int indexOfPath = hostString.IndexOf(uri.AbsolutePath);
+		int indexOfPath = hostString.IndexOf(uri.AbsolutePath, uri.Scheme.Length + 3);
 		if(0 <= indexOfPath){
 			hostString = hostString.Substring(0, indexOfPath);
 		}

@@ -40,6 +40,7 @@ public class PopupManager : Singleton<PopupManager> {
 		public ButtonData(ButtonData other) {
 			this.buttonTitle = other.buttonTitle;
 			this.onButtonClickEvent = other.onButtonClickEvent;
+			this.bgSpriteName = other.bgSpriteName;
 		}
 
 		public ButtonData(String title, ButtonClickEvent onEvent = null, String bgSpriteName = null) {

@@ -257,7 +257,7 @@ public class SearchListPopup : TunesPianoBasePopup, TableView.IDataDelegate
 
 								host = uri.AbsoluteUri;
 
-								int indexAbsolutePath = host.IndexOf(uri.AbsolutePath);
+								int indexAbsolutePath = host.IndexOf(uri.AbsolutePath, uri.Scheme.Length + 3);
 								if (0 <= indexAbsolutePath)
 								{
 									host = host.Substring(0, indexAbsolutePath);
@@ -278,7 +278,7 @@ public class SearchListPopup : TunesPianoBasePopup, TableView.IDataDelegate
 							if (0 > index)
 							{
 								SearchSiteData searchSiteData = new SearchSiteData(TypeSearchSite.Domain, authority, host, 1);
-								Singleton<GameManager>.Instance.ListSearchSiteData.Insert(1, searchSiteData);
+								Singleton<GameManager>.Instance.ListSearchSiteData.Insert(Math.Min(1, Singleton<GameManager>.Instance.ListSearchSiteData.Count), searchSiteData);
 							}
 							else
 							{
@@ -287,7 +287,7 @@ public class SearchListPopup : TunesPianoBasePopup, TableView.IDataDelegate
 								searchSiteData.title = authority;
 
 								Singleton<GameManager>.Instance.ListSearchSiteData.Remove(searchSiteData);
-								Singleton<GameManager>.Instance.ListSearchSiteData.Insert(1, searchSiteData);
+								Singleton<GameManager>.Instance.ListSearchSiteData.Insert(Math.Min(1, Singleton<GameManager>.Instance.ListSearchSiteData.Count), searchSiteData);
 							}
 
 							break;

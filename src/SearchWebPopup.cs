@@ -89,15 +89,15 @@ public class SearchWebPopup : TunesPianoBasePopup
 	{
 		string finalUrl = input.value;
 
-		finalUrl = finalUrl.Replace(" ", "%20");
 		finalUrl = finalUrl.Trim();
+		finalUrl = finalUrl.Replace(" ", "%20");
 
 		if (false == finalUrl.StartsWith("http://") && false == finalUrl.StartsWith("https://"))
 		{
-			int indexSlash = finalUrl.IndexOf("/");
+			int indexSlash = finalUrl.IndexOf("://");
 			if (0 <= indexSlash)
 			{
-				finalUrl = finalUrl.Substring(indexSlash + 1);
+				finalUrl = finalUrl.Substring(indexSlash + 3);
 			}
 
 			int indexColon = finalUrl.LastIndexOf(":");
@@ -222,6 +222,10 @@ public class SearchWebPopup : TunesPianoBasePopup
 					stream.Close();
 
 					ProcDownloadMidiData(url, title, downloadData);
+				}
+				else
+				{
+					stream.Close();
 				}
 
 				UpdateNavigateButton();

@@ -496,7 +496,7 @@ public class TableView : UIWidgetContainer
         scrollView.MoveRelative(scrollPosition);
 
         scrollView.UpdatePosition();
-        startingScrollPosition = scrollView.panel.cachedTransform.localPosition - scrollPosition;
+        startingScrollPosition = scrollView.panel.cachedTransform.localPosition - this.scrollPosition - scrollPosition;
         this.scrollPosition = scrollView.panel.cachedTransform.localPosition - startingScrollPosition;
 
         UpdateList();
@@ -513,13 +513,17 @@ public class TableView : UIWidgetContainer
         }
 
         // The sum covers rows before the index when alwaysTop is set, and includes the row itself
-        // otherwise. Heights come straight from the delegate, without the default-height
-        // substitution done in DoReloadData.
+        // otherwise. Heights come from the delegate, with the default-height substitution done in
+        // DoReloadData.
         int top = 0;
         int finish = requestScrollAlwaysTop ? requestScrollIndex : requestScrollIndex + 1;
         for (int i = 0; i < finish; i++)
         {
             int height = dataDelegate.TableCellHeightForIndex(this, i);
+            if (0 >= height)
+            {
+                height = ListCellDefaultHeight;
+            }
             top += height;
         }
 

@@ -59,8 +59,10 @@ namespace Game.Tests
             Click("GameReadyPopup/ButtonClose");
             Assert.True(WaitFor(() => !File.Exists(dropped)), Screen());
 
-            // starting keeps it, registers it with the server and puts its site at the top of the user's sites
-            Browse("found1.mid");
+            // starting keeps it, registers it with the server and puts its site at the top of the user's sites;
+            // spaces typed round the address are dropped
+            HostView.Type("inputWebURL", " " + ServerUrl("files/found1.mid") + " ");
+            Wait(0.5f);
             Assert.True(WaitFor(() => Text("GameReadyPopup/labelMusicTitle") == "found1"), Screen());
             StartSong();
             Assert.True(WaitFor(() => server.Requests.Any(r => r.Contains("/dn_midi/"))), string.Join("\n", server.Requests));
