@@ -173,6 +173,11 @@ public class AdsManager : Singleton<AdsManager>
         if (existCall)
         {
             stopAds = false;
+            // A loop started by an earlier attach with no change-state listener ends first.
+            if (null != disposableCoroutineStartRewardVideoAds)
+            {
+                disposableCoroutineStartRewardVideoAds.Dispose();
+            }
             // The subscription is kept so DeatchRewardVideo can dispose it, which ends the
             // coroutine.
             disposableCoroutineStartRewardVideoAds = Observable.FromCoroutine(() => StartRewardVideoAds()).Subscribe();
@@ -260,7 +265,7 @@ public class AdsManager : Singleton<AdsManager>
             if (prevAdsReady != adsReady)
             {
                 prevAdsReady = adsReady;
-                foreach (var receiver in listOnChangeStateRewardVideo)
+                foreach (var receiver in new List<OnChangeStateRewardVideo>(listOnChangeStateRewardVideo))
                 {
                     receiver.Invoke(adsReady);
                 }
@@ -346,7 +351,7 @@ public class AdsManager : Singleton<AdsManager>
             return false;
         }
 
-        foreach (var receiver in listOnStartRewardVideo)
+        foreach (var receiver in new List<OnStartRewardVideo>(listOnStartRewardVideo))
         {
             receiver.Invoke();
         }

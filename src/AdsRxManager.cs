@@ -179,6 +179,8 @@ public class AdsRxManager : Singleton<AdsRxManager>
         rpFailedRewardVideo.Value = null;
         rpSuccessedRewardVideo.Value = null;
         rpStartRewardVideo.Value = key;
+        // only a result during this show counts
+        finishedRewardVideo = false;
         rewardAdsBase.Show(OnCallCloseRewardVideo, OnCallShowRewardAds);
         return true;
     }

@@ -92,10 +92,13 @@ public class AndroidNativeAudioPlay : BaseAudioPlay
         int startIdx = Math.Max(0, this.lastPlayAudioClipIdx - 5);
         int endIdx = Math.Min(this.soundID.Length - 1, this.lastPlayAudioClipIdx + 5);
 
+        // the cluster is played round the last note, which stays the centre of the next one
+        int lastIdx = this.lastPlayAudioClipIdx;
         for( int i = startIdx; i < endIdx; ++i )
         {
             this.Play(i, 0.6f, 1.0f);
         }
+        this.lastPlayAudioClipIdx = lastIdx;
     }
 
 }

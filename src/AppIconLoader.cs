@@ -156,7 +156,7 @@ public class AppIconLoader
 
         int nFileFindPosEnd = responseString.IndexOf("\"", nFileFindPos + file_find_string.Length);
         // If no closing quote follows the value start, everything to the end of the page is taken.
-        if (nFileFindPosEnd > (nFileFindPos + file_find_string.Length))
+        if (nFileFindPosEnd >= (nFileFindPos + file_find_string.Length))
         {
             sIconURL = responseString.Substring(nFileFindPos + file_find_string.Length, nFileFindPosEnd - (nFileFindPos + file_find_string.Length));
         }
@@ -167,7 +167,7 @@ public class AppIconLoader
 
         // A protocol-relative value starting with // gets https: prepended so that
         // WebRequest.Create can use it.
-        if (sIconURL.Substring(0, 2) == "//")
+        if (sIconURL.StartsWith("//"))
         {
             sIconURL = "https:" + sIconURL;
         }

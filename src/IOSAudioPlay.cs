@@ -60,7 +60,7 @@ public class IOSAudioPlay : BaseAudioPlay
         this.effAudioClip = new AudioClip[88];
         for (int i = 0; i < effAudioClip.Length; ++i)
         {
-            string path = "jar:file://" + Application.dataPath + "!/assets/piano/p_" + (i + 33).ToString("000") + ".mp3";
+            string path = "file://" + Application.dataPath + "/Raw/piano/p_" + (i + 33).ToString("000") + ".mp3";
             WWW www = new WWW(path);
             yield return www;
 
@@ -118,9 +118,12 @@ public class IOSAudioPlay : BaseAudioPlay
         int startIdx = Math.Max(0, this.lastPlayAudioClipIdx - 5);
         int endIdx = Math.Min(this.effAudioClip.Length - 1, this.lastPlayAudioClipIdx + 5);
 
+        // the cluster is played round the last note, which stays the centre of the next one
+        int lastIdx = this.lastPlayAudioClipIdx;
         for( int i = startIdx; i < endIdx; ++i )
         {
             this.Play(i, 0.6f, 1.0f);
         }
+        this.lastPlayAudioClipIdx = lastIdx;
     }
 }

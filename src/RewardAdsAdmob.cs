@@ -70,6 +70,7 @@ public class RewardAdsAdmob : RewardAdsBase
         GoogleMobileAd.OnRewardedVideoAdOpened -= OnRewardedVideoAdOpened;
         GoogleMobileAd.OnRewardedVideoStarted -= OnRewardedVideoStarted;
         GoogleMobileAd.OnRewardedVideoAdClosed -= OnRewardedVideoAdClosed;
+        GoogleMobileAd.OnRewarded -= OnRewarded;
     }
 
 	void Init()
@@ -205,6 +206,12 @@ public class RewardAdsAdmob : RewardAdsBase
     }
 	void OnRewardedVideoAdClosed() 
 	{
+        // a close ends the watchdog, so it cannot report this show again
+        if (disposableCheckShowRewardedVideo != null)
+        {
+            disposableCheckShowRewardedVideo.Dispose();
+            disposableCheckShowRewardedVideo = null;
+        }
         //1秒後に再表示
         ReloadVideo(1);
         // The result callback runs before the close callback. dismiss is the inverse of the

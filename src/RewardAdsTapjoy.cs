@@ -34,7 +34,8 @@ public class RewardAdsTapjoy : RewardAdsBase
 
         Tapjoy.SetDebugEnabled(AdvertisingDefine.TAPJOY_SDK_TEST_MODE);
 
-        // Added on every Initialize call; unlike the Connect call below, it has no guard.
+        // Removed first, so a second Initialize does not add it twice.
+        Tapjoy.OnConnectSuccess -= HandleConnectSuccess;
         Tapjoy.OnConnectSuccess += HandleConnectSuccess;
         
         if (!Tapjoy.IsConnected)
@@ -54,13 +55,20 @@ public class RewardAdsTapjoy : RewardAdsBase
         placement = TJPlacement.CreatePlacement(AdvertisingDefine.TAPJOY_PLACEMENT_NAME);
 		
         // These are static events shared by all placements, and the handlers below ignore which
-        // placement fired them.
+        // placement fired them. Each is removed first, so a reconnect does not add it twice.
+        TJPlacement.OnRequestSuccess -= HandlePlacementRequestSuccess;
         TJPlacement.OnRequestSuccess += HandlePlacementRequestSuccess;
+        TJPlacement.OnRequestFailure -= HandlePlacementRequestFailure;
         TJPlacement.OnRequestFailure += HandlePlacementRequestFailure;
+        TJPlacement.OnContentReady -= HandlePlacementContentReady;
         TJPlacement.OnContentReady += HandlePlacementContentReady;
+        TJPlacement.OnContentShow -= HandlePlacementContentShow;
         TJPlacement.OnContentShow += HandlePlacementContentShow;
+        TJPlacement.OnContentDismiss -= HandlePlacementContentDismiss;
         TJPlacement.OnContentDismiss += HandlePlacementContentDismiss;
+        TJPlacement.OnVideoComplete -= HandlePlacementVideoComplete;
         TJPlacement.OnVideoComplete += HandlePlacementVideoComplete;
+        TJPlacement.OnVideoError -= HandlePlacementVideoError;
         TJPlacement.OnVideoError += HandlePlacementVideoError;
 	}
 

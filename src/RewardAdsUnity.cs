@@ -32,9 +32,8 @@ public class RewardAdsUnity : RewardAdsBase
 
     public override bool IsReady()
     {
-        // Checks the SDK's default placement, while Show plays
-        // AdvertisingDefine.UNITY_REWARD_ADS_ZONEID.
-        return Advertisement.IsReady();
+        // Checks the placement that Show plays.
+        return Advertisement.IsReady(AdvertisingDefine.UNITY_REWARD_ADS_ZONEID);
     }
 
     public override void Show(OnCloseRewardVideo onCloseRewardVideo, OnResultRewardVideo onResultRewardVideo)
