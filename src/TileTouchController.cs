@@ -1,11 +1,11 @@
 /*
  * Tracks each finger across frames and turns raw touches into tile events. EnableTileTouch
  * subscribes TouchInfoUpdate to every frame, and each pass routes Began, Moved and Ended (or
- * Canceled) touches to DoTouchBegin, DoTouchMoved and DoTouchEnded, then sends an idle event to every finger still
- * tracked. Per-finger state lives in a TileTouchInfo keyed by finger id, created on press and
- * dropped on release. GetRaycastObject does the hit test, and a press that finds no tile, and no
- * popup or tap panel over it, is passed to TileRail as an empty-lane tap. The layer masks are set in Start, so hit tests rely on Start
- * having run.
+ * Canceled) touches to DoTouchBegin, DoTouchMoved and DoTouchEnded, then sends an idle event to
+ * every finger still tracked. Per-finger state lives in a TileTouchInfo keyed by finger id, created
+ * on press and dropped on release. GetRaycastObject does the hit test, and a press that finds no
+ * tile, and no popup or tap panel over it, is passed to TileRail as an empty-lane tap. The layer
+ * masks are set in Start, so hit tests rely on Start having run.
  */
 using UnityEngine;
 using System;
