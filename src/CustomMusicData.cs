@@ -27,6 +27,12 @@ public class CustomMusicData {
     {
     }
 
+    /// <summary>A key the server gave: the default "0" and the empty key of a failed registration are none.</summary>
+    public bool HasKey()
+    {
+        return 0 < skey.Length && "0" != skey;
+    }
+
     public CustomMusicData(CustomMusicData other)
     {
         if (null != other)

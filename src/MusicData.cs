@@ -265,7 +265,7 @@ public class MusicData {
             {
                 if (this.sourceType == SourceType.Custom || this.sourceType == SourceType.Search)
                 {
-                    if (null != data.customMusicData && null != this.customMusicData && 0 < this.customMusicData.skey.Length && "0" != this.customMusicData.skey)
+                    if (null != data.customMusicData && null != this.customMusicData && this.customMusicData.HasKey())
                     {
                         return (data.customMusicData.skey == this.customMusicData.skey);
                     }
@@ -282,7 +282,7 @@ public class MusicData {
             {
                 if (this.sourceType == SourceType.Custom || this.sourceType == SourceType.Search)
                 {
-                    if (null != data.customMusicData && null != this.customMusicData && 0 < this.customMusicData.skey.Length && "0" != this.customMusicData.skey)
+                    if (null != data.customMusicData && null != this.customMusicData && this.customMusicData.HasKey())
                     {
                         return (data.customMusicData.skey == this.customMusicData.skey);
                     }

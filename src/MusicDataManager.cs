@@ -646,7 +646,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
         listMusicDataRecent.RemoveAll(
 			data =>{
 				if(SourceType.Custom == musicData.sourceType || SourceType.Search == musicData.sourceType){
-					if(null != data.customMusicData && null != musicData.customMusicData && 0 < musicData.customMusicData.skey.Length && "0" != musicData.customMusicData.skey){
+					if(null != data.customMusicData && null != musicData.customMusicData && musicData.customMusicData.HasKey()){
 						return musicData.customMusicData.skey == data.customMusicData.skey;
 					}
 				}
