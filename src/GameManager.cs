@@ -606,7 +606,7 @@ public class GameManager : Singleton<GameManager>
 
         // 인터스티셜 광고의 인터벌 시간제어
         dateInterstitialAdsInverval = DateTime.Now;
-        dateInterstitialAdsInverval = dateInterstitialAdsInverval.AddSeconds(-180);
+        dateInterstitialAdsInverval = dateInterstitialAdsInverval.AddSeconds(-GameConfig.ADS_INTERVAL_INTERSTITIAL);
     }
 
     //----------------------------------------------------------------------------
@@ -628,7 +628,7 @@ public class GameManager : Singleton<GameManager>
             }
 
             // 생성된 난수를 비교하여 30%확률로 보여주던지 말던지 선택
-            if(30 <= UnityEngine.Random.Range(0, 100))
+            if(GameConfig.ADS_PERCENTAGE_INTERSTITIAL <= UnityEngine.Random.Range(0, 100))
             {
                 return false;
             }
@@ -971,47 +971,47 @@ public class GameManager : Singleton<GameManager>
         if(!NetworkReachability.IsNetworkAvailable()) return;
 
         // LEADERBOARD_BESTSCORE
-        if(null == leaderboardName || "LEADERBOARD_BESTSCORE" == leaderboardName)
+        if(null == leaderboardName || GameConfig.LEADERBOARD_BESTSCORE == leaderboardName)
         {
             if(0 < userData.bestScore)
             {
-                UM_GameServiceManager.Instance.SubmitScore("LEADERBOARD_BESTSCORE", userData.bestScore);
+                UM_GameServiceManager.Instance.SubmitScore(GameConfig.LEADERBOARD_BESTSCORE, userData.bestScore);
             }
         }
 
         // LEADERBOARD_EXP
-        if(null == leaderboardName || "LEADERBOARD_EXP" == leaderboardName)
+        if(null == leaderboardName || GameConfig.LEADERBOARD_EXP == leaderboardName)
         {
             if(0 < userData.exp)
             {
-                UM_GameServiceManager.Instance.SubmitScore("LEADERBOARD_EXP", (long)(ulong)userData.exp);
+                UM_GameServiceManager.Instance.SubmitScore(GameConfig.LEADERBOARD_EXP, (long)(ulong)userData.exp);
             }
         }
 
         // LEADERBOARD_STAR_COUNT
-        if(null == leaderboardName || "LEADERBOARD_STAR_COUNT" == leaderboardName)
+        if(null == leaderboardName || GameConfig.LEADERBOARD_STAR_COUNT == leaderboardName)
         {
             if(0 < userData.totalStarCount)
             {
-                UM_GameServiceManager.Instance.SubmitScore("LEADERBOARD_STAR_COUNT", userData.totalStarCount);
+                UM_GameServiceManager.Instance.SubmitScore(GameConfig.LEADERBOARD_STAR_COUNT, userData.totalStarCount);
             }
         }
 
         // LEADERBOARD_LEVEL
-        if(null == leaderboardName || "LEADERBOARD_LEVEL" == leaderboardName)
+        if(null == leaderboardName || GameConfig.LEADERBOARD_LEVEL == leaderboardName)
         {
             if(0 < userData.level)
             {
-                UM_GameServiceManager.Instance.SubmitScore("LEADERBOARD_LEVEL", userData.level);
+                UM_GameServiceManager.Instance.SubmitScore(GameConfig.LEADERBOARD_LEVEL, userData.level);
             }
         }
 
         // LEADERBOARD_PLAY_COUNT
-        if(null == leaderboardName || "LEADERBOARD_PLAY_COUNT" == leaderboardName)
+        if(null == leaderboardName || GameConfig.LEADERBOARD_PLAY_COUNT == leaderboardName)
         {
             if(0 < userData.playGameCount)
             {
-                UM_GameServiceManager.Instance.SubmitScore("LEADERBOARD_PLAY_COUNT", userData.playGameCount);
+                UM_GameServiceManager.Instance.SubmitScore(GameConfig.LEADERBOARD_PLAY_COUNT, userData.playGameCount);
             }
         }
     }

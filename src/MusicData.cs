@@ -196,7 +196,7 @@ public class MusicData {
 		safeName = safeName.Replace ('"', ' ');
 		safeName = safeName.Replace ('\'', ' ');
 		safeName = safeName.Replace ('\\', ' ');
-        safeName = safeName.Substring(0, System.Math.Min(safeName.Length, 120));
+        safeName = safeName.Substring(0, System.Math.Min(safeName.Length, GameConfig.CONST_MAX_LENGTH_DOWNLOAD_MUSIC_TITLE));
 
 		this.titles ["en"] = safeName;
 		this.titles ["ko"] = safeName;

@@ -140,7 +140,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 		for(int i = 0; i < listMusicDataBuiltin.Count; ++i){
 			MusicData builtinMusicData = listMusicDataBuiltin[i];
 
-			if(0.21f < builtinMusicData.singleNoteSecond){
+			if(GameConfig.CONST_MANIA_SINGLE_NOTE_SECOND < builtinMusicData.singleNoteSecond){
 				listMusicDataBasic.Add(builtinMusicData);
 			} else {
 				listMusicDataMania.Add(builtinMusicData);
@@ -197,7 +197,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
                 MusicData builtinMusicData = listMusicDataBuiltin[i];
 				AddMusicDataSet(builtinMusicData);
 
-				if(0.21f < builtinMusicData.singleNoteSecond){
+				if(GameConfig.CONST_MANIA_SINGLE_NOTE_SECOND < builtinMusicData.singleNoteSecond){
 					listMusicDataBasic.Add(builtinMusicData);
 				} else {
 					listMusicDataMania.Add(builtinMusicData);
@@ -556,7 +556,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
     public void AddMusic(MusicData musicData){
         AddMusicDataSet(musicData);
 
-        if(0.21f < musicData.singleNoteSecond){
+        if(GameConfig.CONST_MANIA_SINGLE_NOTE_SECOND < musicData.singleNoteSecond){
             listMusicDataBasic.RemoveAll(data => data.id == musicData.id);
             listMusicDataBasic.Add(musicData);
         } else {
@@ -653,7 +653,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 				return data.id == musicData.id;
 			});
         listMusicDataRecent.Insert(0, musicData);
-		while(100 < listMusicDataRecent.Count){
+		while(GameConfig.CONST_MAX_COUNT_RECENT_LIST < listMusicDataRecent.Count){
 			listMusicDataRecent.RemoveAt(listMusicDataRecent.Count - 1);
 		}
     }
@@ -690,14 +690,14 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 		ulong purchasedSlotCount = GameManager.Instance.UserDataRP.rpSlotDownload.Value;
 
 		if(purchasedSlotCount <= (ulong)listSearchMusicData.Count){
-			PopupManager.Instance.ShowAlertPopup(null, string.Format(Localization.Get("alert_msg_not_enough_slots"), 10), new PopupManager.ButtonData[]{
+			PopupManager.Instance.ShowAlertPopup(null, string.Format(Localization.Get("alert_msg_not_enough_slots"), GameConfig.CONST_PRICE_DOWNLOAD_SLOT), new PopupManager.ButtonData[]{
 				new PopupManager.ButtonData(Localization.Get("No"), delegate(AlertPopup alertBox){
 					if(null != callbackBool){
 						callbackBool(false);
 					}
 				}),
 				new PopupManager.ButtonData(Localization.Get("Yes"), delegate(AlertPopup alertBox){
-					GameManager.Instance.PayJewel(10ul, delegate(bool success){
+					GameManager.Instance.PayJewel(GameConfig.CONST_PRICE_DOWNLOAD_SLOT, delegate(bool success){
 						if(success){
 							MusicDataManager.Instance.AddSearchSlot();
 

@@ -91,10 +91,10 @@ public class UserData
 
         this.purchaseJewelCount = 0;
         this.exp = 0;
-        this.jewel = 0;
-        this.coin = 0;
-        this.disc = 5;
-        this.slotDownload = 10;
+        this.jewel = GameConfig.CONST_INIT_COUNT_JEWEL;
+        this.coin = GameConfig.CONST_INIT_COUNT_COIN;
+        this.disc = GameConfig.CONST_MAX_COUNT_DISC_CHARGE;
+        this.slotDownload = GameConfig.CONST_DEFAULT_COUNT_DOWNLOAD_SLOT;
 
         this.languageCode = "auto";        
         this.enableMusic = true;
@@ -139,9 +139,9 @@ public class UserData
 
     public void VerifyData()
     {
-        if (this.slotDownload < 10)
+        if (this.slotDownload < GameConfig.CONST_DEFAULT_COUNT_DOWNLOAD_SLOT)
         {
-            this.slotDownload = 10;
+            this.slotDownload = GameConfig.CONST_DEFAULT_COUNT_DOWNLOAD_SLOT;
         }
 
         this.lastSelectMainMenuIndex = System.Math.Max(0, this.lastSelectMainMenuIndex);

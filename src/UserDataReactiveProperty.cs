@@ -241,7 +241,7 @@ public class UserDataReactiveProperty
 
         Observable.Interval(TimeSpan.FromSeconds(0.25f)).Subscribe(_ =>
         {
-            if (this.userData.disc < 5)
+            if (this.userData.disc < GameConfig.CONST_MAX_COUNT_DISC_CHARGE)
             {
                 if (0 >= this.rpDiscChargeTimeStamp.Value)
                 {
@@ -251,14 +251,14 @@ public class UserDataReactiveProperty
                 long timeStampNow = (long)Util.ConvertToUnixTimestamp(DateTime.Now);
                 long timeStampGapTotal = timeStampNow - this.rpDiscChargeTimeStamp.Value;
                 
-                long timeStampGapMinute = timeStampGapTotal / 1200; // 20*60
-                if(0 < timeStampGapMinute)
+                long chargeCount = timeStampGapTotal / GameConfig.CONST_INTERVAL_DISC_CHARGE;
+                if(0 < chargeCount)
                 {
-                    this.rpDisc.Value = System.Math.Min(5, this.rpDisc.Value + (ulong)timeStampGapMinute);
-                    this.rpDiscChargeTimeStamp.Value += timeStampGapMinute * 1200;
+                    this.rpDisc.Value = System.Math.Min(GameConfig.CONST_MAX_COUNT_DISC_CHARGE, this.rpDisc.Value + (ulong)chargeCount);
+                    this.rpDiscChargeTimeStamp.Value += chargeCount * GameConfig.CONST_INTERVAL_DISC_CHARGE;
                 }
 
-                this.rpDiscChargeSecond.Value = System.Math.Min(timeStampGapTotal, 1200);
+                this.rpDiscChargeSecond.Value = System.Math.Min(timeStampGapTotal, GameConfig.CONST_INTERVAL_DISC_CHARGE);
             }
             else
             {
