@@ -115,11 +115,11 @@ public class GameManager : Singleton<GameManager>
     //----------------------------------------------------------------------------
 
     IDisposable disposableEsc = null;
-    IDisposable disposableAnlyrics = null;
+    IDisposable disposableAnalytics = null;
     DateTime lastHitScreenTime = default(DateTime);
 
     // 마지막으로 인터스티셜을 보여준 시간
-    DateTime dateInterstitialAdsInverval = DateTime.Now;
+    DateTime dateInterstitialAdsInterval = DateTime.Now;
 
     //----------------------------------------------------------------------------
 
@@ -191,10 +191,10 @@ public class GameManager : Singleton<GameManager>
             disposableEsc = null;
         }
 
-        if(null != disposableAnlyrics)
+        if(null != disposableAnalytics)
         {
-            disposableAnlyrics.Dispose();
-            disposableAnlyrics = null;
+            disposableAnalytics.Dispose();
+            disposableAnalytics = null;
         }
 
         if(bannerInit)
@@ -345,9 +345,9 @@ public class GameManager : Singleton<GameManager>
         JsonMapper.RegisterImporter<int, ObscuredLong>(delegate(int input) { return (long)input; });
         JsonMapper.RegisterImporter<int, ObscuredULong>(delegate(int input) { return (ulong)input; });
         JsonMapper.RegisterImporter<int, ObscuredDecimal>(delegate(int input) { return (decimal)input; });
-        JsonMapper.RegisterImporter<string, ObscuredLong>(delegate(string input) { return (long)long.Parse(input); });
-        JsonMapper.RegisterImporter<string, ObscuredULong>(delegate(string input) { return (ulong)ulong.Parse(input); });
-        JsonMapper.RegisterImporter<string, ObscuredDecimal>(delegate(string input) { return (decimal)decimal.Parse(input); });
+        JsonMapper.RegisterImporter<string, ObscuredLong>(delegate(string input) { return long.Parse(input); });
+        JsonMapper.RegisterImporter<string, ObscuredULong>(delegate(string input) { return ulong.Parse(input); });
+        JsonMapper.RegisterImporter<string, ObscuredDecimal>(delegate(string input) { return decimal.Parse(input); });
         
         // 로드
         userData = JsonMapper.ToObject<UserData>(json);
@@ -511,10 +511,10 @@ public class GameManager : Singleton<GameManager>
         SA.Analytics.Google.GA_Manager.Client.SendScreenHit(labelGA);
 
         // 기존 구독객체가 없을 때만 생성한다
-        if(null == disposableAnlyrics)
+        if(null == disposableAnalytics)
         {
             // 약 5분마다 자동으로 실행된다.
-            disposableAnlyrics = Observable.Interval(System.TimeSpan.FromSeconds(60 * 4 + 50)).Subscribe(_ =>
+            disposableAnalytics = Observable.Interval(System.TimeSpan.FromSeconds(60 * 4 + 50)).Subscribe(_ =>
             {
                 SendScreenHit();
             });
@@ -605,8 +605,8 @@ public class GameManager : Singleton<GameManager>
             .AddTo(this);
 
         // 인터스티셜 광고의 인터벌 시간제어
-        dateInterstitialAdsInverval = DateTime.Now;
-        dateInterstitialAdsInverval = dateInterstitialAdsInverval.AddSeconds(-GameConfig.ADS_INTERVAL_INTERSTITIAL);
+        dateInterstitialAdsInterval = DateTime.Now;
+        dateInterstitialAdsInterval = dateInterstitialAdsInterval.AddSeconds(-GameConfig.ADS_INTERVAL_INTERSTITIAL);
     }
 
     //----------------------------------------------------------------------------

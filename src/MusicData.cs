@@ -100,19 +100,19 @@ public class MusicData {
         this.midiFileInfo = null;
 
         this.lockLevel = 0;
-        this.lockJewel = (ulong)0;
-        this.lockCoin = (ulong)0;
+        this.lockJewel = 0;
+        this.lockCoin = 0;
         this.lockAds = false;
 
         this.playedBonusTime = false;
-        this.bestScore = (long)0;
+        this.bestScore = 0;
         this.bestStarCount = 0;
         this.bestScoreGameSpeed = 0f;
         this.playCount = 0;
         this.verifyMidiDataURL = false;
         this.gameSpeed = 1.0f;
         this.musicKey = 0;
-        this.lastPlayRank = (long)0;
+        this.lastPlayRank = 0;
         this.singleNoteSecond = 0.0f;
 
         this.customMusicData = null;
@@ -153,8 +153,7 @@ public class MusicData {
         }
         else
         {
-            var keyCollection = this.titles.Keys;
-            foreach (string key in keyCollection)
+            foreach (string key in this.titles.Keys)
             {
                 return this.titles [key];
             }

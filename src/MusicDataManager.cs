@@ -1175,7 +1175,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
     /// <summary>
     /// Plays the preview.
     /// </summary>
-    public void PlayPreview(MusicData musicData, float delay, bool onlyAnalyis, OnCallbackAnalysisInfo onCallback){
+    public void PlayPreview(MusicData musicData, float delay, bool onlyAnalysis, OnCallbackAnalysisInfo onCallback){
         string strPath = musicData.path;
         if(null == strPath){
             strPath = string.Empty;
@@ -1199,7 +1199,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
         if(!bLocalAsset && !File.Exists(strPath)){
             DoDownload(musicData, (_musicData, success) => {
                 if(success){
-                    PlayPreview(_musicData, delay, onlyAnalyis, onCallback);
+                    PlayPreview(_musicData, delay, onlyAnalysis, onCallback);
                 } else {
 					if(!success && null != _musicData.customMusicData && NetworkReachability.IsNetworkAvailable()){
 						ServerApiManager.Instance.SendLinkInvalidate(gameObject, _musicData.customMusicData.dikey, null);
@@ -1234,13 +1234,12 @@ public class MusicDataManager : Singleton<MusicDataManager>{
         MidiAnalysisInfo analysisInfo = null;
 
         IObservable<Unit> task1 = Observable.Start(() => {
-            Stream _stream = stream;
-            if(!midiController.open(_stream)){
-                _stream.Close();
+            if(!midiController.open(stream)){
+                stream.Close();
                 return;
             }
 
-            _stream.Close();
+            stream.Close();
 
             musicData.midiFileInfo = new MidiFileInfo(midiController.getFileInfo());
 
@@ -1270,7 +1269,7 @@ public class MusicDataManager : Singleton<MusicDataManager>{
                 if(0.1f <= analysisInfo.fSingleNoteSecs){
                     Singleton<MidiController>.Instance.setPlaySpeed(musicData.gameSpeed);
 
-                    if(!onlyAnalyis){
+                    if(!onlyAnalysis){
                         Singleton<MidiController>.Instance.playAllRepeat();
                     }
                     musicDataPlayPreview = musicData;

@@ -268,19 +268,19 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 
 				// Send to request.
 				var response = (HttpWebResponse)HWRequest.GetResponse();
-				var streamReader = response.GetResponseStream();
+				var responseStream = response.GetResponseStream();
 
 				if (DATA_TYPE.BINARY == dataType) {
 					byte[] buffer = new byte[4096];
 					MemoryStream mem = new MemoryStream();
 					int len = 0;
 					do {
-						len = streamReader.Read(buffer, 0, buffer.Length);
+						len = responseStream.Read(buffer, 0, buffer.Length);
 						mem.Write(buffer, 0, len);
 					} while(0 != len);
 					serverLoaderData.responseData = mem.ToArray();
 				} else {
-					StreamReader reader = new StreamReader(streamReader, Encoding.GetEncoding("UTF-8"));
+					StreamReader reader = new StreamReader(responseStream, Encoding.GetEncoding("UTF-8"));
 					serverLoaderData.responseString = reader.ReadToEnd();
 					reader.Close();
 				}
@@ -471,13 +471,11 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 	/// <param name="dt">Dt.</param>
 	private bool ParseRcmd(ServerLoaderData serverLoaderData, JsonData dt) {
 
-		JsonData listJsonData = dt;
-
 		Singleton<MusicDataManager>.Instance.ClearServerMusic();
 
-		for (int idx = 0; idx < listJsonData.Count; ++idx) {
+		for (int idx = 0; idx < dt.Count; ++idx) {
 
-			JsonData listData = listJsonData[idx];
+			JsonData listData = dt[idx];
 			JsonData titles = listData["titles"];
 			string No = ServerApiManager.GetStringJsonData(listData["no"]);
 
@@ -1605,9 +1603,9 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 			if (json != null && 0 < json.Length) {
 				JsonData response = null;
 
-				string key = string.Empty;
-				string flagCode_Res = string.Empty;
-				string flagCode_ResKey = "xx";
+				string RT = string.Empty;
+				string skey_Res = string.Empty;
+				string flagCode_Res = "xx";
 
 				try {
 
@@ -1615,8 +1613,8 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 					if (null != response) {
 
 						// 리턴 코드.
-						key = (string)response["RT"];
-						if (key.CompareTo("OK") != 0) {
+						RT = (string)response["RT"];
+						if (RT.CompareTo("OK") != 0) {
 							// Error code.
 							errorCode = (int)response["code"];
 						} else {
@@ -1625,17 +1623,17 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 							if (null != responseData) {
 
 								if (responseData.Keys.Contains("skey")) {
-									flagCode_Res = ServerApiManager.GetStringJsonData(responseData["skey"]);
+									skey_Res = ServerApiManager.GetStringJsonData(responseData["skey"]);
 								}
 
 								if (responseData.Keys.Contains("cc")) {
-									flagCode_ResKey = ServerApiManager.GetStringJsonData(responseData["cc"]);
+									flagCode_Res = ServerApiManager.GetStringJsonData(responseData["cc"]);
 								}
 
 								if (onResult != null) {
-									onResult(key.CompareTo("OK") == 0 ? true : false,
+									onResult(RT.CompareTo("OK") == 0 ? true : false,
 										errorCode == 0 ? HttpStatusCode.OK : HttpStatusCode.BadRequest,
-										flagCode_Res, flagCode_ResKey);
+										skey_Res, flagCode_Res);
 								}
 								return;
 							}
@@ -1644,7 +1642,7 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 
 				} catch (JsonException e) {
 					if (onResult != null) {
-						onResult(false, HttpStatusCode.BadRequest, flagCode_Res, flagCode_ResKey);
+						onResult(false, HttpStatusCode.BadRequest, skey_Res, flagCode_Res);
 					}
 					return;
 				}
@@ -1999,9 +1997,9 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 
 					// Send to request.
 					response = (HttpWebResponse)request.GetResponse();
-					var streamReader = response.GetResponseStream();
+					var responseStream = response.GetResponseStream();
 
-					StreamReader reader = new StreamReader(streamReader, Encoding.GetEncoding("UTF-8"));
+					StreamReader reader = new StreamReader(responseStream, Encoding.GetEncoding("UTF-8"));
 					webRequestData.responseString = reader.ReadToEnd();
 					reader.Close();
 
@@ -2037,9 +2035,8 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 			.Subscribe(_ => {
 
 				// Callback.
-				WebRequestData webRequestData_Call = webRequestData;
 				if (null != webRequestData.onCallbackWebRequest) {
-					webRequestData.onCallbackWebRequest(webRequestData_Call);
+					webRequestData.onCallbackWebRequest(webRequestData);
 				}
 
 				// Remove, unless a later request of the same URL holds the entry.
@@ -2091,9 +2088,8 @@ public class ServerApiManager : Singleton<ServerApiManager> {
 			.Subscribe(_ => {
 
 				// Callback.
-				WebRequestData webRequestData_Call = webRequestData;
 				if (null != webRequestData.onCallbackWebRequest) {
-					webRequestData.onCallbackWebRequest(webRequestData_Call);
+					webRequestData.onCallbackWebRequest(webRequestData);
 				}
 
 				// Remove, unless a later request of the same URL holds the entry.

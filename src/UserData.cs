@@ -187,7 +187,7 @@ public class UserData
 
         this.expLevelSumTable = new ulong[100];
         // DON'T MODIFY INDEX 0
-        this.expLevelSumTable[0] = (ulong)this.expLevelTable[0];
+        this.expLevelSumTable[0] = this.expLevelTable[0];
         // DON'T MODIFY INDEX 0
 
         ulong baseValue = 5 * 4;

@@ -72,8 +72,8 @@ public class UserDataReactiveProperty
         // set UserData
         SetUserData(userData);
 
-        // Subscrit
-        InitSubscrit();
+        // Subscribe
+        InitSubscribe();
     }
 
     public void SetUserData(UserData userData)
@@ -107,7 +107,7 @@ public class UserDataReactiveProperty
         this.rpDiscChargeTimeStamp.Value = this.userData.discChargeTimeStamp;
     }
 
-    private void InitSubscrit()
+    private void InitSubscribe()
     {
         this.rpExp.Subscribe(v =>
         {
