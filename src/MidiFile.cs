@@ -51,7 +51,7 @@ public class MidiFile
     /// Scratch buffer for the message being decoded. extractMidiData clears it on each call, and
     /// read copies its bytes into an event before the next call.
     /// </summary>
-    private List<byte> __array = new List<byte>();
+    private List<byte> __message = new List<byte>();
 
 	/// <summary>
 	/// Defaults until read succeeds: 120 ticks per quarter note, one track, split layout, absolute
@@ -143,12 +143,12 @@ public class MidiFile
         if ((bEof) || byt != 'd') 
             return false;
         // The chunk length is read most significant byte first and must equal 6.
-        ulong chunkLength = readLittleEndian4Bytes(file, out bEof);  // chunkLength should be 6
+        ulong chunkLength = readBigEndian4Bytes(file, out bEof);  // chunkLength should be 6
         if ((bEof) || chunkLength != 6)
             return false;
 
 
-        ushort fileformat = readLittleEndian2Bytes(file, out bEof);
+        ushort fileformat = readBigEndian2Bytes(file, out bEof);
         if (bEof)
         {
             return false;
@@ -165,7 +165,7 @@ public class MidiFile
 
         }
 
-        ushort ntracks = readLittleEndian2Bytes(file, out bEof);
+        ushort ntracks = readBigEndian2Bytes(file, out bEof);
         if (bEof)
         {
             return false;
@@ -177,7 +177,7 @@ public class MidiFile
         }
 
         // clear any data in the MidiFile before we start.
-        int numTracks = (int)ntracks;
+        int numTracks = ntracks;
         // Existing tracks are dropped only once the header has passed; then one empty list is
         // created per declared track.
         clear(); 
@@ -188,15 +188,15 @@ public class MidiFile
         }
 
         // Both branches below store the timing word unchanged as ticksPerQuarterNote.
-        ushort timing = readLittleEndian2Bytes(file, out bEof);
+        ushort timing = readBigEndian2Bytes(file, out bEof);
 
         if ((timing & 0x8000)  == 0) 
         {
-            ticksPerQuarterNote = (int)timing;
+            ticksPerQuarterNote = timing;
         }
         else 
         {
-            ticksPerQuarterNote = (int)timing;
+            ticksPerQuarterNote = timing;
         }
 
         // One event object is reused for every message. push_back stores a copy each time, so the
@@ -228,7 +228,7 @@ public class MidiFile
             // The chunk length is read but does not bound the loop. The track ends at an
             // end-of-track meta event or at end of stream, and tracklen is then reused for each
             // delta time.
-            ulong tracklen = readLittleEndian4Bytes(file, out bEof);
+            ulong tracklen = readBigEndian4Bytes(file, out bEof);
             if (bEof)
                 return false;
 
@@ -254,9 +254,9 @@ public class MidiFile
                     continue;
                 }
 
-                mev.setMessage(__array);
+                mev.setMessage(__message);
                 // The end-of-track meta event FF 2F is stored and closes this track's loop.
-                if ((__array[0] == 0xff) && (__array[1] == 0x2F))
+                if ((__message[0] == 0xff) && (__message[1] == 0x2F))
                 {
                     mev.tick = templen;
                     mev.track = mf;
@@ -264,7 +264,7 @@ public class MidiFile
                     break;
                 }
 
-                int flav = __array[0];
+                int flav = __message[0];
                 int z1 = flav & 0xf0;
                 // A program change whose program number is 105 or higher, or which is on channel
                 // 9, sets an entry in the player's _listSkipTrack. The entry index is the channel
@@ -273,7 +273,7 @@ public class MidiFile
                 {
                     int ch = flav & 0xf;
                     bool bSkip = false;
-                    int pn = __array[1];
+                    int pn = __message[1];
                     if (pn >= 105 || ch == 9)
                         bSkip = true;
                     if (bSkip)
@@ -285,7 +285,7 @@ public class MidiFile
                 }
                 // Every other decoded message, whether channel, meta or sysex, is stored with the
                 // running absolute tick and the track index.
-                if (__array[0] != 0xff && __array[0] != 0xF0)
+                if (__message[0] != 0xff && __message[0] != 0xF0)
                 {
                     mev.tick = templen;
                     mev.track = mf;
@@ -621,11 +621,11 @@ public class MidiFile
 
     public bool extractMidiData(Stream file, out bool bErr)
     {
-        // The decoded message is built in __array. A channel message is its status byte followed
+        // The decoded message is built in __message. A channel message is its status byte followed
         // by its data bytes; a meta message is FF, type, a length byte and the data. The method
         // returns false at end of stream, or when a data byte arrives before any status. bErr
         // marks a running-status fallback.
-        __array.Clear();
+        __message.Clear();
         byte trackbyte;
         bool alreadyread;
 
@@ -681,11 +681,11 @@ public class MidiFile
             __runningCommand = trackbyte;  
             alreadyread = false;
         }
-        __array.Add(__runningCommand);
+        __message.Add(__runningCommand);
         if (alreadyread)
-            __array.Add(trackbyte);
+            __message.Add(trackbyte);
 
-        // Under running status one data byte is already in __array, so one fewer byte is read
+        // Under running status one data byte is already in __message, so one fewer byte is read
         // below.
         switch (__runningCommand & 0xf0) 
         {
@@ -697,13 +697,13 @@ public class MidiFile
                 trackbyte = readByte(file, out bEof);
                 if (bEof)
                     return false;
-                __array.Add(trackbyte);
+                __message.Add(trackbyte);
                 if (!alreadyread)
                 {
                     trackbyte = readByte(file, out bEof);
                     if (bEof)
                         return false;
-                    __array.Add(trackbyte);
+                    __message.Add(trackbyte);
                 }
                 break;
 
@@ -714,7 +714,7 @@ public class MidiFile
                     trackbyte = readByte(file, out bEof);
                     if (bEof)
                         return false;
-                    __array.Add(trackbyte);
+                    __message.Add(trackbyte);
                 }
                 break;
 
@@ -726,7 +726,7 @@ public class MidiFile
                             trackbyte = readByte(file, out bEof);
                             if (bEof)
                                 return false;
-                            __array.Add(trackbyte);
+                            __message.Add(trackbyte);
                         }
                         // The meta length is a variable-length value; its low byte is kept, so a
                         // tempo event, FF 51 03 plus three bytes, gives the six-byte form that
@@ -735,21 +735,21 @@ public class MidiFile
                         if (bEof)
                             return false;
 
-                        __array.Add((byte)datalen);
+                        __message.Add((byte)datalen);
 
                         for (int di = 0; di < datalen; di++)  
                         {
                             trackbyte = readByte(file, out bEof);
                             if (bEof)
                                 return false;
-                            __array.Add(trackbyte);
+                            __message.Add(trackbyte);
                         }
                         break;
 
                     case 0xf0:      // Sysex event
                     case 0xf7:      // Sysex escape event
                         // The sysex length is a variable-length value and is not stored, so
-                        // __array holds the status byte followed by the payload.
+                        // __message holds the status byte followed by the payload.
                         int length = (int)readVLValue(file, out bEof);   // read in the full length of the message:
                         if (bEof)
                             return false;
@@ -759,7 +759,7 @@ public class MidiFile
                             trackbyte = readByte(file, out bEof);
                             if (bEof)
                                 return false;
-                            __array.Add(trackbyte);
+                            __message.Add(trackbyte);
                         }
                         break;
                      // Other system statuses get no data bytes here.
@@ -862,11 +862,11 @@ public class MidiFile
 
     ////////////////////////////
     //
-    // readLittleEndian4Bytes -- read a 32-bit integer from a MIDI
+    // readBigEndian4Bytes -- read a 32-bit integer from a MIDI
     // file.
     //
 
-    public ulong readLittleEndian4Bytes(Stream file, out bool bEof)
+    public ulong readBigEndian4Bytes(Stream file, out bool bEof)
     {
         bEof = false;
         byte[] array = new byte[4];
@@ -883,10 +883,10 @@ public class MidiFile
 
     ////////////////////////////
     //
-    // readLittleEndian2Bytes -- read a 16 bit integer from a MIDI file.
+    // readBigEndian2Bytes -- read a 16 bit integer from a MIDI file.
     //
 
-    public ushort readLittleEndian2Bytes(Stream file, out bool bEof)
+    public ushort readBigEndian2Bytes(Stream file, out bool bEof)
     {
         bEof = false;
         byte[] array = new byte[2];
@@ -898,7 +898,7 @@ public class MidiFile
                 return 0;
         }
         // Also most significant byte first: 00 01 gives 1.
-        return (ushort)(array[1] | (ushort)(array[0] << 8));
+        return (ushort)(array[1] | (array[0] << 8));
     }
 
     public byte readByte(Stream file, out bool bEof)

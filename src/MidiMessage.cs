@@ -203,7 +203,7 @@ public class MidiMessage
          }
 
         // 500000 microseconds gives 0.5 seconds per quarter note.
-        return (double)microseconds / 1000000.0;
+        return microseconds / 1000000.0;
     }
 
     public double getTempoBPM()
@@ -213,7 +213,7 @@ public class MidiMessage
             return -1.0;
 
         // Beats per minute: 60000000 / 500000 = 120.
-        return 60000000.0 / (double)microseconds;
+        return 60000000.0 / microseconds;
     }
 
     public double getTempoTPS(int tpq)
@@ -223,7 +223,7 @@ public class MidiMessage
             return -1.0;
 
         // Ticks per second: with tpq 480 and 500000 microseconds, 480 * 1000000 / 500000 = 960.
-        return (((double)tpq) * 1000000.0) / ((double)microseconds);
+        return (tpq * 1000000.0) / microseconds;
     }
 
     public double getTempoSPT(int tpq)
@@ -233,7 +233,7 @@ public class MidiMessage
             return -1.0;
 
         // Seconds per tick, the inverse: 0.5 / 480 is about 0.00104 for the same values.
-        return (((double)microseconds) / 1000000.0) / ((double)tpq);
+        return (microseconds / 1000000.0) / tpq;
     }
 
 ////////////////////////////
@@ -765,7 +765,7 @@ public class MidiMessage
     {
         while (_data.Count < 2) 
         {
-            _data.Add((byte)0);
+            _data.Add(0);
         }
 
         _data[1] = (byte)p1;
@@ -776,7 +776,7 @@ public class MidiMessage
         // Like setP1 and setP2, pads with zeros first so that both indexes exist.
         while (_data.Count < 3)
         {
-            _data.Add((byte)0);
+            _data.Add(0);
         }
 
         _data[1] = (byte)p1;
@@ -870,13 +870,13 @@ public class MidiMessage
         if (!isNoteOn()) 
         {
             _data.Clear();
-            _data.Add((byte)0x90);
-            _data.Add((byte)0);
-            _data.Add((byte)0);
+            _data.Add(0x90);
+            _data.Add(0);
+            _data.Add(0);
         }
         else
         {
-            _data[2] = (byte)0;
+            _data[2] = 0;
         }
     }
 }
