@@ -102,15 +102,15 @@ public class MidiPlayer : Singleton<MidiPlayer>
         if (bUsePitch == true)
         {
             float cur = 1.0f;
-            int num = midiNote - 60;
+            int semitones = midiNote - 60;
 
-            if (num > 0)
+            if (semitones > 0)
             {
-                cur = Mathf.Pow(2.0f, num / (float)12);
+                cur = Mathf.Pow(2.0f, semitones / 12f);
             }
-            else if (num < 0)
+            else if (semitones < 0)
             {
-                cur = 1f / Mathf.Pow(2.0f, -num / (float)12);
+                cur = 1f / Mathf.Pow(2.0f, -semitones / 12f);
             }
 
             pitch = cur;
@@ -295,10 +295,10 @@ public class MidiPlayer : Singleton<MidiPlayer>
             } 
             else 
             {
-                double ttt = this._timeSoundInfoList[nEndIdx].secs;
-                if (dCurSecs > ttt) 
+                double endSecs = this._timeSoundInfoList[nEndIdx].secs;
+                if (dCurSecs > endSecs) 
 				{
-                    dCurSecs = ttt;
+                    dCurSecs = endSecs;
                 }
             }
             return;

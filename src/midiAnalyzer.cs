@@ -109,19 +109,19 @@ public class midiAnalyzer {
 
             // Note on指令（1001xxxx）, Note off指令（1000xxxx）
             byte iData = midiEvent.GetAt(0);
-            byte temp3 = (byte)((iData >> 4) & 0xF);
-            int temp4 = ((iData ) & 0xF);
+            byte command = (byte)((iData >> 4) & 0xF);
+            int channel = ((iData ) & 0xF);
 
             // スキップ指定のトラックの演奏音はスキップする
-            if( Singleton<MidiPlayer>.Instance._listSkipTrack[(i1track == 0) ? temp4 : i1track] )
+            if( Singleton<MidiPlayer>.Instance._listSkipTrack[(i1track == 0) ? channel : i1track] )
                 continue;
 
-            if (temp4 == 9)     // ドラム音は除外しよう！
+            if (channel == 9)     // ドラム音は除外しよう！
                 continue;
 
             curInfo.mixChannel = i1track * 16 + (iData & 0xF);     // ミックスチャネル
 
-            if( nAdjustTick < 0 && temp3 == 9 && curInfo.soundInfo.vol > 0 ) {
+            if( nAdjustTick < 0 && command == 9 && curInfo.soundInfo.vol > 0 ) {
                 nAdjustTick = midiEvent.tick;
             }
 
@@ -133,8 +133,8 @@ public class midiAnalyzer {
             // 少し間をあけて16分音符数とする    9 -> 9,   57 -> 56,  58 -> 60, 63 -> 60, 64 -> 60, 65 -> 64
             curInfo.tick = (int)(curInfo.tick / (double)nTPQDivid + 0.25) * nTPQDivid;
 
-            if( temp3 == 8 || temp3 == 9 ) {
-                midiOneProcess( curInfo, temp3 );
+            if( command == 8 || command == 9 ) {
+                midiOneProcess( curInfo, command );
             }
 
             // tempo
@@ -479,13 +479,13 @@ public class midiAnalyzer {
                     int roopCnt = 0;
                     int entCh = midiInfo.mixChannel;
                     if( _mapTick2Dur0PlayInfoList.ContainsKey( entCh )) {
-                        TPlayInfoList listDmy = _mapTick2Dur0PlayInfoList[entCh];
-                        for( int j = listDmy.Count - 1 ; j >= 0 ; j-- ) {
+                        TPlayInfoList listDur0 = _mapTick2Dur0PlayInfoList[entCh];
+                        for( int j = listDur0.Count - 1 ; j >= 0 ; j-- ) {
                             roopCnt++;
-                            SPlayInfo lastInfo = listDmy[j];
+                            SPlayInfo lastInfo = listDur0[j];
                             if( midiInfo.secs - lastInfo.secs > 0 ) {
                                 lastInfo.soundInfo.dur = midiInfo.secs - lastInfo.secs;
-                                listDmy.RemoveAt( j );
+                                listDur0.RemoveAt( j );
                                 _touchMap[midiInfo.mixChannel]--;
                                 if( _touchMap[midiInfo.mixChannel] == 0 )
                                     break;
@@ -500,21 +500,17 @@ public class midiAnalyzer {
                 if( midiInfo.soundInfo.dur == 0 ) {
                     int entCh = midiInfo.mixChannel;
                     if( ! _mapTick2Dur0PlayInfoList.ContainsKey( entCh )) {
-                        TPlayInfoList temp3 = new TPlayInfoList();
-                        _mapTick2Dur0PlayInfoList[entCh] = temp3;
+                        _mapTick2Dur0PlayInfoList[entCh] = new TPlayInfoList();
                     }
-                    TPlayInfoList temp2 = _mapTick2Dur0PlayInfoList[entCh];
-                    temp2.Add( midiInfo );
+                    _mapTick2Dur0PlayInfoList[entCh].Add( midiInfo );
                 }
                 // ここまで
 
                 if( ! _mapTick2PlayInfoList.ContainsKey( midiInfo.tick )) {
-                    TPlayInfoList work = new TPlayInfoList();
-                    _mapTick2PlayInfoList[midiInfo.tick] = work;
+                    _mapTick2PlayInfoList[midiInfo.tick] = new TPlayInfoList();
                     _listTick.Add( midiInfo.tick );
                 }
-                TPlayInfoList temp = _mapTick2PlayInfoList[midiInfo.tick];
-                temp.Add( midiInfo );
+                _mapTick2PlayInfoList[midiInfo.tick].Add( midiInfo );
                 _touchMap[midiInfo.mixChannel]++;
             }
     }
@@ -612,9 +608,9 @@ public class midiAnalyzer {
             bool bMelody = false;       // 真ん中以上の音が入っている場合は、楽器のためスキップする。
 
             if (! bXylophone) {
-                TSoundInfoList temp = Singleton<MidiPlayer>.Instance._timeSoundInfoList[i].soundList;
-                for (int j = 0; j < temp.Count; j++) {
-                    SSoundInfo curTimeSoundInfo = temp[j];                  // curTimeSoundInfo.melody
+                TSoundInfoList soundList = Singleton<MidiPlayer>.Instance._timeSoundInfoList[i].soundList;
+                for (int j = 0; j < soundList.Count; j++) {
+                    SSoundInfo curTimeSoundInfo = soundList[j];                  // curTimeSoundInfo.melody
                     if (curTimeSoundInfo.melody >= 36 && curTimeSoundInfo.melody < 84) {
                         bXylophone = true;
                         break;
@@ -623,9 +619,9 @@ public class midiAnalyzer {
             }
 
             if (! bMelody ) {
-                TSoundInfoList temp = Singleton<MidiPlayer>.Instance._timeSoundInfoList[i].soundList;
-                for (int j = 0; j < temp.Count; j++) {
-                    SSoundInfo curTimeSoundInfo = temp[j];                  // curTimeSoundInfo.melody
+                TSoundInfoList soundList = Singleton<MidiPlayer>.Instance._timeSoundInfoList[i].soundList;
+                for (int j = 0; j < soundList.Count; j++) {
+                    SSoundInfo curTimeSoundInfo = soundList[j];                  // curTimeSoundInfo.melody
                     if (curTimeSoundInfo.melody >= 48) {
                         bMelody = true;
                         break;
@@ -802,8 +798,8 @@ public class midiAnalyzer {
                 }
 
                 double endSecs = Singleton<MidiPlayer>.Instance._noteList[lastNoteIdx].secs + Singleton<MidiPlayer>.Instance._noteList[lastNoteIdx].dur;
-                double diffSomg = endSecs - Singleton<MidiPlayer>.Instance._noteList[nSIdx].secs;
-                dLastRepeatSecs = endSecs + diffSomg;
+                double phraseSecs = endSecs - Singleton<MidiPlayer>.Instance._noteList[nSIdx].secs;
+                dLastRepeatSecs = endSecs + phraseSecs;
             }
         }
 
@@ -841,7 +837,7 @@ public class midiAnalyzer {
             NoteData curNoteInfo = Singleton<MidiPlayer>.Instance._noteList[noteIdx];
 
             double curSecs = curNoteInfo.secs;                        // 演奏開始秒数
-            int curCnt = (int)curNoteInfo.cnt3;
+            int curCnt = curNoteInfo.cnt3;
 
             if( fSumNotesSecs >= fChkSecs || nCnt >= 50 || curCnt < 2 ) {
             } else if( curNoteInfo.type == NoteType.SINGLE || curNoteInfo.type == NoteType.SLIDE ) {
@@ -947,11 +943,11 @@ public class midiAnalyzer {
 
         // リピートの一部をスピンにする
         for( int i = 0 ; i < nRp2Spin && i < listWork.Count ; i++ ) {
-            NoteData aa = Singleton<MidiPlayer>.Instance._noteList[ listWork[i] ];
-            aa.type = NoteType.SPIN;
+            NoteData spinNote = Singleton<MidiPlayer>.Instance._noteList[ listWork[i] ];
+            spinNote.type = NoteType.SPIN;
 
             // 音価が３秒で436
-            aa.infoCnt = (int)((float)(aa.dur * 10f) * 10f / 3.5 + 0.5);
+            spinNote.infoCnt = (int)(spinNote.dur * 10f * 10f / 3.5 + 0.5);
             _midiAnalysisInfo.nRepeatCnt--;
             _midiAnalysisInfo.nSpinCnt++;
         }
@@ -1053,7 +1049,7 @@ public class midiAnalyzer {
         s.type = NoteType.SPIN;
 
         // 通常音価だと1.6秒が617、4秒で551。リピートが3.5秒で436
-        s.infoCnt = (int)((float)(s.dur * 10f) * 10f / 3.5 + 0.5);
+        s.infoCnt = (int)(s.dur * 10f * 10f / 3.5 + 0.5);
         calcStatic(s, 1);
 
         for (int j = 0; j < nCnt; j++)
