@@ -267,7 +267,7 @@ public class TileRail : MonoBehaviour {
 			scrollPerSecWeightInverse = nextSecs / singleNoteSecs;
 
 			if (8 <= starStep) {
-				float max8Secs = 0.1282f / (1.0f + 0.03f * (starStep + 1));
+				float max8Secs = GameConfig.CONST_GAME_DIFFICULT_MIN_SPEED / (1.0f + GameConfig.CONST_SPEED_MAX_SPEED_WEIGHT_STEP * (starStep + 1));
 				float max8Inverse = max8Secs / singleNoteSecs;
 				if (max8Inverse < scrollPerSecWeightPrevInverse) {
 					scrollPerSecWeightInverse = max8Inverse;
@@ -669,7 +669,7 @@ public class TileRail : MonoBehaviour {
 
 		int coinCount = 0;
 		TileData lastTileData = null;
-		while (8.0f > sumAddedSecs) {
+		while (GameConfig.CONST_SECOND_BONUS_TIME > sumAddedSecs) {
 			int chordCount = UnityEngine.Random.Range(2, 4);
 			chord = UnityEngine.Random.Range(0, 4);
 
@@ -706,7 +706,7 @@ public class TileRail : MonoBehaviour {
 				}
 			}
 
-			if (8.0f <= sumAddedSecs + singleNoteSecs) {
+			if (GameConfig.CONST_SECOND_BONUS_TIME <= sumAddedSecs + singleNoteSecs) {
 				lastTileData.tileSubType |= TileSubType.LAST;
 			}
 			coinCount++;
