@@ -25,11 +25,10 @@ public class GameController : MonoBehaviour {
 	void Start () {
 		toggleAutoplay.gameObject.SetActive (false);
 
-		var gameObject = GameObject.Find ("PanelGame");
+		var panelGame = GameObject.Find ("PanelGame");
 		var widget = GetComponent<UIWidget> ();
-		if (null != widget && null != gameObject) {
-			var transform = gameObject.transform;
-			widget.SetAnchor(transform);
+		if (null != widget && null != panelGame) {
+			widget.SetAnchor(panelGame.transform);
 			widget.updateAnchors = UIRect.AnchorUpdate.OnEnable;
 		}
 

@@ -130,11 +130,11 @@ public class GameTopLayer : MonoBehaviour {
 		mid.y += 100f;
 		var end = this.transform.InverseTransformPoint(spriteCoin.transform.position);
 
-		var transform = itemObject.transform;
-		transform.parent = this.transform;
-		transform.localPosition = start;
-		transform.localRotation = Quaternion.identity;
-		transform.localScale = Vector3.one;
+		var itemTransform = itemObject.transform;
+		itemTransform.parent = this.transform;
+		itemTransform.localPosition = start;
+		itemTransform.localRotation = Quaternion.identity;
+		itemTransform.localScale = Vector3.one;
 		itemObject.layer = this.gameObject.layer;
 
 		var tpos = itemObject.GetComponent<TweenPosition> ();
@@ -174,11 +174,11 @@ public class GameTopLayer : MonoBehaviour {
 		mid.y += 100f;
 		var end = this.transform.InverseTransformPoint(spriteCoin.transform.position);
 		
-		var transform = itemObject.transform;
-		transform.parent = this.transform;
-		transform.localPosition = start;
-		transform.localRotation = Quaternion.identity;
-		transform.localScale = Vector3.one;
+		var itemTransform = itemObject.transform;
+		itemTransform.parent = this.transform;
+		itemTransform.localPosition = start;
+		itemTransform.localRotation = Quaternion.identity;
+		itemTransform.localScale = Vector3.one;
 		itemObject.layer = this.gameObject.layer;
 		
 		var tpos = itemObject.GetComponent<TweenPosition> ();

@@ -21,11 +21,11 @@ public class PanelUI : MonoBehaviour {
             if(null == touchEx) {
                 continue;
             }
-            FirePartice(touchEx);
+            FireParticle(touchEx);
         }
     }
 
-    void FirePartice(TouchEx touchEx) {
+    void FireParticle(TouchEx touchEx) {
         if(null == Camera.main) {
             return;
         }

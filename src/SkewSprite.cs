@@ -148,14 +148,14 @@ public class SkewSprite : UISprite
         Vector2[] path = null;
         if (this.type == Type.Simple || this.type == Type.Filled)
         {
-            path = new Vector2[] { (Vector2)verts[0], (Vector2)verts[1], (Vector2)verts[2], (Vector2)verts[3] };
+            path = new Vector2[] { verts[0], verts[1], verts[2], verts[3] };
         }
         else if (this.type == Type.Sliced)
         {
             int count = verts.Count;
-            int cx = (int)(count / 4);
+            int cx = count / 4;
 
-            path = new Vector2[] { (Vector2)verts[0], (Vector2)verts[cx], (Vector2)verts[count-2], (Vector2)verts[cx * 3] };
+            path = new Vector2[] { verts[0], verts[cx], verts[count-2], verts[cx * 3] };
         }
 
         if (null != path && 4 == path.Length)

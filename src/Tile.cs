@@ -8,13 +8,13 @@ public class Tile : MonoBehaviour
 	public UISprite spriteTilePress;
 	public TweenAlpha tweenAlphaMiss;
 
-	protected int  reserverd;
+	protected int  reserved;
 	protected bool touchSticky;
 	protected bool touchPress;
 	protected bool touchComplete;
 	protected int  touchPressCount;
 
-	public int Reserverd { get { return this.reserverd; } set { this.reserverd = value; } }
+	public int Reserved { get { return this.reserved; } set { this.reserved = value; } }
 	public bool TouchSticky { get { return this.touchSticky; } set { this.touchSticky = value; } }
 	public bool IsTouchPress { get { return this.touchPress; } }
 	public bool IsTouchComplete { get { return this.touchComplete; } }
@@ -34,7 +34,7 @@ public class Tile : MonoBehaviour
 	{
 		this.tileData = tileData;
 
-		Reserverd = 0;
+		Reserved = 0;
 		touchPress = false;
 		touchComplete = false;
 		touchPressCount = 0;
@@ -72,8 +72,8 @@ public class Tile : MonoBehaviour
 			BoxCollider2D collider = spriteTile.GetComponent<BoxCollider2D>();
 			if( null != collider )
 			{
-				collider.offset = new Vector2( 0.0f, (float)(spriteTile.height / 2) );
-				collider.size = new Vector2( (float)(spriteTile.width + 60), (float)((int)(spriteTile.height * 2.0f))  );
+				collider.offset = new Vector2( 0.0f, spriteTile.height / 2 );
+				collider.size = new Vector2( spriteTile.width + 60, spriteTile.height * 2.0f );
 				collider.enabled = ( 0.0f < tileData.duration ) ? true : false;
 			}
 

@@ -24,8 +24,8 @@ public class TileCoin : Tile
 			BoxCollider2D collider = spriteTile.GetComponent<BoxCollider2D>();
 			if( null != collider )
 			{
-				collider.offset = new Vector2( 0.0f, (float)(spriteTile.height / 2) );
-				collider.size = new Vector2( (float)spriteTile.width, (float)spriteTile.height );
+				collider.offset = new Vector2( 0.0f, spriteTile.height / 2 );
+				collider.size = new Vector2( spriteTile.width, spriteTile.height );
 				collider.enabled = ( 0.0f < tileData.duration ) ? true : false;
 			}
 		}

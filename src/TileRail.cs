@@ -416,18 +416,18 @@ public class TileRail : MonoBehaviour {
 
 				float nextStar = minTargetTime - this.playTimeMidi;
 
-				bool check2 = false;
+				bool showNextStarStepTime = false;
 				if (starStep == 1 && 20 >= nextStar) {
-					check2 = true;
+					showNextStarStepTime = true;
 				} else if (starStep == 2 && 40 >= nextStar) {
-					check2 = true;
+					showNextStarStepTime = true;
 				} else if (starStep == 3 && 60 >= nextStar) {
-					check2 = true;
+					showNextStarStepTime = true;
 				} else if (starStep >= 4) {
-					check2 = true;
+					showNextStarStepTime = true;
 				}
 
-				PopupManager.Instance.ShowContinueGamePopup(null, starStep, recordTime, minTargetTime, check2, scrollPerSecWeightApplied,
+				PopupManager.Instance.ShowContinueGamePopup(null, starStep, recordTime, minTargetTime, showNextStarStepTime, scrollPerSecWeightApplied,
 				                                          	(bool continuePlay) => {
 					if (!continuePlay) {
 						LobbyController.Instance.ShowResult(resultData);
@@ -775,27 +775,27 @@ public class TileRail : MonoBehaviour {
 			if (TileType.MUSIC_FINISH == tile.tileData.tileType) continue;
 			if (tile.IsCompleted ()) continue;
 
-			Vector3 localPostion = tile.transform.localPosition;
-			double y = localPostion.y;
+			Vector3 localPosition = tile.transform.localPosition;
+			double y = localPosition.y;
 			double tileHeight = tile.tileData.duration * tile.tileData.timeScale * scrollPerSec;
 			double y2 = y + tileHeight;
 
 			if (TileType.SINGLE == tile.tileData.tileType || TileType.LONG == tile.tileData.tileType 
 			    || TileType.SLIDE == tile.tileData.tileType || TileType.COIN == tile.tileData.tileType || TileType.GIFTBOX == tile.tileData.tileType) {
-				if (2 == tile.Reserverd) {
+				if (2 == tile.Reserved) {
 					continue;
 				}
 
-				if (y <= slowTile && 0 == tile.Reserverd) {
+				if (y <= slowTile && 0 == tile.Reserved) {
 					touchInfoTemp.vtPressHitPoint = tile.transform.position;
 					touchInfoTemp.vtMoveHitPoint = tile.transform.position;
 					tile.TouchPress(touchInfoTemp);
-					tile.Reserverd = 1;
-				} else if (y2 <= slowTile && 1 == tile.Reserverd){
+					tile.Reserved = 1;
+				} else if (y2 <= slowTile && 1 == tile.Reserved){
 					touchInfoTemp.vtMoveHitPoint = tile.transform.position;
 					tile.TouchRelease(touchInfoTemp);
-					tile.Reserverd = 2;
-				} else if (1 == tile.Reserverd) {
+					tile.Reserved = 2;
+				} else if (1 == tile.Reserved) {
 					touchInfoTemp.vtMoveHitPoint = tile.transform.position;
 					tile.TouchMove(touchInfoTemp);
 				}
@@ -804,9 +804,9 @@ public class TileRail : MonoBehaviour {
 				if (y < slowTile) {
 					double durationPerAction = tile.tileData.duration / tile.tileData.actionCount;
 					durationPerAction *= tile.tileData.scrollScale;
-					double y3 = y + tile.Reserverd * durationPerAction * tile.tileData.timeScale * scrollPerSec;
+					double y3 = y + tile.Reserved * durationPerAction * tile.tileData.timeScale * scrollPerSec;
 					if (y3 < slowTile) {
-						tile.Reserverd++;
+						tile.Reserved++;
 						touchInfoTemp.vtPressHitPoint = tile.transform.position;
 						tile.TouchPress(touchInfoTemp);
 					}
@@ -886,13 +886,13 @@ public class TileRail : MonoBehaviour {
 	}
 
 	private GameObject OnCreateTileObject (MemoryPool memoryPool) {
-		GameObject prefab = null;
+		GameObject itemObject = null;
 		if (null != memoryPool.PrefabObject) {
-			prefab = Instantiate (memoryPool.PrefabObject) as GameObject;
-			prefab.layer = tilePool.layer;
-			prefab.transform.parent = tilePool.transform;
+			itemObject = Instantiate (memoryPool.PrefabObject) as GameObject;
+			itemObject.layer = tilePool.layer;
+			itemObject.transform.parent = tilePool.transform;
 		}
-		return prefab;
+		return itemObject;
 	}
 
 	private void OnRemoveTileObject (MemoryPool memoryPool, GameObject gameObject) {
@@ -948,14 +948,14 @@ public class TileRail : MonoBehaviour {
 		double scrollLocalPos = scrollPosCurrent - scrollPosStartY;
 		for (int i = 0, cnt = listPlayTile.Count; i < cnt; i++) {
 			Tile tile = listPlayTile [i];
-			Vector3 localPostion = tile.transform.localPosition;
+			Vector3 localPosition = tile.transform.localPosition;
 			double tileHeight = tile.tileData.duration * tile.tileData.timeScale * scrollPerSec;
-			double y = localPostion.y + tileHeight;	// 타일의 끝
+			double y = localPosition.y + tileHeight;	// 타일의 끝
 			double tileMaxY = y;
 
 			// 롱노트이고 활성화 화면보다 더 길면 플레이 범위를 화면끝으로 한다
 			if (TileType.LONG == tile.tileData.tileType && tileHeight > uiRoot.activeHeight) {
-							tileMaxY = localPostion.y + uiRoot.activeHeight;
+							tileMaxY = localPosition.y + uiRoot.activeHeight;
 			}
 
 			if (tileMaxY < scrollLocalPos && !tile.IsCompleted() && TileType.COIN != tile.tileData.tileType  && TileType.GIFTBOX != tile.tileData.tileType) {
@@ -1078,22 +1078,22 @@ public class TileRail : MonoBehaviour {
 		return MakePrefab (dicPrefabPathname [TileType.TAP_EFFECT], TileType.TAP_EFFECT, parent, localPosition, true);
 	}
 
-	public GameObject MakeScoreEffect (GameObject parent, long score, Vector3 fromPosition, Vector3 toPostion) {
+	public GameObject MakeScoreEffect (GameObject parent, long score, Vector3 fromPosition, Vector3 toPosition) {
 		if (null == parent) {
 			parent = Instance.upperEffectAnchor;
 		}
-		GameObject prefab = MakePrefab (dicPrefabPathname [TileType.SCORE_EFFECT], TileType.SCORE_EFFECT, parent, fromPosition, true);
-		UILabel scoreLabel = prefab.GetComponent<UILabel> ();
+		GameObject scoreEffect = MakePrefab (dicPrefabPathname [TileType.SCORE_EFFECT], TileType.SCORE_EFFECT, parent, fromPosition, true);
+		UILabel scoreLabel = scoreEffect.GetComponent<UILabel> ();
 		scoreLabel.text = string.Format ("+{0}", score.ToString ("N0"));
-		TweenPosition tweenPosition = prefab.GetComponent<TweenPosition> ();
+		TweenPosition tweenPosition = scoreEffect.GetComponent<TweenPosition> ();
 		if (null != tweenPosition) {
 			tweenPosition.ResetToBeginning();
 			tweenPosition.from = fromPosition;
-			tweenPosition.to = toPostion;
+			tweenPosition.to = toPosition;
 			tweenPosition.PlayForward();
 		}
 		
-		return prefab;
+		return scoreEffect;
 	}
 
 	public GameObject MakeRotatingEffect (GameObject parent, Vector3 localPosition) {

@@ -22,7 +22,7 @@ public class TileRotatingBoard : Tile
 	private float currentAngle;
 	private bool setupOffsetBase;
 	private double offsetAngle;
-	private double accelatorAngle;
+	private double acceleratorAngle;
 	private double wingAngle;
 	
 	private int angleStep;
@@ -49,7 +49,7 @@ public class TileRotatingBoard : Tile
 		currentAngle = 0;
 		setupOffsetBase = false;
 		offsetAngle = 0;
-		accelatorAngle = 0.0;
+		acceleratorAngle = 0.0;
 		wingAngle = 0.0;
 		
 		angleStep = 0;
@@ -59,11 +59,11 @@ public class TileRotatingBoard : Tile
 
 	protected void Update()
 	{
-		if( 0.0 < accelatorAngle )
+		if( 0.0 < acceleratorAngle )
 		{
-			accelatorAngle = Mathf.Max( 0.0f, (float)(accelatorAngle -  Time.deltaTime * 3.0f) );
+			acceleratorAngle = Mathf.Max( 0.0f, (float)(acceleratorAngle -  Time.deltaTime * 3.0f) );
 			
-			wingAngle += accelatorAngle;
+			wingAngle += acceleratorAngle;
 			
 			spriteWing1.transform.localRotation = Quaternion.Euler( new Vector3( 0.0f, 0.0f, (float)-wingAngle ) );
 			spriteWing2.transform.localRotation = Quaternion.Euler( new Vector3( 0.0f, 0.0f, (float)wingAngle ) );
@@ -78,10 +78,7 @@ public class TileRotatingBoard : Tile
 		// the touch point is in the anchor's own space, whose centre is its origin
 		Vector3 pos = Vector3.zero;
 		
-		Vector3 mousePos = vtOffset;
-		
-		
-		currentAngle = Mathf.Atan2( mousePos.y - pos.y, mousePos.x - pos.x) * Mathf.Rad2Deg + 180;
+		currentAngle = Mathf.Atan2( vtOffset.y - pos.y, vtOffset.x - pos.x) * Mathf.Rad2Deg + 180;
 
 		if( pressed )
 		{
@@ -111,8 +108,8 @@ public class TileRotatingBoard : Tile
 		
 		prevAngle = currentAngle;
 		
-		float addAccelator = Mathf.Min( 1.0f, Mathf.Abs( angle ) / Time.deltaTime / 10000 );
-		accelatorAngle = Math.Min( 10.0, accelatorAngle + addAccelator );
+		float addAccelerator = Mathf.Min( 1.0f, Mathf.Abs( angle ) / Time.deltaTime / 10000 );
+		acceleratorAngle = Math.Min( 10.0, acceleratorAngle + addAccelerator );
 		
 		int currAngleStep = ( (int)(Math.Abs( offsetAngle )) / 36 );
 		if( 0.0 < Math.Abs( offsetAngle ) && angleStep <= currAngleStep )
@@ -192,8 +189,8 @@ public class TileRotatingBoard : Tile
 		offsetAngle = -angle;
 		arrowObject.transform.localRotation = Quaternion.Euler( new Vector3( 0.0f, 0.0f, (float)offsetAngle ) );
 		prevAngle = currentAngle;
-		double addAccelator = Math.Min( 1.0, Math.Abs(angle) / Time.deltaTime / 10000 );
-		accelatorAngle = Math.Min( 10.0, accelatorAngle + addAccelator );
+		double addAccelerator = Math.Min( 1.0, Math.Abs(angle) / Time.deltaTime / 10000 );
+		acceleratorAngle = Math.Min( 10.0, acceleratorAngle + addAccelerator );
 
 		if( tileData.enablePlayTouch && angleStep < tileData.actionCount && PlayTouch( angleStep ) )
         {
@@ -203,7 +200,7 @@ public class TileRotatingBoard : Tile
 		int currAngleStep = ( (int)(Math.Abs( offsetAngle )) / 36 );
 		while( angleStep <= currAngleStep )
 		{
-			slider.value = Mathf.Min( 1.0f, (float)angleStep/gaugeMax );
+			slider.value = Mathf.Min( 1.0f, angleStep/gaugeMax );
 			if( angleStep >= gaugeMax )
 			{
 				completed = true;

@@ -35,7 +35,7 @@ public class TileSlide : Tile
 
     TileTouchInfo lastTouchInfo = null;
 
-	Vector3 vtPressPressHitPoint;
+	Vector3 vtPressHitPoint;
 
 	protected override void Start ()
 	{
@@ -242,11 +242,11 @@ public class TileSlide : Tile
 
 	public override bool IsEnableTouchPress(TouchEx touchEx)
 	{
-		float screenWidth = Screen.width/4;
-		float screenTouchSize = screenWidth/2;
-		float railPosX = (1+tileData.railPos*2) * screenTouchSize;
-        float gab = Mathf.Abs(railPosX - touchEx.position.x);
-        if (screenWidth >= gab)
+		float railWidth = Screen.width/4;
+		float halfRailWidth = railWidth/2;
+		float railPosX = (1+tileData.railPos*2) * halfRailWidth;
+        float gap = Mathf.Abs(railPosX - touchEx.position.x);
+        if (railWidth >= gap)
             return true;
 
         return false;
@@ -275,8 +275,8 @@ public class TileSlide : Tile
 
 		skewSpriteTileSlidePress.enabled = true;
 
-		this.vtPressPressHitPoint = touchInfo.vtPressHitPoint;
-        Vector3 localPosition = skewSpriteTileSlidePress.transform.InverseTransformPoint(this.vtPressPressHitPoint);
+		this.vtPressHitPoint = touchInfo.vtPressHitPoint;
+        Vector3 localPosition = skewSpriteTileSlidePress.transform.InverseTransformPoint(this.vtPressHitPoint);
 
 		float paddingBottom = (null == tileData.prevSlideTileData) ? 100F : 0F;
         
@@ -323,7 +323,7 @@ public class TileSlide : Tile
 				if (1 >= Math.Abs (touchInfo.touchRail - tileData.nextSlideTileData.railPos)) {
 					TouchRelease (touchInfo);
 
-					touchInfo.vtPressHitPoint = vtPressPressHitPoint;
+					touchInfo.vtPressHitPoint = vtPressHitPoint;
 					touchInfo.selectTile = tileData.nextSlideTileData.tile;
 					touchInfo.enable = true;
 					touchInfo.selectTile.TouchPress (touchInfo);
@@ -335,7 +335,7 @@ public class TileSlide : Tile
 			}
 
 			if (null == tileData.nextSlideTileData) {
-				Vector3 pos = new Vector3 (skewSpriteTile.skewX, (float)(skewSpriteTile.height + 100), 0f);
+				Vector3 pos = new Vector3 (skewSpriteTile.skewX, skewSpriteTile.height + 100, 0f);
                 Vector3 worldPos = skewSpriteTile.transform.TransformPoint (pos);
 				worldPos = TileRail.Instance.upperEffectAnchor.transform.InverseTransformPoint (worldPos);
 

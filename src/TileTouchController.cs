@@ -40,7 +40,7 @@ public class TileTouchController : MonoBehaviour
     private static TileTouchController instance;
     public Camera cameraUI;
 
-    private const float CONST_THRESOLD_DIRECTION = 0.01f;
+    private const float CONST_THRESHOLD_DIRECTION = 0.01f;
 
     private int maskUILayer;
     private int maskTileLayer;
@@ -174,9 +174,9 @@ public class TileTouchController : MonoBehaviour
         // A zero-direction ray makes RaycastAll act as a point test at the touch position.
         Ray2D ray2D = new Ray2D(vtPos2D, Vector2.zero);
         
-        RaycastHit2D[] hetList2D = Physics2D.RaycastAll(ray2D.origin, ray2D.direction, 1f, maskCastLayer);
+        RaycastHit2D[] hitList2D = Physics2D.RaycastAll(ray2D.origin, ray2D.direction, 1f, maskCastLayer);
         Tile selectTile = null;
-        foreach (RaycastHit2D hit in hetList2D)
+        foreach (RaycastHit2D hit in hitList2D)
         {
             // The collider is on a child of the Tile object, so the component is read from the
             // collider's parent.
@@ -232,8 +232,8 @@ public class TileTouchController : MonoBehaviour
         Vector2 vtPos2D = cameraUI.ScreenToWorldPoint(vt);
         Ray2D ray2D = new Ray2D(vtPos2D, Vector2.zero);
 
-        RaycastHit2D[] hetList2D = Physics2D.RaycastAll(ray2D.origin, ray2D.direction, 1f, maskCastLayer);
-        foreach (RaycastHit2D hit in hetList2D)
+        RaycastHit2D[] hitList2D = Physics2D.RaycastAll(ray2D.origin, ray2D.direction, 1f, maskCastLayer);
+        foreach (RaycastHit2D hit in hitList2D)
         {
             return hit.point;
         }
@@ -274,10 +274,10 @@ public class TileTouchController : MonoBehaviour
                     continue;
                 }
 
-                TileTouchInfo touchInfo0 = dicTouchObject[touchEx.fingerId];
-                if (null != touchInfo0.selectTile && true == touchInfo0.enable)
+                TileTouchInfo touchInfo = dicTouchObject[touchEx.fingerId];
+                if (null != touchInfo.selectTile && true == touchInfo.enable)
                 {
-                    DoTouchMoved(touchInfo0, touchEx);
+                    DoTouchMoved(touchInfo, touchEx);
                 }
 
                 continue;
@@ -290,10 +290,10 @@ public class TileTouchController : MonoBehaviour
                     continue;
                 }
 
-                TileTouchInfo touchInfo0 = dicTouchObject[touchEx.fingerId];
-                if (null != touchInfo0.selectTile && true == touchInfo0.enable)
+                TileTouchInfo touchInfo = dicTouchObject[touchEx.fingerId];
+                if (null != touchInfo.selectTile && true == touchInfo.enable)
                 {
-                    DoTouchEnded(touchInfo0, touchEx);
+                    DoTouchEnded(touchInfo, touchEx);
                 }
 
                 // The entry is removed even when no tile was pressed, so the idle loop skips this
