@@ -90,7 +90,7 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
 
     bool isCustomTapOpen()
     {
-        bool lockLevel = (Singleton<GameManager>.Instance.UserData.level >= 5);
+        bool lockLevel = (Singleton<GameManager>.Instance.UserData.level >= GameConfig.CONST_LEVEL_UNLOCK_CUSTOM_LIST);
         bool isSubscribe = Singleton<GameManager>.Instance.UserDataRP.rpSubscription.Value;
         return lockLevel || isSubscribe;
     }
@@ -473,7 +473,7 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
 
                         if (index < 2)
                         {
-                            musicData.lockJewel = 1;
+                            musicData.lockJewel = GameConfig.CONST_PRICE_DIAMOND_CUSTOM_UNLOCK;
                         }
                         else if (index < 5)
                         {

@@ -55,11 +55,11 @@ public class CellMusic : CellBase
 	{
 		if( SourceType.Custom == musicData.sourceType )
 		{
-			isManiaMusic = (0.21f >= musicData.customMusicData.nsec) ? true : false;
+			isManiaMusic = (GameConfig.CONST_MANIA_SINGLE_NOTE_SECOND >= musicData.customMusicData.nsec) ? true : false;
 		}
 		else
 		{
-			isManiaMusic = (0.21f >= musicData.singleNoteSecond) ? true : false;
+			isManiaMusic = (GameConfig.CONST_MANIA_SINGLE_NOTE_SECOND >= musicData.singleNoteSecond) ? true : false;
 		}
 
 		base.SetMusicData(cellIndex, musicData, deleteAble, focusCell);

@@ -35,7 +35,7 @@ public class ContinueGamePopup : TunesPianoBasePopup
 		base.Start();
 
 		// 다이아몬드 지불 수량 표시
-		this.labelJewelAmount.text = "x " + 2.ToString( "N0" );
+		this.labelJewelAmount.text = "x " + GameConfig.CONST_PRICE_DIAMOND_CONTINUE_PLAY.ToString( "N0" );
 
         UpdateAdsButton();
 
@@ -159,7 +159,7 @@ public class ContinueGamePopup : TunesPianoBasePopup
 		this.indicator.Stop();
 
         Singleton<PopupManager>.Instance.ShowAlertPopup( this.gameObject, 
-                                                         string.Format( Localization.Get( "alert_msg_pay_jewel_for_continue_play" ), 2.ToString( "N0" ) ), 
+                                                         string.Format( Localization.Get( "alert_msg_pay_jewel_for_continue_play" ), GameConfig.CONST_PRICE_DIAMOND_CONTINUE_PLAY.ToString( "N0" ) ), 
 														 new PopupManager.ButtonData[]
 														 {
 															 new PopupManager.ButtonData( Localization.Get( "No" ),   (AlertPopup alertBox) => 
@@ -168,7 +168,7 @@ public class ContinueGamePopup : TunesPianoBasePopup
 															 }),
 															 new PopupManager.ButtonData( Localization.Get( "Yes" ),  (AlertPopup alertBox) => 
 															 {
-																 Singleton<GameManager>.Instance.PayJewel( 2, (bool success) => 
+																 Singleton<GameManager>.Instance.PayJewel( GameConfig.CONST_PRICE_DIAMOND_CONTINUE_PLAY, (bool success) => 
 																 {
 																	if ( success )
 																	{

@@ -106,7 +106,7 @@ public class GameReadyPopup : TunesPianoBasePopup
         }
         else if(null != this.musicData.midiFileInfo &&
            SourceType.Search == this.musicData.sourceType &&
-           10f > this.musicData.midiFileInfo.fTotalSecs)
+           GameConfig.CONST_LIMIT_MIN_MUSIC_SECONDS > this.musicData.midiFileInfo.fTotalSecs)
         {
             // 검색해서 얻은 음악의 경우 10초 미만이면 사용 못하게
             cantPlayMusic = true;
@@ -180,7 +180,7 @@ public class GameReadyPopup : TunesPianoBasePopup
             this.sliderMusicKey.onDragFinished = new UIProgressBar.OnDragFinished(this.OnSliderMusicKeyDragFinished);
         }
 
-        this.inputMusicTitle.characterLimit = 120;
+        this.inputMusicTitle.characterLimit = GameConfig.CONST_MAX_LENGTH_DOWNLOAD_MUSIC_TITLE;
 
         this.UpdateGameScoreScale();
         this.UpdateUI(false);
@@ -566,8 +566,8 @@ public class GameReadyPopup : TunesPianoBasePopup
             }
 
             // 게이지 바늘의 최소/최대 값
-            const float fMinAngle = 0.11f;
-            const float fMaxAngle = 0.66f;
+            const float fMinAngle = GameConfig.CONST_GAME_DIFFICULT_MIN_PRINT_SPEED;
+            const float fMaxAngle = GameConfig.CONST_GAME_DIFFICULT_MAX_PRINT_SPEED;
             const float fMidValue = fMaxAngle - fMinAngle;
 
             float fNoteSecValue = Mathf.Min(fMaxAngle, Mathf.Max(fMinAngle, this.fSingleNoteSecs / fGameSpeed));

@@ -158,7 +158,7 @@ public class LevelupPopup : TunesPianoBasePopup
 			int nowLevel 	= (int)Singleton<GameManager>.Instance.UserData.level;
 			int prevLevel 	= System.Math.Max(1, nowLevel - this.resultData.IncLevel);
 
-			if(5 <= nowLevel && 5 > prevLevel)
+			if(GameConfig.CONST_LEVEL_UNLOCK_CUSTOM_LIST <= nowLevel && GameConfig.CONST_LEVEL_UNLOCK_CUSTOM_LIST > prevLevel)
 			{
 				labelRewardUnlockCustomTap.gameObject.SetActive(true);
 				visibleList.Add(labelRewardUnlockCustomTap.transform);

@@ -169,7 +169,7 @@ public class LobbyController : MonoBehaviour {
         else if(action == CellBase.Action.AddSlot) {
             List<MusicData> list = Singleton<MusicDataManager>.Instance.ListMusicDataSearch;
             ulong count = Singleton<GameManager>.Instance.UserDataRP.rpSlotDownload.Value;
-            if(100 <= count) {
+            if(GameConfig.CONST_MAX_COUNT_DOWNLOAD_SLOT <= count) {
                 AlertPopup alertPopup = Singleton<PopupManager>.Instance.ShowAlertPopup(null, Localization.Get("alert_msg_max_slot_count"),  new PopupManager.ButtonData[] {
                     new PopupManager.ButtonData(Localization.Get("Ok"), (AlertPopup alertBox) => {
                         if(null != onCallback) {
@@ -180,14 +180,14 @@ public class LobbyController : MonoBehaviour {
                 return;
             }
 
-            Singleton<PopupManager>.Instance.ShowAlertPopup(null, string.Format(Localization.Get("alert_msg_pay_jewel_for_add_slot"), 10.ToString("N0")), new PopupManager.ButtonData[] {
+            Singleton<PopupManager>.Instance.ShowAlertPopup(null, string.Format(Localization.Get("alert_msg_pay_jewel_for_add_slot"), GameConfig.CONST_PRICE_DOWNLOAD_SLOT.ToString("N0")), new PopupManager.ButtonData[] {
                 new PopupManager.ButtonData(Localization.Get("No"), (AlertPopup alertBox) => {
                     if(null != onCallback) {
                         onCallback(false);
                     }
                 }),
                 new PopupManager.ButtonData(Localization.Get("Yes"), (AlertPopup alertBox) => {
-                    Singleton<GameManager>.Instance.PayJewel(10ul, delegate(bool success) {
+                    Singleton<GameManager>.Instance.PayJewel(GameConfig.CONST_PRICE_DOWNLOAD_SLOT, delegate(bool success) {
                         if (success) {
                             Singleton<MusicDataManager>.Instance.AddSearchSlot();
                             albumWidget.ReloadActiveTableView();

@@ -213,7 +213,7 @@ public class TopWidget : MonoBehaviour
 					labelLevel.text = printLevel.ToString();
 				}
 
-				if (99 <= printLevel) {
+				if (GameConfig.MAX_LEVEL <= printLevel) {
 					sliderExp.value = 1;
 					ratio = 1;
 				} else {

@@ -89,7 +89,7 @@ public class UserInfoPopup : TunesPianoBasePopup
 		labelLevel.text = string.Format("Lv.{0}", userData.level.ToString());
 		labelBonusScore.text = string.Format("({0} {1}%)", Localization.Get("Bonus Score"), userData.BonusScorePercent().ToString());
 
-		if (99 <= (int)userData.level)
+		if (GameConfig.MAX_LEVEL <= (int)userData.level)
 		{
 			sliderExp.value = 1.0f;
 			labelExp.text = Localization.Get("MaxLevel");
@@ -126,7 +126,7 @@ public class UserInfoPopup : TunesPianoBasePopup
 		if (null != labelDownloadSlot)
 		{
 			labelDownloadSlot.text = string.Format("{0}  {1} / {2}", Localization.Get("Download Slot"), listMusic.Count.ToString("N0"), Singleton<GameManager>.Instance.UserDataRP.rpSlotDownload.Value.ToString("N0"));
-			labelDownloadSlotJewelPrice.text = string.Format("x {0}",  10.ToString("N0"));
+			labelDownloadSlotJewelPrice.text = string.Format("x {0}",  GameConfig.CONST_PRICE_DOWNLOAD_SLOT.ToString("N0"));
 		}
 	}
 
