@@ -54,13 +54,13 @@ public class AchievementPopup : TunesPianoBasePopup, TableView.IDataDelegate {
 
 	public void TableCellAtIndex (TableView tableView, GameObject cellObject, int index, bool selected)
 	{
-        CellAchievement cellLeaderboard = cellObject.GetComponent<CellAchievement> ();
-		if (null == cellLeaderboard) {
+        CellAchievement cellAchievement = cellObject.GetComponent<CellAchievement> ();
+		if (null == cellAchievement) {
 			return;
 		}
 
-		cellLeaderboard.onSelectedItem = OnSelectedItem;
-        cellLeaderboard.SetAchieve( Singleton<AchieveManager>.Instance.GetAchieveItem(achieveTypes[index]));
+		cellAchievement.onSelectedItem = OnSelectedItem;
+        cellAchievement.SetAchieve( Singleton<AchieveManager>.Instance.GetAchieveItem(achieveTypes[index]));
     }
 
     public int NumberOfCellsInTableView (TableView tableView)

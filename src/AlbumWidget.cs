@@ -35,11 +35,11 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
     private TableView activeTableView = null;
     public delegate void OnActionMusicData(AlbumType albumType, int index, CellBase cellBase, CellBase.Action action, LobbyController.OnCallback onCallback = null);
     public OnActionMusicData onActionMusicData = null;
-    int requsetStartNo = 0;
-    const int requsetPageCount = 50;
+    int requestStartNo = 0;
+    const int requestPageCount = 50;
     int lastLoadCount = -1;
     int totalLoadCount = 0;
-    bool doingRequestRankListNext = false;
+    bool doingRequestCustomMusicNext = false;
 
     void Start()
     {
@@ -90,9 +90,9 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
 
     bool isCustomTapOpen()
     {
-        bool lockLevel = (Singleton<GameManager>.Instance.UserData.level >= GameConfig.CONST_LEVEL_UNLOCK_CUSTOM_LIST);
+        bool unlockedByLevel = (Singleton<GameManager>.Instance.UserData.level >= GameConfig.CONST_LEVEL_UNLOCK_CUSTOM_LIST);
         bool isSubscribe = Singleton<GameManager>.Instance.UserDataRP.rpSubscription.Value;
-        return lockLevel || isSubscribe;
+        return unlockedByLevel || isSubscribe;
     }
 
     void ShowEmptyLabel(TableView tableView, bool show)
@@ -158,17 +158,17 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
 
                     if (animation)
                     {
-                        TweenPosition tweenPosion = tableView.GetComponent<TweenPosition>();
-                        if (null == tweenPosion)
+                        TweenPosition tweenPosition = tableView.GetComponent<TweenPosition>();
+                        if (null == tweenPosition)
                         {
-                            tweenPosion = tableView.gameObject.AddComponent<TweenPosition>();
+                            tweenPosition = tableView.gameObject.AddComponent<TweenPosition>();
                         }
-                        tweenPosion.ResetToBeginning();
-                        tweenPosion.from = new Vector3(820, 0, 0);
-                        tweenPosion.to = new Vector3(80, 0, 0);
-                        tweenPosion.duration = 0.25f;
-                        tweenPosion.PlayForward();
-                        tweenPosion.SetOnFinished(new EventDelegate(() =>
+                        tweenPosition.ResetToBeginning();
+                        tweenPosition.from = new Vector3(820, 0, 0);
+                        tweenPosition.to = new Vector3(80, 0, 0);
+                        tweenPosition.duration = 0.25f;
+                        tweenPosition.PlayForward();
+                        tweenPosition.SetOnFinished(new EventDelegate(() =>
                         {
 
                         }));
@@ -184,17 +184,17 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
             {
                 if (animation)
                 {
-                    TweenPosition tweenPosion = tableView.GetComponent<TweenPosition>();
-                    if (null == tweenPosion)
+                    TweenPosition tweenPosition = tableView.GetComponent<TweenPosition>();
+                    if (null == tweenPosition)
                     {
-                        tweenPosion = tableView.gameObject.AddComponent<TweenPosition>();
+                        tweenPosition = tableView.gameObject.AddComponent<TweenPosition>();
                     }
-                    tweenPosion.ResetToBeginning();
-                    tweenPosion.from = new Vector3(100, 0, 0);
-                    tweenPosion.to = new Vector3(820, 0, 0);
-                    tweenPosion.duration = 0.25f;
-                    tweenPosion.PlayForward();
-                    tweenPosion.SetOnFinished(new EventDelegate(() =>
+                    tweenPosition.ResetToBeginning();
+                    tweenPosition.from = new Vector3(100, 0, 0);
+                    tweenPosition.to = new Vector3(820, 0, 0);
+                    tweenPosition.duration = 0.25f;
+                    tweenPosition.PlayForward();
+                    tweenPosition.SetOnFinished(new EventDelegate(() =>
                     {
                         scrollView.gameObject.SetActive(false);
                     }));
@@ -246,7 +246,7 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
                 break;
             case AlbumType.Custom:
                 activeTableView = tableViewCustom;
-                if (isCustomTapOpen() && 0 >= requsetStartNo && -1 == lastLoadCount)
+                if (isCustomTapOpen() && 0 >= requestStartNo && -1 == lastLoadCount)
                 {
                     ShowEmptyLabel(activeTableView, false);
                     RequestCustomMusicNext();
@@ -435,13 +435,13 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
             return;
         }
 
-        if (doingRequestRankListNext)
+        if (doingRequestCustomMusicNext)
         {
             return;
         }
-        doingRequestRankListNext = true;
+        doingRequestCustomMusicNext = true;
 
-        if (0 >= requsetStartNo)
+        if (0 >= requestStartNo)
         {
             lastLoadCount = 0;
             totalLoadCount = 0;
@@ -452,7 +452,7 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
             }
         }
 
-        Singleton<ServerApiManager>.Instance.SendCustomMidiList(this.gameObject, requsetStartNo, requsetPageCount, Singleton<GameManager>.Instance.UserData.flagCode,
+        Singleton<ServerApiManager>.Instance.SendCustomMidiList(this.gameObject, requestStartNo, requestPageCount, Singleton<GameManager>.Instance.UserData.flagCode,
             (bool bSuccessed, HttpStatusCode httpStatusCode, List<CustomMusicData> listCustomMusicData) =>
             {
                 if (indicatorCustomList.gameObject.activeSelf)
@@ -463,7 +463,7 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
                 if (bSuccessed)
                 {
                     int index = totalLoadCount;
-                    requsetStartNo += requsetPageCount;
+                    requestStartNo += requestPageCount;
                     lastLoadCount = null != listCustomMusicData ? listCustomMusicData.Count : 0;
                     totalLoadCount += lastLoadCount;
 
@@ -527,7 +527,7 @@ public class AlbumWidget : MonoBehaviour, TableView.IDataDelegate
                     }
                 }
 
-                doingRequestRankListNext = false;
+                doingRequestCustomMusicNext = false;
             });
     }
 

@@ -85,7 +85,7 @@ public class AlertPopup : TunesPianoBasePopup {
             }
         }
 
-        arrangeObejct();
+        arrangeObject();
 	}
 
     void SetAnchorAtPopupPanel()
@@ -107,7 +107,7 @@ public class AlertPopup : TunesPianoBasePopup {
 		labelMessage.color = color;
 	}
 
-	private void arrangeObejct()
+	private void arrangeObject()
 	{   
 		int totalButtonWidth = 0;
 		for (int i = 0; i < buttonData.Length; i++) {

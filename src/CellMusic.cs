@@ -414,14 +414,14 @@ public class CellMusic : CellBase
 		base.OnClickCell();
 	}
 
-	public void OnToggleFavorite(UIToggle toogle)
+	public void OnToggleFavorite(UIToggle toggle)
 	{
 		if(null != onAction)
 		{
-			if(musicData.GetFavorite() != toogle.value)
+			if(musicData.GetFavorite() != toggle.value)
 			{
-				musicData.SetFavorite(toogle.value);
-				onAction.Invoke(cellIndex, this, (toogle.value == true) ? Action.FavoriteOn : Action.FavoriteOff);
+				musicData.SetFavorite(toggle.value);
+				onAction.Invoke(cellIndex, this, (toggle.value == true) ? Action.FavoriteOn : Action.FavoriteOff);
 			}
 		}
 	}
@@ -442,7 +442,7 @@ public class CellMusic : CellBase
 		}
 	}
 
-	public void OnToggleLike(UIToggle toogle)
+	public void OnToggleLike(UIToggle toggle)
 	{
 		if(null != onAction)
 		{
@@ -451,7 +451,7 @@ public class CellMusic : CellBase
 			bool	prevIsUnlike = musicData.GetUnlike();
 
 			// 상태가 바꼈는지 체크
-			if(prevIsLike != toogle.value)
+			if(prevIsLike != toggle.value)
 			{
 				if( !NetworkReachability.IsNetworkAvailable() )
 				{
@@ -462,7 +462,7 @@ public class CellMusic : CellBase
 
 				// 여기서 바뀌니 바뀌기전 체크를 해야 함
 				// 적용시키고 실패하면 롤백 Copy, Paste, Revert
-				musicData.SetLike(toogle.value);
+				musicData.SetLike(toggle.value);
 				toggleLike.value = prevIsLike;
 			}
 
@@ -513,7 +513,7 @@ public class CellMusic : CellBase
 		}
 	}
 
-	public void OnToggleUnlike(UIToggle toogle)
+	public void OnToggleUnlike(UIToggle toggle)
 	{
 		if(null != onAction)
 		{
@@ -522,7 +522,7 @@ public class CellMusic : CellBase
 			bool	prevIsUnlike = musicData.GetUnlike();
 
 			// 상태가 바꼈는지 체크
-			if(prevIsUnlike != toogle.value)
+			if(prevIsUnlike != toggle.value)
 			{
 				if( !NetworkReachability.IsNetworkAvailable() )
 				{
@@ -533,7 +533,7 @@ public class CellMusic : CellBase
 
 				// 여기서 바뀌니 바뀌기전 체크를 해야 함
 				// 적용시키고 실패하면 롤백 Copy, Paste, Revert
-				musicData.SetUnlike(toogle.value);
+				musicData.SetUnlike(toggle.value);
 				toggleUnlike.value = prevIsUnlike;
 			}
 

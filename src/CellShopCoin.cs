@@ -21,7 +21,7 @@ public class CellShopCoin : CellShopBase
 		this.cellIndex = cellIndex;
 		iapItem = item;
 
-		if(iapItem.iapKey == "reward.video.diamond1")
+		if(iapItem.iapKey == IapManager.IAP_VIDEO_REWARD)
 		{
 			buttonAds.gameObject.SetActive(true);
 			buttonPrice.gameObject.SetActive(false);

@@ -27,7 +27,7 @@ public class CellShopDiamond : CellShopBase
         this.cellIndex = cellIndex;
         iapItem = item;
 
-        if (iapItem.iapKey == "reward.video.diamond1")
+        if (iapItem.iapKey == IapManager.IAP_VIDEO_REWARD)
         {
             buttonAds.gameObject.SetActive (true);
             buttonPrice.gameObject.SetActive (false);
@@ -39,7 +39,7 @@ public class CellShopDiamond : CellShopBase
         }
 
         // 2X for FirstPurchase.
-        if (0 >= Singleton<GameManager>.Instance.UserData.purchaseJewelCount && (iapItem.iapKey != "reward.video.diamond1"))
+        if (0 >= Singleton<GameManager>.Instance.UserData.purchaseJewelCount && (iapItem.iapKey != IapManager.IAP_VIDEO_REWARD))
         {
             labelAmount.text = "[606060FF]x " + iapItem.amount.ToString ("N0") + " [ff0000]x 2";
         }
@@ -61,27 +61,27 @@ public class CellShopDiamond : CellShopBase
 
         for (int i = 0; i < spriteDiamond.Length; ++i)
         {
-            UISprite spriteDiamond = this.spriteDiamond [i];
+            UISprite diamondSprite = this.spriteDiamond [i];
 
             if (1 == iapItem.amount)
             {
-                spriteDiamond.gameObject.SetActive ((0 + 1) > i ? true : false);
+                diamondSprite.gameObject.SetActive ((0 + 1) > i ? true : false);
             }
             else if (10 == iapItem.amount)
             {
-                spriteDiamond.gameObject.SetActive ((1 + 1) > i ? true : false);
+                diamondSprite.gameObject.SetActive ((1 + 1) > i ? true : false);
             }
             else if (55 == iapItem.amount)
             {
-                spriteDiamond.gameObject.SetActive ((2 + 1) > i ? true : false);
+                diamondSprite.gameObject.SetActive ((2 + 1) > i ? true : false);
             }
             else if (120== iapItem.amount)
             {
-                spriteDiamond.gameObject.SetActive ((3 + 1) > i ? true : false);
+                diamondSprite.gameObject.SetActive ((3 + 1) > i ? true : false);
             }
             else
             {
-                spriteDiamond.gameObject.SetActive (true);
+                diamondSprite.gameObject.SetActive (true);
             }
         }
 

@@ -27,7 +27,7 @@ public class CellShopDisc : CellShopBase
         this.cellIndex = cellIndex;
         iapItem = item;
 
-        if (iapItem.iapKey == "reward.video.diamond1")
+        if (iapItem.iapKey == IapManager.IAP_VIDEO_REWARD)
         {
             buttonAds.gameObject.SetActive (true);
             buttonPrice.gameObject.SetActive (false);
@@ -53,27 +53,27 @@ public class CellShopDisc : CellShopBase
 
         for (int i = 0; i < spriteDisc.Length; ++i)
         {
-            UISprite spriteDisk = this.spriteDisc [i];
+            UISprite discSprite = this.spriteDisc [i];
 
             if (2 >= iapItem.amount)
             {
-                spriteDisk.gameObject.SetActive ((0 + 1) > i ? true : false);
+                discSprite.gameObject.SetActive ((0 + 1) > i ? true : false);
             }
             else if (5 >= iapItem.amount)
             {
-                spriteDisk.gameObject.SetActive ((1 + 1) > i ? true : false);
+                discSprite.gameObject.SetActive ((1 + 1) > i ? true : false);
             }
             else if (10 >= iapItem.amount)
             {
-                spriteDisk.gameObject.SetActive ((2 + 1) > i ? true : false);
+                discSprite.gameObject.SetActive ((2 + 1) > i ? true : false);
             }
             else if (20 >= iapItem.amount)
             {
-                spriteDisk.gameObject.SetActive ((3 + 1) > i ? true : false);
+                discSprite.gameObject.SetActive ((3 + 1) > i ? true : false);
             }
             else
             {
-                spriteDisk.gameObject.SetActive (true);
+                discSprite.gameObject.SetActive (true);
             }
         }
 

@@ -94,7 +94,7 @@ public class CoinPopup : TunesPianoBasePopup, TableView.IDataDelegate {
 				, OnPurchaseResult
 			);
         }
-		else if (item.iapKey == "reward.video.diamond1") {
+		else if (item.iapKey == IapManager.IAP_VIDEO_REWARD) {
 
 			if (false == NetworkReachability.IsNetworkAvailable()) {
 				Singleton<PopupManager>.Instance.ShowAlertPopup(this.gameObject, Localization.Get("alert_msg_network_not_available"), null, true);
@@ -186,7 +186,7 @@ public class CoinPopup : TunesPianoBasePopup, TableView.IDataDelegate {
         cellItem.onSelectedItem = OnSelectedItem;
         cellItem.SetIapItem(index, Singleton<IapManager>.Instance.ListCoinItems[index]);
 
-		if (item.iapKey == "reward.video.diamond1") {
+		if (item.iapKey == IapManager.IAP_VIDEO_REWARD) {
 			cellItem.EnableRewardVideo(Singleton<AdsRxManager>.Instance.IsRewardVideoReady () ? true : false);
 		}
     }

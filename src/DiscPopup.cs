@@ -26,7 +26,7 @@ public class DiscPopup : TunesPianoBasePopup, TableView.IDataDelegate
 	{
 		base.Start();
 
-		this.tableView.dataDelegate = (TableView.IDataDelegate)this;
+		this.tableView.dataDelegate = this;
 		this.tableView.ReloadData();
 
 		this.labelAnimatorTitleInfo.ResetValue( (long)GameManager.Instance.UserDataRP.rpDisc.Value );
@@ -118,7 +118,7 @@ public class DiscPopup : TunesPianoBasePopup, TableView.IDataDelegate
 			Singleton<IapManager>.Instance.Purchase( item, indicator.gameObject, this.OnPurchaseResult );
 		}
         // 광고 보기는 iapKey로 예외 처리한다. 즉, 판매 형태가 아니다.
-        else if ( "reward.video.diamond1" == item.iapKey )
+        else if ( IapManager.IAP_VIDEO_REWARD == item.iapKey )
         {
 			if ( false == NetworkReachability.IsNetworkAvailable() )
 			{
@@ -228,7 +228,7 @@ public class DiscPopup : TunesPianoBasePopup, TableView.IDataDelegate
        	cell.SetIapItem( index, Singleton<IapManager>.Instance.ListDiscItems[ index ] );
 
         // 비디오 광고의 경우는 예외 처리 한다.
-        if ( "reward.video.diamond1" == item.iapKey )
+        if ( IapManager.IAP_VIDEO_REWARD == item.iapKey )
         {
             cell.EnableRewardVideo( ( Singleton<AdsRxManager>.Instance.IsRewardVideoReady() ) ? true : false );
         }

@@ -405,7 +405,7 @@ public class GameReadyPopup : TunesPianoBasePopup
             this.disposableLateUpdateUI = null;
         }
 
-        this.disposableLateUpdateUI = Observable.Timer(TimeSpan.FromSeconds((double)0.1f)).Subscribe(_ =>
+        this.disposableLateUpdateUI = Observable.Timer(TimeSpan.FromSeconds(0.1f)).Subscribe(_ =>
         {
             this.LateUpdateUI(changeTileOption);
             this.disposableLateUpdateUI = null;
@@ -493,8 +493,7 @@ public class GameReadyPopup : TunesPianoBasePopup
                     }
                 }
 
-                Stream s = stream;
-                s.Close();
+                stream.Close();
 
                 this.toggleOption.SetActive(true);
                 TweenScale tweenScale = this.toggleOption.GetComponent<TweenScale>();
@@ -566,16 +565,16 @@ public class GameReadyPopup : TunesPianoBasePopup
             }
 
             // 게이지 바늘의 최소/최대 값
-            const float fMinAngle = GameConfig.CONST_GAME_DIFFICULT_MIN_PRINT_SPEED;
-            const float fMaxAngle = GameConfig.CONST_GAME_DIFFICULT_MAX_PRINT_SPEED;
-            const float fMidValue = fMaxAngle - fMinAngle;
+            const float fMinNoteSecs = GameConfig.CONST_GAME_DIFFICULT_MIN_PRINT_SPEED;
+            const float fMaxNoteSecs = GameConfig.CONST_GAME_DIFFICULT_MAX_PRINT_SPEED;
+            const float fMidValue = fMaxNoteSecs - fMinNoteSecs;
 
-            float fNoteSecValue = Mathf.Min(fMaxAngle, Mathf.Max(fMinAngle, this.fSingleNoteSecs / fGameSpeed));
+            float fNoteSecValue = Mathf.Min(fMaxNoteSecs, Mathf.Max(fMinNoteSecs, this.fSingleNoteSecs / fGameSpeed));
 
             // 게이지 바늘 설정
-            float prevSpliderValue = (objectNeedle.transform.rotation.eulerAngles.z -360f) % 360f;
-            float targetSpliderValue = 1f - ((fNoteSecValue-fMinAngle) / fMidValue);
-            targetSpliderValue = Mathf.Pow(targetSpliderValue, 3);
+            float prevSliderValue = (objectNeedle.transform.rotation.eulerAngles.z -360f) % 360f;
+            float targetSliderValue = 1f - ((fNoteSecValue-fMinNoteSecs) / fMidValue);
+            targetSliderValue = Mathf.Pow(targetSliderValue, 3);
 
             float interval = 0.15f;
             float timeSum = 0;
@@ -591,12 +590,12 @@ public class GameReadyPopup : TunesPianoBasePopup
                 }
                     
                 float progress = timeSum / interval;
-                float zAngle = Mathf.Lerp(prevSpliderValue, (targetSpliderValue * -180), progress);
+                float zAngle = Mathf.Lerp(prevSliderValue, (targetSliderValue * -180), progress);
                 Vector3 rotationVector = new Vector3(0,0,zAngle);
                 objectNeedle.transform.rotation = Quaternion.Euler( rotationVector );
             });
 
-            fGameScale = 0.5f+targetSpliderValue + Mathf.Max(0f, targetSpliderValue - 0.5f);
+            fGameScale = 0.5f+targetSliderValue + Mathf.Max(0f, targetSliderValue - 0.5f);
 
             // 1/20 으로 반올림
             fGameScale = Mathf.Round(fGameScale * 20f) / 20f;

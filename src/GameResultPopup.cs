@@ -426,7 +426,7 @@ public class GameResultPopup : TunesPianoBasePopup
             int count = Math.Max(1, (int)(bonusCoinTemp / incUnit));
             disposableBonusCoin = Observable.Interval(TimeSpan.FromMilliseconds(interval)).Subscribe(v =>
             {
-                TopWidget.Instance.MakeBonusCoin(labelAnimatorScore.transform, new Vector3((float)UnityEngine.Random.Range(-200, 200), (float)UnityEngine.Random.Range(-200, 50), 0), 1 < count ? 0 : (int)(bonusCoinTemp));
+                TopWidget.Instance.MakeBonusCoin(labelAnimatorScore.transform, new Vector3(UnityEngine.Random.Range(-200, 200), UnityEngine.Random.Range(-200, 50), 0), 1 < count ? 0 : (int)(bonusCoinTemp));
                 count--;
                 if (0 >= count)
                 {

@@ -37,13 +37,13 @@ public class ImportMidiWebView : MonoBehaviour {
 
 		Url = Url.Replace (" ", "%20");
 
-		string defiltPath = Util.GetDocumentsPath () + "download.mid";
+		string defaultPath = Util.GetDocumentsPath () + "download.mid";
 
-		webViewObject.LoadURL (Url, defiltPath);
+		webViewObject.LoadURL (Url, defaultPath);
 	}
 
 	#region 테스트 코드
-	static readonly byte[] FileHeaderID = new byte[]{ (byte)0x4D, (byte)0x54, (byte)0x68, (byte)0x64, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x06 };
+	static readonly byte[] FileHeaderID = new byte[]{ 0x4D, 0x54, 0x68, 0x64, 0x00, 0x00, 0x00, 0x06 };
 
 	 bool VerifyMidiFileType(byte[] bytes) {
 		if (bytes.Length < FileHeaderID.Length) {

@@ -109,7 +109,7 @@ public class JewelPopup : TunesPianoBasePopup, TableView.IDataDelegate
             return;
 		}
 
-        if(item.iapKey == "reward.video.diamond1")
+        if(item.iapKey == IapManager.IAP_VIDEO_REWARD)
         {
             if (!NetworkReachability.IsNetworkAvailable())
             {
@@ -139,14 +139,14 @@ public class JewelPopup : TunesPianoBasePopup, TableView.IDataDelegate
 
 	private void OnPurchaseResult(string iapID, bool success)
 	{
-		if ("iap.tunespiano.rmads" == iapID)
+		if (IapManager.IAP_REMOVE_ADS == iapID)
 		{
 			this.tableView.ReloadData ();
 			this.tableView.ScrollCell (0, true);
 			return;
 		}
 
-        if("restore" == iapID)
+        if(IapManager.IAP_RESTORE == iapID)
         {
             Singleton<PopupManager>.Instance.ShowAlertPopup(gameObject, Localization.Get("alert_msg_purchase_restored"),
                             new PopupManager.ButtonData[]
@@ -196,7 +196,7 @@ public class JewelPopup : TunesPianoBasePopup, TableView.IDataDelegate
 
 		cell.onSelectedItem = this.OnSelectedItem;
 		cell.SetIapItem(index, item);
-        if(item.iapKey == "reward.video.diamond1")
+        if(item.iapKey == IapManager.IAP_VIDEO_REWARD)
         {
             cell.EnableRewardVideo(Singleton<AdsRxManager>.Instance.IsRewardVideoReady() == true ? true : false);
         }

@@ -25,8 +25,8 @@ public class RankListPopup : TunesPianoBasePopup, TableView.IDataDelegate {
 	public Indicator indicator;
 
 	private bool doingRequestRankListNext = false;
-	private int requsetStartNo = 0;
-	private const int requsetPageCount = 50;
+	private int requestStartNo = 0;
+	private const int requestPageCount = 50;
 	private int lastLoadRankCount = 0;
 
 	private List<RankScore> listRankScore = new List<RankScore>();
@@ -81,7 +81,7 @@ public class RankListPopup : TunesPianoBasePopup, TableView.IDataDelegate {
 		}
 		this.doingRequestRankListNext = true;
 
-		if (0 >= requsetStartNo) {
+		if (0 >= requestStartNo) {
 			this.listRankScore.Clear();
 			this.lastLoadRankCount = 0;
 			// indicator 표시
@@ -90,14 +90,14 @@ public class RankListPopup : TunesPianoBasePopup, TableView.IDataDelegate {
 			}
 		}
 
-		Singleton<ServerApiManager>.Instance.SendGetRankingList(this.gameObject, this.musicData, Singleton<GameManager>.Instance.GameCenterID, requsetStartNo, requsetPageCount, (bool bSuccessed, System.Net.HttpStatusCode httpStatusCode, long myRankNo, long allRankCount, RankScore myRankScore, List<RankScore> listRankScore) => {
+		Singleton<ServerApiManager>.Instance.SendGetRankingList(this.gameObject, this.musicData, Singleton<GameManager>.Instance.GameCenterID, requestStartNo, requestPageCount, (bool bSuccessed, System.Net.HttpStatusCode httpStatusCode, long myRankNo, long allRankCount, RankScore myRankScore, List<RankScore> listRankScore) => {
 			// indicator 숨김
 			if (true == this.indicator.gameObject.activeSelf) {
 				this.indicator.gameObject.SetActive(false);
 			}
 
 			if (bSuccessed) {
-				this.requsetStartNo += requsetPageCount;
+				this.requestStartNo += requestPageCount;
 				this.lastLoadRankCount = (null != listRankScore) ? listRankScore.Count : 0;
 
 				// My Best Score & Rank
@@ -194,7 +194,7 @@ public class RankListPopup : TunesPianoBasePopup, TableView.IDataDelegate {
 
 		if (index >= this.listRankScore.Count - 1
 			&& 0 < this.lastLoadRankCount
-			&& this.requsetStartNo <= this.listRankScore.Count) {
+			&& this.requestStartNo <= this.listRankScore.Count) {
 			this.RequestRankListNext();
 		}
 	}

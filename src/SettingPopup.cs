@@ -223,11 +223,11 @@ public class SettingPopup : TunesPianoBasePopup
 
 	private void OnPurchaseResult(string iapID, bool success)
 	{
-		if ((iapID == "iap.tunespiano.rmads") && success)
+		if ((iapID == IapManager.IAP_REMOVE_ADS) && success)
 		{
 			UpdateUI();
 		}
-		else if((iapID == "restore") && success)
+		else if((iapID == IapManager.IAP_RESTORE) && success)
 		{
 			UpdateUI();
 

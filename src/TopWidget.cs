@@ -79,11 +79,11 @@ public class TopWidget : MonoBehaviour
 			AnimateIncExp(v);
 		}).AddTo(this);
 		Singleton<GameManager>.Instance.UserDataRP.rpDiscChargeSecond.Subscribe((long v) => {
-			if (5ul > Singleton<GameManager>.Instance.UserDataRP.rpDisc.Value) {
+			if (GameConfig.CONST_MAX_COUNT_DISC_CHARGE > Singleton<GameManager>.Instance.UserDataRP.rpDisc.Value) {
 				if (null != labelDiscChargeTime && null != sliderDiscCharge) {
 					labelDiscChargeTime.gameObject.SetActive(true);
-					sliderDiscCharge.value = v * 1f / 1200f;
-					long fullTimer = System.Math.Max(1200L - v, 0L);
+					sliderDiscCharge.value = v * 1f / GameConfig.CONST_INTERVAL_DISC_CHARGE;
+					long fullTimer = System.Math.Max(GameConfig.CONST_INTERVAL_DISC_CHARGE - v, 0L);
 					long minute = fullTimer / 60;
 					long second = fullTimer % 60;
 					labelDiscChargeTime.text = string.Format("{0}:{1}", minute.ToString("00"), second.ToString("00"));
@@ -104,8 +104,8 @@ public class TopWidget : MonoBehaviour
 				} else {
 					spritePremium.gameObject.SetActive(true);
 
-					if (5ul > Singleton<GameManager>.Instance.UserDataRP.rpDisc.Value) {
-						Singleton<GameManager>.Instance.UserDataRP.rpDisc.Value = 5ul;
+					if (GameConfig.CONST_MAX_COUNT_DISC_CHARGE > Singleton<GameManager>.Instance.UserDataRP.rpDisc.Value) {
+						Singleton<GameManager>.Instance.UserDataRP.rpDisc.Value = GameConfig.CONST_MAX_COUNT_DISC_CHARGE;
 						labelDiscChargeTime.gameObject.SetActive(false);
 						sliderDiscCharge.value = 0;
 					}
@@ -130,56 +130,56 @@ public class TopWidget : MonoBehaviour
 
 	GameObject OnCreateCoinObject(MemoryPool memoryPool)
 	{
-		GameObject gameObject = null;
+		GameObject coinObject = null;
 		if (null != memoryPool.PrefabObject) {
-			gameObject = Instantiate(memoryPool.PrefabObject) as GameObject;
-			gameObject.transform.parent = bonusCoinPool.transform;
-			gameObject.SetActive(true);
+			coinObject = Instantiate(memoryPool.PrefabObject) as GameObject;
+			coinObject.transform.parent = bonusCoinPool.transform;
+			coinObject.SetActive(true);
 		}
 
-		return gameObject;
+		return coinObject;
 	}
 
-	void OnRemoveCoinObject(MemoryPool memoryPool, GameObject gameObject)
+	void OnRemoveCoinObject(MemoryPool memoryPool, GameObject coinObject)
 	{
-		gameObject.transform.parent = bonusCoinPool.transform;
-		gameObject.SetActive(false);
+		coinObject.transform.parent = bonusCoinPool.transform;
+		coinObject.SetActive(false);
 	}
 
 	public GameObject MakeBonusCoin(Transform startTransform, Vector3 vtOffset, int coinAmount)
 	{
-		GameObject gameObject = memoryPoolBonusCoin.NewItem();
-		gameObject.SetActive(true);
+		GameObject coinObject = memoryPoolBonusCoin.NewItem();
+		coinObject.SetActive(true);
 
 		Vector3 vtStart = startTransform.localPosition + vtOffset;
 		Vector3 vtMiddle = vtStart;
 		vtMiddle.y += 100;
 		Vector3 vtEnd = startTransform.InverseTransformPoint(spriteCoin.transform.position);
-		Transform trans = gameObject.transform;
+		Transform trans = coinObject.transform;
 		trans.parent = startTransform;
 		trans.localPosition = vtStart;
 		trans.localRotation = Quaternion.identity;
 		trans.localScale = Vector3.one;
-		gameObject.layer = this.gameObject.layer;
-		TweenPosition tweenPosition = gameObject.GetComponent<TweenPosition>();
+		coinObject.layer = this.gameObject.layer;
+		TweenPosition tweenPosition = coinObject.GetComponent<TweenPosition>();
 		tweenPosition.ResetToBeginning();
 		tweenPosition.from = vtMiddle;
 		tweenPosition.to = vtEnd;
 		tweenPosition.duration = 0.5f;
 		tweenPosition.SetOnFinished(new EventDelegate(() => {
-			memoryPoolBonusCoin.RemoveItem(gameObject);
+			memoryPoolBonusCoin.RemoveItem(coinObject);
 			Singleton<GameManager>.Instance.UserDataRP.rpCoin.Value += (ulong)coinAmount;
 		}));
 		tweenPosition.PlayForward();
 
-		TweenScale tweenScale = gameObject.GetComponent<TweenScale>();
+		TweenScale tweenScale = coinObject.GetComponent<TweenScale>();
 		tweenScale.ResetToBeginning();
 		tweenScale.from = new Vector3(1f, 1f, 1f);
 		tweenScale.to = new Vector3(0.5f, 0.5f, 1f);
 		tweenScale.duration = 0.5f;
 		tweenScale.PlayForward();
 
-		return gameObject;
+		return coinObject;
 	}
 
 	void AnimateIncExp(ulong exp)

@@ -50,57 +50,57 @@ public class TutorialController : MonoBehaviour
 			parentGameObject = GameObject.Find("PanelTutorial");
 		}
 
-		string varTutorialPage = string.Empty;
+		string tutorialPagePath = string.Empty;
 		if ( TutorialController.Page.PageRecommand01 == page ) { // 계이름
-			varTutorialPage = "Prefabs_Tutorial/TutorialPage01";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialPage01";
 		}
 		else if ( TutorialController.Page.PageRecommand02 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialPage02";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialPage02";
 		}
 		else if ( TutorialController.Page.PageRecommand03 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialPage03";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialPage03";
 		}
 		else if ( TutorialController.Page.PageRecommand04 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialPage04";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialPage04";
 		}
 		else if ( TutorialController.Page.PageGameReady01 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialGameReadyPage01";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialGameReadyPage01";
 		}
 		else if ( TutorialController.Page.PageGameReady02 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialGameReadyPage02";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialGameReadyPage02";
 		}
 		else if ( TutorialController.Page.PageGameReady03 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialGameReadyPage03";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialGameReadyPage03";
 		}
 		else if ( TutorialController.Page.PageGameReady04 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialGameReadyPage04";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialGameReadyPage04";
 		}
 		else if ( TutorialController.Page.PageGameReady05 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialGameReadyPage05";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialGameReadyPage05";
 		}
 		else if ( TutorialController.Page.PageGameReady06 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialGameReadyPage06";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialGameReadyPage06";
 		}
 		else if ( TutorialController.Page.PageRecent == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialRecentPage";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialRecentPage";
 		}
 		else if ( TutorialController.Page.PageFavorite == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialFavoritePage";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialFavoritePage";
 		}
 		else if ( TutorialController.Page.PageSearch01 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialSearchPage01";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialSearchPage01";
 		}
 		else if ( TutorialController.Page.PageSearch02 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialSearchPage02";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialSearchPage02";
 		}
 		else if ( TutorialController.Page.PageSearch03 == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialSearchPage03";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialSearchPage03";
 		}
 		else if ( TutorialController.Page.PageCustom == page ) {
-			varTutorialPage = "Prefabs_Tutorial/TutorialCustomPage";
+			tutorialPagePath = "Prefabs_Tutorial/TutorialCustomPage";
 		}
 
-		GameObject res = Resources.Load(varTutorialPage, typeof(GameObject)) as GameObject;
+		GameObject res = Resources.Load(tutorialPagePath, typeof(GameObject)) as GameObject;
 		if( null == res ) {
 			return null;
 		}

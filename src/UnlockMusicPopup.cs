@@ -19,11 +19,11 @@ public class UnlockMusicPopup : TunesPianoBasePopup, TableView.IDataDelegate
 	{
 		base.Start();
 
-		GameObject objectScrollView = GameObject.Find("PanelPopup");
-		if (null != objectScrollView) {
-			UIPanel panelScrollView = objectScrollView.GetComponent<UIPanel>();
-			if (null != panelScrollView) {//! 스크롤뷰 전체 박스 크기 조절.
-				widgetBox.height = (int)(panelScrollView.height - 100);
+		GameObject objectPanelPopup = GameObject.Find("PanelPopup");
+		if (null != objectPanelPopup) {
+			UIPanel panelPopup = objectPanelPopup.GetComponent<UIPanel>();
+			if (null != panelPopup) {//! 스크롤뷰 전체 박스 크기 조절.
+				widgetBox.height = (int)(panelPopup.height - 100);
 			}
 		}
 
