@@ -167,8 +167,8 @@ public class GameResultPopup : TunesPianoBasePopup
 
     void RequestScoreGetRank()
     {
-        bool connectGameForum = Singleton<GameManager>.Instance.IsConnectGameCenter;
-        if (false == connectGameForum)
+        bool connectGameCenter = Singleton<GameManager>.Instance.IsConnectGameCenter;
+        if (false == connectGameCenter)
         {
             Singleton<ServerApiManager>.Instance.SendScoreNotUseGamecenter(
                 gameObject,

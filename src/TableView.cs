@@ -267,11 +267,11 @@ public class TableView : UIWidgetContainer
     /// </summary>
     private GameObject OnCreateCellGameObject(MemoryPool memoryPool)
     {
-        GameObject gameObject;
+        GameObject cellObject;
 
         if (null != memoryPool.PrefabObject)
         {
-            gameObject = GameObject.Instantiate(memoryPool.PrefabObject) as GameObject;
+            cellObject = GameObject.Instantiate(memoryPool.PrefabObject) as GameObject;
         }
         else
         {
@@ -279,25 +279,25 @@ public class TableView : UIWidgetContainer
         }
         // The object is active during setup because GetComponentsInChildren skips inactive objects
         // by default; it is deactivated again before going to the pool.
-        gameObject.SetActive(true);
+        cellObject.SetActive(true);
 
-        Transform transform = gameObject.transform;
-        transform.parent        = this.transform;
-        transform.localPosition = Vector3.zero;
-        transform.localRotation = Quaternion.identity;
-        transform.localScale    = Vector3.one;
-        gameObject.layer        = this.gameObject.layer;
-        UIWidget uiWidget = gameObject.GetComponent<UIWidget>();
+        Transform cellTransform = cellObject.transform;
+        cellTransform.parent        = this.transform;
+        cellTransform.localPosition = Vector3.zero;
+        cellTransform.localRotation = Quaternion.identity;
+        cellTransform.localScale    = Vector3.one;
+        cellObject.layer        = this.gameObject.layer;
+        UIWidget uiWidget = cellObject.GetComponent<UIWidget>();
         if (null != uiWidget)
         {
             uiWidget.pivot = UIWidget.Pivot.Top;
         }
 
-        ChangeDragScrollViewToDragTableView(gameObject);
+        ChangeDragScrollViewToDragTableView(cellObject);
 
-        gameObject.SetActive(false);
+        cellObject.SetActive(false);
 
-        return gameObject;
+        return cellObject;
     }
 
     /// <summary>
@@ -619,11 +619,11 @@ public class TableView : UIWidgetContainer
                     // activated only after the delegate has filled it.
                     cellInfoData.gameObject.SetActive(false);
 
-                    Transform transform = cellInfoData.gameObject.transform;
-                    transform.parent = this.transform;
-                    transform.localPosition = new Vector3(0, (-cellInfoData.top - (cellInfoData.height / 2 - (cellYRate * (cellInfoData.height / 2)))), 0);
-                    transform.localRotation = Quaternion.identity;
-                    transform.localScale = Vector3.one;
+                    Transform cellTransform = cellInfoData.gameObject.transform;
+                    cellTransform.parent = this.transform;
+                    cellTransform.localPosition = new Vector3(0, (-cellInfoData.top - (cellInfoData.height / 2 - (cellYRate * (cellInfoData.height / 2)))), 0);
+                    cellTransform.localRotation = Quaternion.identity;
+                    cellTransform.localScale = Vector3.one;
                     cellInfoData.gameObject.layer = gameObject.layer;
                     UIWidget uiWidget = cellInfoData.gameObject.GetComponent<UIWidget>();
                     if (null != uiWidget)
@@ -641,10 +641,10 @@ public class TableView : UIWidgetContainer
             {
                 // A row that leaves the band is reset to the local origin and returned to its
                 // pool, and its record forgets the object.
-                Transform transform = cellInfoData.gameObject.transform;
-                transform.localPosition = Vector3.zero;
-                transform.localRotation = Quaternion.identity;
-                transform.localScale = Vector3.one;
+                Transform cellTransform = cellInfoData.gameObject.transform;
+                cellTransform.localPosition = Vector3.zero;
+                cellTransform.localRotation = Quaternion.identity;
+                cellTransform.localScale = Vector3.one;
                 MemoryPool memoryPool;
                 if (true == dicMemoryPoolCell.TryGetValue(cellInfoData.prefab, out memoryPool))
                 {
