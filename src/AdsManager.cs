@@ -3,7 +3,7 @@
  * and close to registered delegate lists. AttachRewardVideo registers callbacks and, when no
  * change-state listener existed yet, starts a polling coroutine. Every 3 seconds that coroutine
  * checks the active provider, reports readiness changes and moves to the next provider after 10
- * seconds without an ad. DeatchRewardVideo stops polling once no change-state listener remains.
+ * seconds without an ad. DetachRewardVideo stops polling once no change-state listener remains.
  * ShowAds plays the active provider, whose close and result callbacks come back through
  * OnCallCloseRewardVideo and OnCallShowRewardAds. The polling and preload coroutines share
  * activeRewardAds and timeWaitRewardAds, so either one can advance the rotation.
@@ -33,7 +33,7 @@ public class AdsManager : Singleton<AdsManager>
     public List<OnResultRewardVideo> listOnResultRewardVideo = new List<OnResultRewardVideo>();
 
     /// <summary>
-    /// Set by DeatchRewardVideo so that the polling and preload loops both exit at their next
+    /// Set by DetachRewardVideo so that the polling and preload loops both exit at their next
     /// check; AttachRewardVideo clears it before it restarts polling.
     /// </summary>
     private bool stopAds;
@@ -91,11 +91,11 @@ public class AdsManager : Singleton<AdsManager>
         float dpi = Screen.dpi;
         float mManualDensity = (root.manualHeight * 1f / Screen.height);
         // Rounds to the nearest density bucket: 320 dpi gives 2, 480 dpi gives 3.
-        float num = Mathf.Round(dpi / 160f);
-        float num2 = (float)height * num * mManualDensity;
-        float num3 = (float)width * num * mManualDensity;
-        height = (int)num2;
-        width = (int)num3;
+        float density = Mathf.Round(dpi / 160f);
+        float designHeight = height * density * mManualDensity;
+        float designWidth = width * density * mManualDensity;
+        height = (int)designHeight;
+        width = (int)designWidth;
         return new Vector2(width, height);
     }
 
@@ -178,7 +178,7 @@ public class AdsManager : Singleton<AdsManager>
             {
                 disposableCoroutineStartRewardVideoAds.Dispose();
             }
-            // The subscription is kept so DeatchRewardVideo can dispose it, which ends the
+            // The subscription is kept so DetachRewardVideo can dispose it, which ends the
             // coroutine.
             disposableCoroutineStartRewardVideoAds = Observable.FromCoroutine(() => StartRewardVideoAds()).Subscribe();
         } 
@@ -189,7 +189,7 @@ public class AdsManager : Singleton<AdsManager>
     /// gone, polling stops, and the next attach starts a new loop whose prevAdsReady is false
     /// again.
     /// </summary>
-    public void DeatchRewardVideo(OnChangeStateRewardVideo onChangeStateRewardVideo,
+    public void DetachRewardVideo(OnChangeStateRewardVideo onChangeStateRewardVideo,
         OnStartRewardVideo onStartRewardVideo,
         OnCloseRewardVideo onCloseRewardVideo,
         OnResultRewardVideo onResultRewardVideo)

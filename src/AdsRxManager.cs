@@ -78,11 +78,11 @@ public class AdsRxManager : Singleton<AdsRxManager>
 
         float dpi = Screen.dpi;
         float mManualDensity = (root.manualHeight * 1f / Screen.height);
-        float num = Mathf.Round(dpi / 160f);
-        float num2 = (float)height * num * mManualDensity;
-        float num3 = (float)width * num * mManualDensity;
-        height = (int)num2;
-        width = (int)num3;
+        float density = Mathf.Round(dpi / 160f);
+        float designHeight = height * density * mManualDensity;
+        float designWidth = width * density * mManualDensity;
+        height = (int)designHeight;
+        width = (int)designWidth;
         return new Vector2(width, height);
     }
 

@@ -48,7 +48,7 @@ public class AndroidNativeAudioPlay : BaseAudioPlay
             yield return new WaitForSeconds(intervalTime);
 
             string sFilename = "piano/p_" + (i + 33).ToString("000") + ".mp3";
-            this.soundID[i] = (int)pluginAndroid.CallStatic<int>("LoadSound", sFilename);
+            this.soundID[i] = pluginAndroid.CallStatic<int>("LoadSound", sFilename);
         }
     }
 
@@ -66,10 +66,10 @@ public class AndroidNativeAudioPlay : BaseAudioPlay
 
         this.lastPlayAudioClipIdx = arrIdx;
 
-        int soundID = this.soundID[arrIdx];
-        if (soundID > 0)
+        int sampleID = this.soundID[arrIdx];
+        if (sampleID > 0)
         {
-            pluginAndroid.CallStatic("Play", soundID, volume, 1, 1.0f);
+            pluginAndroid.CallStatic("Play", sampleID, volume, 1, 1.0f);
         }
     }
     

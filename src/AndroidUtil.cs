@@ -37,9 +37,9 @@ public class AndroidUtil : MonoBehaviour
             return dicAppInstalled[bundleID];
         }
 
-        AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject ca = up.GetStatic<AndroidJavaObject>("currentActivity");
-        AndroidJavaObject packMgr = ca.Call<AndroidJavaObject>("getPackageManager");
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaObject packMgr = currentActivity.Call<AndroidJavaObject>("getPackageManager");
 
         AndroidJavaObject intent = null;
         try

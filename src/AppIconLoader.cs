@@ -87,9 +87,9 @@ public class AppIconLoader
                 {
                     HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
-                    Stream getResponseStream = httpWebResponse.GetResponseStream();
+                    Stream responseStream = httpWebResponse.GetResponseStream();
 
-                    StreamReader sr = new StreamReader(getResponseStream, Encoding.GetEncoding("UTF-8"));
+                    StreamReader sr = new StreamReader(responseStream, Encoding.GetEncoding("UTF-8"));
 
                     responseString = sr.ReadToEnd();
 
