@@ -264,17 +264,17 @@ public class MidiFile
                     break;
                 }
 
-                int flav = __message[0];
-                int z1 = flav & 0xf0;
+                int statusByte = __message[0];
+                int commandNibble = statusByte & 0xf0;
                 // A program change whose program number is 105 or higher, or which is on channel
                 // 9, sets an entry in the player's _listSkipTrack. The entry index is the channel
                 // for track 0 and the track index for every other track.
-                if (z1 == 0xC0)
+                if (commandNibble == 0xC0)
                 {
-                    int ch = flav & 0xf;
+                    int ch = statusByte & 0xf;
                     bool bSkip = false;
-                    int pn = __message[1];
-                    if (pn >= 105 || ch == 9)
+                    int program = __message[1];
+                    if (program >= 105 || ch == 9)
                         bSkip = true;
                     if (bSkip)
                     {

@@ -374,12 +374,12 @@ public class midiAnalyzer {
 
         // 適正は20%～30%と考える。それ以上は外す。3割以上不適正とする。
         float dblPercent = 0;
-        float work1 = percent;
-        if( work1 > 70 ) {
-            work1 = 70;
-            dblPercent = percent - work1;
+        float cappedPercent = percent;
+        if( cappedPercent > 70 ) {
+            cappedPercent = 70;
+            dblPercent = percent - cappedPercent;
         }
-        float percentOfSngDbl = dblPercent + (work1 - 30) / 4;
+        float percentOfSngDbl = dblPercent + (cappedPercent - 30) / 4;
 
         int newDblCnt2 = (int)(percentOfSngDbl * _midiAnalysisInfo.nDoubleCnt / 100.0 + 0.999);
         float dec2 = (float)_midiAnalysisInfo.nDoubleCnt / newDblCnt2;
@@ -714,9 +714,9 @@ public class midiAnalyzer {
                 note.type = NoteType.LONG;
                 int ncnt = 1;
                 if (note.cnt > 1) {
-                    int ary0 = note.sndIdx;
-                    float s0 = Singleton<MidiPlayer>.Instance._timeSoundInfoList[ary0].secs;
-                    float s1 = Singleton<MidiPlayer>.Instance._timeSoundInfoList[ary0 + 1].secs;
+                    int sndIdx = note.sndIdx;
+                    float s0 = Singleton<MidiPlayer>.Instance._timeSoundInfoList[sndIdx].secs;
+                    float s1 = Singleton<MidiPlayer>.Instance._timeSoundInfoList[sndIdx + 1].secs;
                     if ((s1 - s0) >= _midiAnalysisInfo.fSingleNoteSecs / 2) {
                         ncnt = note.cnt;
                     }
@@ -857,9 +857,9 @@ public class midiAnalyzer {
                         bSkipChk = false;
                     }
                 } else if( bSkipChk ) {
-                    int ary0 = curNoteInfo.sndIdx;
-                    float fBackSecs = Singleton<MidiPlayer>.Instance._timeSoundInfoList[ary0].secs;
-                    float fNextSecs = Singleton<MidiPlayer>.Instance._timeSoundInfoList[ary0 + 1].secs;
+                    int sndIdx = curNoteInfo.sndIdx;
+                    float fBackSecs = Singleton<MidiPlayer>.Instance._timeSoundInfoList[sndIdx].secs;
+                    float fNextSecs = Singleton<MidiPlayer>.Instance._timeSoundInfoList[sndIdx + 1].secs;
                     float fEndSecs = fBackSecs + curNoteInfo.dur;
                     float bf = fNextSecs - fBackSecs;
                     float fAf = fEndSecs - fNextSecs;
