@@ -399,9 +399,6 @@ public class GameManager : Singleton<GameManager>
                 SetLoadUserData(json);
             }
             // an unreadable file is kept beside the new one, which the next save writes
-            catch (System.Security.Cryptography.CryptographicException){ File.Copy(filePathUserData, filePathUserData + ".bak", true); }
-            catch (System.Runtime.Serialization.SerializationException) { File.Copy(filePathUserData, filePathUserData + ".bak", true); }
-            catch (LitJson.JsonException) { File.Copy(filePathUserData, filePathUserData + ".bak", true); }
             catch (System.Exception) { File.Copy(filePathUserData, filePathUserData + ".bak", true); }
         }
     }

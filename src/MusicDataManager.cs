@@ -249,15 +249,6 @@ public class MusicDataManager : Singleton<MusicDataManager>{
 
 		} 
         // an unreadable file is kept beside the new one, which the next save writes
-        catch(System.Security.Cryptography.CryptographicException e){
-			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
-		}
-        catch(System.Runtime.Serialization.SerializationException e){
-			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
-		}
-        catch(JsonException e){
-			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
-		}
         catch(Exception e){
 			File.Copy(filePathMusicData, filePathMusicData + ".bak", true);
 		}
